@@ -1,0 +1,10 @@
+namespace TalvoVia.C2S
+{
+    public class PlayerLogoutRequest
+    {
+    }
+
+    public class PlayerLogoutResponse
+    {
+    }
+}

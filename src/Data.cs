@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace TalvoVia
+{
+    /// <summary>
+    /// Empty base type that every data table shares.
+    /// </summary>
+    public class Data
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TalvoVia {
+	/// <summary>
+	/// Declares no fields or methods of its own.
+	/// </summary>
+	public class UICampaignStageSlot : MonoBehaviour {
+	}
+}
