@@ -406,7 +406,7 @@ namespace TalvoVia
 
         void OnArenaBattleStartResponse(C2S.ArenaBattleStartRequest request, C2S.ArenaBattleStartResponse response)
         {
-            if (response.result == eResultCode.RESULT_OK)
+            if (response.result == C2S.peArenaBattleResult.OK)
             {
                 BattleStart();
             }
@@ -479,7 +479,7 @@ namespace TalvoVia
 
         void OnArenaBattleFinishResponse(C2S.ArenaBattleFinishRequest request, C2S.ArenaBattleFinishResponse response)
         {
-            if (response.result == eResultCode.RESULT_OK)
+            if (response.result == C2S.peArenaBattleResult.OK)
             {
                 if(Battle.Instance.result == eBattleResult.Defeat)
                 {

@@ -151,7 +151,7 @@ namespace TalvoVia
 		/// set and the check fails, Gem, Gold and Scroll offer to open the shop. Other types only
 		/// show the text key "UI_INSUFFICIENT_" plus the upper-cased type name.
 		/// </summary>
-		public bool IsEnoughResource(eResourceType resourceType, int amount, bool showErrMsg)
+		public bool IsEnoughResource(eResourceType resourceType, int amount, bool showErrMsg = true)
 		{
 			bool ret = false;
 			switch(resourceType) {
@@ -302,7 +302,7 @@ namespace TalvoVia
 			return new string[0];
 		}
 
-		public string GetFormationHeroId(eFormationGroup group, int mainPos, int index)
+		public string GetFormationHeroId(eFormationGroup group, int mainPos, int index = 0)
 		{
 			string[] formationHeroIds = GetFormationHeroIds(group, mainPos);
 			if(index < formationHeroIds.Length) {

@@ -578,7 +578,7 @@ namespace TalvoVia
 			}
 			else
 			{
-				var g = mode == eBattleMode.Defence ? eFormationGroup.Deffence : eFormationGroup.Offence;
+				var g = mode == eBattleMode.Defence ? eFormationGroup.TownDefense : eFormationGroup.CampaignAndPlayerBattle;
 				heros = Inventory.heroCaches;
 				info = Avatar.Instance.GetFormation(g);
 			}
@@ -666,7 +666,7 @@ namespace TalvoVia
 				var addAp = (int)(hero.attackPower * racePropertyData.heroAttackPower);
 				hero.SetPassiveStatus(addAp, addHp);
 				hero.PrepareBattle();
-				for (int j = 0; j < hero.minions.Count; j++)
+				for (int j = 0; j < hero.minions.Length; j++)
 				{
 					var m = hero.minions[j];
 					m.PrepareBattle();
@@ -684,7 +684,7 @@ namespace TalvoVia
 				var addAp = (int)(hero.attackPower * racePropertyEnemyData.heroAttackPower);
 				hero.SetPassiveStatus(addAp, addHp);
 				hero.PrepareBattle();
-				for (int j = 0; j < hero.minions.Count; j++)
+				for (int j = 0; j < hero.minions.Length; j++)
 				{
 					var m = hero.minions[j];
 					m.PrepareBattle();

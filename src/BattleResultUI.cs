@@ -691,7 +691,7 @@ namespace TalvoVia
                 {
                     itemView.nameLabel.text = string.Empty;
 
-                    if (chest.result == eResultCode.RESULT_SUCCESS)
+                    if (chest.result == eUseItemResult.OK)
                     {
                         if (chest.heroes.Length > 0)
                         {

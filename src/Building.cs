@@ -121,7 +121,7 @@ namespace TalvoVia
                 // The countdown only runs in the owner's own town. It is applied in steps of more
                 // than 0.5 seconds and uses time that includes time spent out of focus, so the
                 // timer also catches up after the app is paused.
-                if (TownMain.Owner == Avatar.Instance && Battle.mode == BattleMode.Town && inUpgrade)
+                if (TownMain.Owner == Avatar.Instance && Battle.mode == eBattleMode.None && inUpgrade)
                 {
                     mPeriodDelta += GameTime.deltaWithFocusOutTime;
                     if (mPeriodDelta > 0.5f)
@@ -583,7 +583,7 @@ namespace TalvoVia
                     }
                 }
 
-                public virtual bool Land(bool land, bool animate)
+                public virtual bool Land(bool land, bool animate = true)
                 {
                     if (landed == land)
                         return true;
@@ -722,7 +722,7 @@ namespace TalvoVia
                     mUpgradeTimerCoroutine = StartCoroutine(UpgradeTimer());
 
                     UITargetFollow.Release(cachedTransform);
-                    if (Battle.mode == BattleMode.Town)
+                    if (Battle.mode == eBattleMode.None)
                         UITargetFollow.Show<UIUpgrade>(cachedTransform, this);
 
                     UnderConstruction(true);
@@ -789,7 +789,7 @@ namespace TalvoVia
             
             void CheckMakeProduct()
             {
-                if (Battle.mode == BattleMode.Town)
+                if (Battle.mode == eBattleMode.None)
                 {
                     if (mMakeProductCoroutine == null && level > 0 && def != null && data.productType != eResourceType.None && inUpgrade == false)
                         mMakeProductCoroutine = StartCoroutine(MakeProduct());
@@ -979,7 +979,7 @@ namespace TalvoVia
 
             void OnProductCollectResponse(BuildingProductCollectRequest request, BuildingProductCollectResponse response)
             {
-                if (response.result != Result.Success)
+                if (response.result != peBuildingResult.OK)
                 {
                     PopupMessageBox.Show(Localization.GetText("UI_ERROR"), Localization.GetText("UI_" + response.result.ToString().ToUpper()), eMessageBoxType.OK, null);
                 }
@@ -1087,7 +1087,7 @@ namespace TalvoVia
 
             void OnUpgradeResponse(BuildingUpgradeRequest request, BuildingUpgradeResponse response)
             {
-                if (response.result != Result.Success)
+                if (response.result != peBuildingResult.OK)
                 {
                     PopupMessageBox.Show(Localization.GetText("UI_ERROR"), Localization.GetText("UI_" + response.result.ToString().ToUpper()), eMessageBoxType.OK, null);
                 }
@@ -1202,7 +1202,7 @@ namespace TalvoVia
 
             void OnUpgradeInstantResponse(BuildingUpgradeInstantRequest request, BuildingUpgradeInstantResponse response)
             {
-                if (response.result != Result.Success)
+                if (response.result != peBuildingResult.OK)
                 {
                     PopupMessageBox.Show(Localization.GetText("UI_ERROR"), Localization.GetText("UI_" + response.result.ToString().ToUpper()), eMessageBoxType.OK, null);
                 }
@@ -1233,7 +1233,7 @@ namespace TalvoVia
 
             void OnUpgradeCancelResponse(BuildingUpgradeCancelRequest request, BuildingUpgradeCancelResponse response)
             {
-                if (response.result != Result.Success)
+                if (response.result != peBuildingResult.OK)
                 {
                     SystemMessageUI.Show(Localization.GetText("UI_" + response.result.ToString().ToUpper()));
                 }
@@ -1302,7 +1302,7 @@ namespace TalvoVia
 
             void OnArmorUpgradeResponse(BuildingArmorUpgradeRequest request, BuildingArmorUpgradeResponse response)
             {
-                if (response.result != Result.Success)
+                if (response.result != peBuildingResult.OK)
                 {
                     PopupMessageBox.Show(Localization.GetText("UI_ERROR"), Localization.GetText("UI_" + response.result.ToString().ToUpper()), eMessageBoxType.OK, null);
                 }

@@ -190,7 +190,7 @@ namespace TalvoVia
 		#endregion
 
 		#region Villager
-		public void CreateVillager(int count)
+		public void CreateVillager(int count = Const.VILLAGER_NUM_MAX)
 		{
 			mVillagers.Clear();
 
@@ -311,7 +311,7 @@ namespace TalvoVia
 
 		public Hero AddHeroPreset(string id, eRaceType race, eEntityFSM fsmState, Vector3 position, string hallId, eBattleSide battleSide = eBattleSide.None)
 		{
-			HeroPresetData data = DataManager.GetHeroPresetData(_Id: id);
+			HeroPresetData data = DataManager.GetHeroPresetData(id);
             if (data == null)
                 return null;
             HeroCache cache = new HeroCache();
@@ -321,7 +321,7 @@ namespace TalvoVia
             cache.level = data.level;
             cache.medal = data.medal;
 			
-			HeroData heroData = DataManager.GetHeroData(_Id: data.heroId);
+			HeroData heroData = DataManager.GetHeroData(data.heroId);
             if (heroData == null)
                 return null;
             cache.dataId = heroData.id;
@@ -329,7 +329,7 @@ namespace TalvoVia
 			// A minion is attached only if the preset level is positive, the hero defines a minion
 			// id and that minion data exists.
 			if (data.minionLevel > 0 && !string.IsNullOrEmpty (heroData.minionId)) {
-                MinionData md = DataManager.GetMinionData(_Id: heroData.minionId);
+                MinionData md = DataManager.GetMinionData(heroData.minionId);
 				if (md != null) {
 					cache.minion = new PM_Minion () {
 						level = data.minionLevel,
@@ -345,7 +345,7 @@ namespace TalvoVia
 
 		public Hero AddHeroPreset(string id, eRaceType race, eEntityFSM fsmState, Vector3 position, int waveIdx, int heroIdx, eBattleSide battleSide = eBattleSide.None)
 		{
-			HeroPresetData data = DataManager.GetHeroPresetData(_Id: id);
+			HeroPresetData data = DataManager.GetHeroPresetData(id);
 			if (data == null)
 				return null;
 			HeroCache cache = new HeroCache();
@@ -353,7 +353,7 @@ namespace TalvoVia
 			cache.level = data.level;
 			cache.medal = data.medal;
 
-			HeroData heroData = DataManager.GetHeroData(_Id: data.heroId);
+			HeroData heroData = DataManager.GetHeroData(data.heroId);
 			if (heroData == null)
 				return null;
 			cache.dataId = heroData.id;
@@ -386,7 +386,7 @@ namespace TalvoVia
             {
                 if (data.minionLevel > 0 && !string.IsNullOrEmpty(heroData.minionId))
                 {
-                    MinionData md = DataManager.GetMinionData(_Id: heroData.minionId);
+                    MinionData md = DataManager.GetMinionData(heroData.minionId);
                     if (md != null)
                     {
                         cache.minion = new PM_Minion()
@@ -503,7 +503,7 @@ namespace TalvoVia
             return heroes.Where(h => h.side == battleSide && h.isSpawned && h.isDead == isDead);
         }
 
-        public IEnumerable<Hero> GetHeroes(eBattleSide battleSide, eSkillFunction buffFunction, bool isDead)
+        public IEnumerable<Hero> GetHeroes(eBattleSide battleSide, eSkillFunction buffFunction, bool isDead = false)
         {
             return heroes.Where(h => h.side == battleSide && h.isSpawned && h.HasBuff(buffFunction) && h.isDead == isDead);
         }

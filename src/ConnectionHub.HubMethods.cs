@@ -19,8 +19,8 @@ namespace TalvoVia
 
         private void OnError(Hub hub, MethodCallMessage methodCall)
         {
-            // The first argument is cast straight to PacketError; any other shape throws here.
-            this.OnError((PacketError)methodCall.Arguments[0]);
+            // The first argument arrives as a JSON object and is read as a PacketError.
+            this.OnError(((Newtonsoft.Json.Linq.JObject)methodCall.Arguments[0]).ToObject<PacketError>());
         }
 
         private void OnAutoLogout(Hub hub, MethodCallMessage methodCall)

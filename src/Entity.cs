@@ -454,7 +454,7 @@ namespace TalvoVia
         {
         }
 
-        public virtual void AttackHit(Entity victim, int damage, float applyRate, bool checkCritical, bool usingSkill = false)
+        public virtual void AttackHit(Entity victim, int damage, float applyRate, bool checkCritical = true, bool usingSkill = false)
         {
             if (null == victim)
                 return;

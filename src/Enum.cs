@@ -39,6 +39,19 @@ namespace TalvoVia {
 		Windows,
 	}
 
+	/// <summary>
+	/// A* graph node tags, the same numbers as the ASTAR_TAG constants.
+	/// </summary>
+	public enum eAstarTag
+	{
+		Unbuild			 = Const.ASTAR_TAG_BASIC_GROUND,
+		Building		 = Const.ASTAR_TAG_BUILDING_YARD,
+		BuildingCenter	 = Const.ASTAR_TAG_BUILDING_CENTER,
+		Wall			 = Const.ASTAR_TAG_BUILDING_WALL,
+		MainHallLeft	 = Const.ASTAR_TAG_MAINHALL_ENTERANCE,
+		MainHall		 = Const.ASTAR_TAG_MAINHALL_YARD,
+	}
+
 	public enum eAttackRange
 	{
 		Melee,
@@ -58,6 +71,7 @@ namespace TalvoVia {
 		/// </summary>
 		Ground			 = 1,
 		Air				 = 2,
+		BothGroundAndAir = All,
 	}
 
 	public enum eAttackTarget
@@ -72,6 +86,7 @@ namespace TalvoVia {
 		Attack,
 		Heal,
 		MakePawn,
+		Normal = Attack,
 	}
 
 	public enum eBakeMeshOperation
@@ -94,6 +109,14 @@ namespace TalvoVia {
 		TombRaid,
 		Portal,
 		GameOfThrone,
+		/// <summary>
+		/// Never set; no mode runs it.
+		/// </summary>
+		AutoPve,
+		/// <summary>
+		/// No battle: the town.
+		/// </summary>
+		Normal = None,
 	}
 
 	public enum eBattleResult
@@ -101,6 +124,11 @@ namespace TalvoVia {
 		None,
 		Win,
 		Lose,
+		Defeat = Lose,
+		/// <summary>
+		/// No result yet, e.g. the battle ended before it started.
+		/// </summary>
+		Pending = None,
 	}
 
 	public enum eBattleSide
@@ -108,6 +136,13 @@ namespace TalvoVia {
 		None,
 		Offense,
 		Defense,
+		Defence = Defense,
+		Attack = Offense,
+		/// <summary>
+		/// The player's own side outside Defence mode.
+		/// </summary>
+		Left = Offense,
+		Right = Defense,
 	}
 
 	public enum eBattleStatus
@@ -183,6 +218,10 @@ namespace TalvoVia {
 		HeadUp,
 		Back,
 		Custom,
+		/// <summary>
+		/// Stays where it was played instead of following the entity.
+		/// </summary>
+		Ground,
 	}
 
 	public enum eEffectType
@@ -286,6 +325,8 @@ namespace TalvoVia {
 		Epic,		/// 영웅
 		Special,	/// 전설
 		HeroGradeMax,
+		NORMAL_3 = Rare,
+		EPIC = Epic,
 	}
 
 	/// <summary>
@@ -307,6 +348,10 @@ namespace TalvoVia {
 		RANK,
 		LEVEL,
 		EXP,
+		/// <summary>
+		/// Rank order is grade order.
+		/// </summary>
+		GRADE = RANK,
 	}
 
 	public enum eIdentityProvider
@@ -317,6 +362,25 @@ namespace TalvoVia {
 		Kakao,
 		Google,
 		GameCenter,
+	}
+
+	/// <summary>
+	/// Layer numbers, the same as the LAYER constants: Build is the selected building.
+	/// </summary>
+	public enum eLayer
+	{
+		Building	 = Const.LAYER_BUILDING,
+		Build		 = Const.LAYER_BUILDING_SELECTED,
+	}
+
+	/// <summary>
+	/// Raycast masks: TownBuilding hits the selected building, InfoBuilding any building's pick
+	/// collider.
+	/// </summary>
+	public enum eLayers
+	{
+		TownBuilding = 1 << Const.LAYER_BUILDING_SELECTED,
+		InfoBuilding = 1 << Const.LAYER_BUILDING_PICK,
 	}
 
 	public enum eMagicCategory
@@ -405,6 +469,7 @@ namespace TalvoVia {
 		Union,
 		Abyss,
 		RaceTypeMax,
+		NONE = None,
 	}
 
 	public enum eRankType
@@ -593,6 +658,7 @@ namespace TalvoVia {
 		Kill,
 		KnockBack,
 		Dummy,
+		NONE = None,
 	}
 
 	public enum eSkillTarget
@@ -627,6 +693,7 @@ namespace TalvoVia {
 		EnemyBuildings,
 		EnemyWalls,
 		EnemyArenaHall,
+		CasterSelf = Caster,
 	}
 
 	public enum eSkillTargetFilter
@@ -698,6 +765,12 @@ namespace TalvoVia {
 	{
 		MyTown,
 		OtherTown,
+		/// <summary>
+		/// Never set; no town runs it.
+		/// </summary>
+		Attack,
+		My = MyTown,
+		Normal = MyTown,
 	}
 
 	/// <summary>
@@ -717,5 +790,55 @@ namespace TalvoVia {
 		Pass,
 		Obstacle_Melee,
 		Obstacle_Ranged,
+		ZeroVectorEndCheck = Obstacle_Melee,
+		DestinationPointEndCheck = Obstacle_Ranged,
+	}
+
+	/// <summary>
+	/// Command bar buttons; the button icon is chosen from this.
+	/// </summary>
+	public enum CommandItemType
+	{
+		Create,
+		HeroAssignment,
+		HeroAssignmentForArena,
+		HeroRevive,
+		CreateCancel,
+		UpgradeCancel,
+		Info,
+		Upgrade,
+		WallLineUpgrade,
+		DevUpgrade,
+		DevWallLineUpgrade,
+		UpgradeFinish,
+		Collect,
+		WallLineSelect,
+		WallLineRotate,
+		ArmorUpgrade,
+		Arena,
+		Guild,
+		Ruins,
+		Magic,
+	}
+
+	/// <summary>
+	/// Tabs of the hero info screen, in tab order; the tab count is the member count.
+	/// </summary>
+	public enum HeroInfoCategory
+	{
+		Info,
+		Minion,
+	}
+
+	/// <summary>
+	/// Item table type; stringValue and intValue are read according to it.
+	/// </summary>
+	public enum ItemType
+	{
+		Resource,
+		Hero,
+		HeroTicket,
+		EXP,
+		GoldCharge,
 	}
 }

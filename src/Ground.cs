@@ -685,7 +685,7 @@ namespace TalvoVia
 				{
 					UpdateAstarTag(bd.GetBounds(Building.ASTAR_YARD_OFFSET), (int)eAstarTag.Unbuild);
 				}
-				else if (Battle.mode != eSingleRaidsMode.NONE && bd.type == eBuildingType.MainHall)
+				else if (Battle.mode != eBattleMode.None && bd.type == eBuildingType.MainHall)
 				{
 					UpdateBuildingAStarTag(bd, (int)eAstarTag.MainHall, (int)eAstarTag.BuildingCenter);
 
@@ -710,7 +710,7 @@ namespace TalvoVia
 			}
 			else
 			{
-				if (Battle.mode != eSingleRaidsMode.NONE && !bd.isDead)
+				if (Battle.mode != eBattleMode.None && !bd.isDead)
 				{
 					Wall wall = bd as Wall;
 
@@ -1295,7 +1295,7 @@ namespace TalvoVia
 
 			foreach (var wall in walls)
 			{
-				wall.CheckNeighbor(isMerge: false, save: true);
+				wall.CheckNeighbor(false, true);
 			}
 
 			// 아이폰4S 벽 생성중 너무 오래 걸려서 터치 다운시 타워 공격 멈추게 되던 문제를 해결하기 위해 yield return 추가

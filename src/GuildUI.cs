@@ -8,7 +8,7 @@ namespace TalvoVia
     /// Guild screen: shows the join/search/create tabs while the avatar has no guild, otherwise one
     /// guild's roster with rank-gated actions.
     /// </summary>
-    public class GuildUI : global::UI
+    public class GuildUI : UI
     {
         public GameObject joinObj;
         public GameObject searchObj;
@@ -206,7 +206,7 @@ namespace TalvoVia
             request.guildName = guildName;
             // Roster is filled only when the reply arrives; the guild panel is already visible
             // meanwhile, showing whatever slots were last built.
-            Singleton<Network>.Instance.SendPacketAsync(request, (r, response) => {
+            Singleton<Network>.Instance.SendPacketAsync<C2S.GuildInfoRequest, C2S.GuildInfoResponse>(request, (r, response) => {
                 mGuild = response.guild;
                 guildSlot.Init(mGuild);
                 if (isMyGuild) 
@@ -369,7 +369,7 @@ namespace TalvoVia
         public void SetGuildWait()
         {
             var request = new C2S.GuildWaitListRequest();
-            Singleton<Network>.Instance.SendPacketAsync(request, (r, response) => {
+            Singleton<Network>.Instance.SendPacketAsync<C2S.GuildWaitListRequest, C2S.GuildWaitListResponse>(request, (r, response) => {
                 // On failure the list is cleared and the view goes back to the roster, so
                 // OnClick_WaitList will report no requests next time.
                 if (response.result)

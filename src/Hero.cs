@@ -635,7 +635,7 @@ namespace TalvoVia
                         // Marked enemy heroes go first, nearest first; unmarked targets get
                         // int.MaxValue and keep no defined order among themselves, since List.Sort
                         // is not stable.
-                        vips = CharacterManager.Instance.GetHeroes(enemySide, eSkillFunction.Mark).Select(h => h).ToList();
+                        vips = CharacterManager.Instance.GetHeroes(enemySide, eSkillFunction.Mark).Select(h => (Entity)h).ToList();
                         if (vips.Count > 1)
                             vips.Sort((x, y) => Vector3.Distance(cachedTransform.position, x.cachedTransform.position).CompareTo(Vector3.Distance(cachedTransform.position, y.cachedTransform.position)));
                         break;

@@ -541,7 +541,7 @@ namespace TalvoVia
         /// </summary>
         void SetBuildingLevelResponse(TalvoVia.C2A.SetBuildingLevelRequet requet, TalvoVia.C2A.SetBuildingLevelResponse response)
         {
-            if(response.result == TalvoVia.C2A.peSetBuildingLevelResult.OK)
+            if(response.result == TalvoVia.C2A.eAdminResult.Success)
             {
                 Building _building = Ground.Instance.GetBuilding(requet.uid);
                 _building.Init(_building.dataId, requet.level, _building.armorLevel, Avatar.Instance.race);
@@ -612,7 +612,7 @@ namespace TalvoVia
             for(int i = 0; i < response.items.Count; ++i)
             {
                 var item = response.items[i];
-                if(item.result != TalvoVia.C2S.peBuildingConstructResult.OK)
+                if(item.result != TalvoVia.C2S.peBuildingResult.OK)
                 {
                     SystemMessageUI.Show(Localization.GetText("UI_" + item.result));
                     Debug.LogWarningFormat("Construct Failed : {0}, {1}, {2}", request.dataId, item.result, request.items[i].tid);

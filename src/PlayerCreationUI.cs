@@ -371,7 +371,7 @@ namespace TalvoVia
             GameTime.timeGap = (DateTime.UtcNow - response.currentTime).TotalSeconds;
 
 
-            if (response.result == eResultCode.SUCCESS)
+            if (response.result == pePlayerCreateResult.OK)
             {
                 LoadingUI loadingUI = Singleton<UIManager>.Instance.GetUI<LoadingUI>();
                 loadingUI.SetStatusLabel(Localization.GetText("UI_TOWN_REQUEST"));

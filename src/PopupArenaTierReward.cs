@@ -36,7 +36,7 @@ namespace TalvoVia
                 request,
                 (req, resp) =>
                 {
-                    if (resp.result == eResultCode.SUCCESS)
+                    if (resp.result == peArenaBattleResult.SUCCESS)
                     {
                         List<GameObject> slotObjects = new List<GameObject>();
 

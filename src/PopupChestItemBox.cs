@@ -99,7 +99,7 @@ namespace TalvoVia
 				{
 					itemView.nameLabel.text = string.Empty;
 
-					if(chest.result == C2S.eChestOpenResult.Default)
+					if(chest.result == eUseItemResult.OK)
 					{
 						if (chest.heroes.Length > 0)
 						{

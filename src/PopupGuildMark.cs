@@ -1,6 +1,5 @@
 namespace TalvoVia
 {
-	using C2S = TalvoVia.C2S;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

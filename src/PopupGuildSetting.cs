@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TalvoVia.Data;
+using static TalvoVia.Data;
 using TalvoVia.C2S;
 
 namespace TalvoVia

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using TalvoVia.Data;
+using static TalvoVia.Data;
 using TalvoVia.C2S;
 
 namespace TalvoVia

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using TalvoVia.Data;
+using static TalvoVia.Data;
 using TalvoVia.C2S;
 using DarkTonic.MasterAudio;
 
@@ -27,8 +27,8 @@ namespace TalvoVia
 		public UIButton purchaseButton;
 
 		protected UIShopItemView shopItemView;
-		protected Scene mGachaScene;
-		protected Scene mActiveBackupScene;
+		protected UnityEngine.SceneManagement.Scene mGachaScene;
+		protected UnityEngine.SceneManagement.Scene mActiveBackupScene;
 		protected HeroGachaEffectControl mGachaEffectControl;
 		protected GameObject mHeroObj;
 
@@ -112,7 +112,7 @@ namespace TalvoVia
 			mIsPotalScene = false;
 			// The Gacha scene is loaded only once. Later calls to Init reuse it until Close
 			// unloads it.
-			if (mGachaScene == default(Scene))
+			if (mGachaScene == default(UnityEngine.SceneManagement.Scene))
 			{
 				yield return new WaitForSeconds(0.1f);
 
@@ -442,10 +442,10 @@ namespace TalvoVia
 		{
 			this.DestroyHeroes();
 
-			if (mActiveBackupScene != default(Scene))
+			if (mActiveBackupScene != default(UnityEngine.SceneManagement.Scene))
 				SceneManager.SetActiveScene(mActiveBackupScene);
 
-			if (mGachaScene != default(Scene))
+			if (mGachaScene != default(UnityEngine.SceneManagement.Scene))
 				SceneManager.UnloadSceneAsync(mGachaScene);
 
 			ShowBackUI(true);

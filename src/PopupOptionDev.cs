@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Pathfinding;
 using Ionic.Zip;
-using SkyWar;
 using System.Security.Cryptography;
 using System.Linq;
 
@@ -32,7 +31,7 @@ namespace TalvoVia
             // eDevOptionGroup order, or groups[i] throws.
             for (int i = 0; i < 13; i++)
             {
-                SkyWar.eDevOptionGroup type = (SkyWar.eDevOptionGroup)i;
+                eDevOptionGroup type = (eDevOptionGroup)i;
                 int select = GameSetting.Instance.devOptions[type];
                 // A group with several toggles is a radio set where the stored value is the toggle
                 // index; a single toggle is an on/off switch where any value above zero means on.
@@ -201,7 +200,7 @@ namespace TalvoVia
 
         void OnPlayerResetResponse(TalvoVia.C2A.PlayerResetRequest request, TalvoVia.C2A.PlayerResetResponse response)
         {
-            if (response.result == TalvoVia.eRespoonseResult.SUCCESS)
+            if (response.result == TalvoVia.C2A.eAdminResult.Success)
             {                
                 // On failure the popup stays open and nothing is reset.
                 Close(true);

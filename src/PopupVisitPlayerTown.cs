@@ -25,7 +25,7 @@ namespace TalvoVia
             request.nickname = nameInput.value;
                 Singleton<Network>.Instance.SendPacketAsync<C2S.OtherTownRequest, C2S.OtherTownResponse>(request, delegate (C2S.OtherTownRequest r, C2S.OtherTownResponse response)
             {
-                if (response.result == C2S.OtherTownResponse.Result.Success)
+                if (response.result == C2S.peOtherTownResult.OK)
                 {
                     // A successful reply with no buildings does nothing, and the popup stays open.
                     if (response.buildings != null && response.buildings.Count > 0)

@@ -93,7 +93,7 @@ namespace TalvoVia
                 if (firstCategory != eShopCategory.Resource)
                 {
                     string titleKey = string.Empty;
-                    if (firstCategory == eShopCategory.Build)
+                    if (firstCategory == eShopCategory.Construct)
                     {
                         titleKey = "UI_BUILD";
                     }
@@ -470,7 +470,7 @@ namespace TalvoVia
             if ((bool)shopItemView)
             {
                 shopItemView.Init(category, _PM_ShopItem, i);
-                if (category == eShopCategory.Build)
+                if (category == eShopCategory.Construct)
                 {
                     EventDelegate.Set(shopItemView.purchaseButton.onClick, delegate ()
                     {

@@ -63,7 +63,7 @@ namespace TalvoVia
             return heroCaches.First(cache => cache.IsMaterialOnly() != exceptMaterialOnly);
         }
 
-        public static ItemCache AddItem(PM_Item _PM_Item, bool addQuantity)
+        public static ItemCache AddItem(PM_Item _PM_Item, bool addQuantity = true)
         {
             // The return value is the updated existing cache, or null when a new item was added.
             ItemCache cache = itemCaches.Find(i => i.uid == _PM_Item.uid);
@@ -170,13 +170,13 @@ namespace TalvoVia
         {
             // The aid skill level comes from the upgrade table for the active skill level, not
             // from a level of its own.
-            HeroSkillUpgradeData data = DataManager.GetHeroSkillUpgradeData(activeSkill.level);
+            ActiveSkillUpgradeInfoData data = DataManager.GetHeroSkillUpgradeData(activeSkill.level);
             return AidSkill.GetDescription(dataId, data.aidSkillLevel);
         }
 
         public string GetNextAidSkillDesc()
         {
-            HeroSkillUpgradeData data = DataManager.GetHeroSkillUpgradeData(activeSkill.level + 1);
+            ActiveSkillUpgradeInfoData data = DataManager.GetHeroSkillUpgradeData(activeSkill.level + 1);
             return AidSkill.GetDescription(dataId, data.aidSkillLevel);
         }
 

@@ -424,10 +424,10 @@ namespace TalvoVia
                 AssetBundleManager.UnloadAssetBundle(mapAssetBundleName, false);
 
                 // 타운 씬을 담을 컨테이너 씬 설정
-                Scene mainScene = SceneManager.GetActiveScene();
+                UnityEngine.SceneManagement.Scene mainScene = SceneManager.GetActiveScene();
                 // If the level request was null, this scene may not be loaded, and the moves below
                 // act on an invalid scene.
-                Scene groundScene = SceneManager.GetSceneByName(bundleName);
+                UnityEngine.SceneManagement.Scene groundScene = SceneManager.GetSceneByName(bundleName);
 
                 // 메인 씬의 모든 게임 오브젝트들을 그라운드 씬으로 옮김
                 GameObject[] rootGameObjects = mainScene.GetRootGameObjects();
@@ -464,7 +464,7 @@ namespace TalvoVia
                 {
                     // In auto PvE attack mode only revived heroes animate. The others get one 0.01
                     // second manual update so they still show a pose.
-                    hero.cachedAnimator.enabled = TownMain.Instance.townMode == eTownModeType.Attack && Battle.mode == eBattleMode.AutoPve ? hero.info.isRevive : true;
+                    hero.cachedAnimator.enabled = TownMain.Instance.townMode == eTownMode.Attack && Battle.mode == eBattleMode.AutoPve ? hero.info.isRevive : true;
                     if (hero.cachedAnimator.enabled == false)
                     {
                         hero.cachedAnimator.Update(0.01f);

@@ -534,7 +534,7 @@ namespace TalvoVia
         /// Returns false when the current selection cannot be released, such as a building in your
         /// own town that has never landed or cannot land where it is.
         /// </summary>
-        public bool SelectBuilding(Building buildingNew, params object[] parms)
+        public bool SelectBuilding(Building buildingNew = null, params object[] parms)
         {
             // Taken before deselecting, so tapping the selected building again only deselects it
             // and returns true.

@@ -368,7 +368,7 @@ namespace TalvoVia
 
             Visible = true;
 
-            if (TownMain.Instance.townMode != TownMode.Normal)
+            if (TownMain.Instance.townMode != eTownMode.Normal)
             {
                 AddButton("UI_INFO", eResourceType.None, 0, CommandItemType.Info);
             }

@@ -163,7 +163,7 @@ namespace TalvoVia
 		public void OnClick_Create()
 		{
 			// Players already in a guild, or with a pending state, are redirected to the join tab.
-			if (Avatar.Instance.guildJoinState != PM_GuildJoinState.Null)
+			if (Avatar.Instance.guildJoinState != eGuildJoinState.Out)
 			{
 				guildUI.SetCategory(eGuildCategory.JOIN);
 				SystemMessageUI.Show(Localization.GetText("UI_CANT_GUILD_JOIN"));

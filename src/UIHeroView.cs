@@ -67,7 +67,7 @@ namespace TalvoVia
 			Init(HeroCache.FromPacket(_PM_Hero));
 		}
 
-		public void Init(HeroCache heroCache)
+		public void Init(HeroCache heroCache = null)
 		{
 			if (heroCache == null)
 			{
@@ -306,7 +306,7 @@ namespace TalvoVia
 			}
 		}
 
-		public void Init(UnitData unitData, int count, HeroData data)
+		public void Init(UnitData unitData, int count, HeroData data = null)
 		{
 			if (countLabel)
 			{

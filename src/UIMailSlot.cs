@@ -249,7 +249,7 @@ namespace TalvoVia
 				}
 				if (response.getHeroes != null)
 				{
-					for (int i = 0; i < response.getHeroes.Length; i++)
+					for (int i = 0; i < response.getHeroes.Count; i++)
 					{
 						Inventory.AddHero(HeroCache.FromPacket(response.getHeroes[i]));
 					}

@@ -88,7 +88,7 @@ namespace TalvoVia
 			UICamera.list[0].useController = false;
 		}
 
-		public void CreateAsync<T>(System.Action<T, object[]> callback, params object[] parms) where T : UI
+		public void CreateAsync<T>(System.Action<T, object[]> callback = null, params object[] parms) where T : UI
 		{
 			Type type = this.typeList.Find(t => t == typeof(T));
 			if(type != null)

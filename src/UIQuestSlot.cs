@@ -26,7 +26,7 @@ namespace TalvoVia
         {
             isReceive = false;
             mQuestData = kQuestData;
-            if (mQuestData.eQuestType == eQuestType.Daily)
+            if (mQuestData.eQuestType == eQuestTypeCategory.Daily)
             {
                 sendNameLabel.text = Localization.GetText("UI_QUEST_DAILY");
             }
@@ -114,7 +114,7 @@ namespace TalvoVia
                 ItemData itemData = DataManager.GetItemData(mQuestData.kQuestArr[0].kRewardArr[i].strItemID);
                 if(itemData != null)
                 {
-                    if (itemData.type == eItemType.Resource)
+                    if (itemData.type == ItemType.Resource)
                     {
                         if (itemData.stringValue.CompareTo(eResourceType.Gold.ToString()) == 0)
                         {

@@ -143,7 +143,7 @@ public class UIRaidReportSlot : MonoBehaviour
 
         Singleton<Network>.Instance.SendPacketAsync<RaidReplayRequest, RaidReplayResponse>(request, (req, res) =>
         {
-            if (res.result == eResultCode.RESULT_SUCCESS)
+            if (res.result == peRaidReplayResult.OK)
             {
                 string sMSG = "VR모드로 진행하시겠습니까?";
                 if (GameSetting.Instance.language != SystemLanguage.Korean)

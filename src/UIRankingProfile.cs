@@ -51,7 +51,7 @@ public class UIRankingProfile : MonoBehaviour
             selectSprite.gameObject.SetActive(isOur);
 
         // Honor and RaidGuild rankings show honor points, the other categories arena points.
-        if (category == eRankingCategory.Honor || category == eRankingCategory.RaidGuild)
+        if (category == eRankingCategory.RaidPlayer || category == eRankingCategory.RaidGuild)
         {
             pointSprite.spriteName = "icon_honor";
         }
@@ -165,7 +165,7 @@ public class UIRankingProfile : MonoBehaviour
 
         Singleton<Network>.Instance.SendPacketAsync<GameOfThroneReplayRequest, GameOfThroneReplayResponse>(request, (req, res) =>
         {
-            if (res.result == eResultCode.RESULT_SUCCESS)
+            if (res.result == peRaidReplayResult.OK)
             {
                 // The ranking menu is closed before leaving town for the throne battle replay.
                 TopFrameUI.current.CloseCurrentMenu();

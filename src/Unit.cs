@@ -171,7 +171,7 @@ namespace TalvoVia
 
 			if(side == eBattleSide.Offense)
 			{
-				aiPath.wallCheckMethod = (unitData.attackRange == eUnitAttackRange.Shortrange ? eWallCheckMethod.ZeroVectorEndCheck : eWallCheckMethod.DestinationPointEndCheck);
+				aiPath.wallCheckMethod = (unitData.attackRange == eAttackRange.Melee ? eWallCheckMethod.ZeroVectorEndCheck : eWallCheckMethod.DestinationPointEndCheck);
 				if(unitData.isAirUnit)
 				{
 					aiPath.wallCheckMethod = eWallCheckMethod.Pass;
@@ -290,7 +290,7 @@ namespace TalvoVia
 			return unitData.criticalDamageRate * criticalDamageMultiplier;
 		}
 		
-		public override void AttackHit(Entity victim, int damage, float applyRate, bool checkCritical, bool usingSkill = false)
+		public override void AttackHit(Entity victim, int damage, float applyRate, bool checkCritical = true, bool usingSkill = false)
 		{
 			if(victim == null || victim.isDead)
 			{

@@ -264,7 +264,7 @@ namespace TalvoVia
 
 		#region Math
 
-		public static UnityEngine.Vector3 GetBezierCurvePoint(Vector3 point1, Vector3 point2, float length, bool clockwise)
+		public static UnityEngine.Vector3 GetBezierCurvePoint(Vector3 point1, Vector3 point2, float length = 1f, bool clockwise = true)
 		{
 			float angle = Mathf.Atan2(point2.z - point1.z, point2.x - point1.x);
 

@@ -109,7 +109,7 @@ namespace TalvoVia
 			if (village.Count() > 0)
 			{
 				targetEntity = village.AsRandom().First();
-				aiPath.Request(Define.ePathRequestType.BuildingForward, targetEntity, 0.1f, false);
+				aiPath.Request(ePathRequestType.BuildingForward, targetEntity, 0.1f, false);
 				return true;
 			}
 			return false;

@@ -1015,7 +1015,7 @@ namespace TalvoVia
 
         void OnResponse_WallLineUpgrade(WallLineUpgradeRequest request, WallLineUpgradeResponse response)
         {
-            if (response.result != eResult.SUCCESS)
+            if (response.result != peBuildingResult.OK)
             {
                 PopupMessageBox.Show(Localization.GetText("UI_ERROR"), Localization.GetText("UI_" + response.result.ToString().ToUpper()), eMessageBoxType.OK, Network.Instance.OnGameRestart);
             }
@@ -1127,7 +1127,7 @@ namespace TalvoVia
 
         void OnResponse_DevWallLineUpgrade(DevWallLineUpgradeRequest request, DevWallLineUpgradeResponse response)
         {
-            if (response.result != eResult.SUCCESS)
+            if (response.result != eAdminResult.Success)
             {
                 SystemMessageUI.Show(Localization.GetText("UI_" + response.result.ToString().ToUpper()));
             }

@@ -19,7 +19,8 @@ namespace TalvoVia.C2L {
 		COGNITO_NOT_AUTHORIZED,
 		COGNITO_NOT_FOUND,
 		COGNITO_CONFLICT,
-		COGNITO_ERROR
+		COGNITO_ERROR,
+		COGNITO_OK = OK,
 	}
 
 
@@ -41,6 +42,7 @@ namespace TalvoVia.C2L {
 		BetakeyExpired,
 		BetakeyNoCount,
 		IdentityIdVerifyFailed,
-		ConnectionFailed
+		ConnectionFailed,
+		OK = Success,
 	}
 }

@@ -10,6 +10,7 @@ namespace TalvoVia.C2S
 		NOT_ENOUGH_COST,
 		CACHE_EXPIRED,
 		ARENA_END_SEASON,
+		SUCCESS = OK,
 	}
 	
 	/// <summary>
@@ -31,6 +32,7 @@ namespace TalvoVia.C2S
 		REJOIN_WAIT,		// 가입 후 탈퇴한 경우 재가입 대기시간이 남은 경우
 		UNGRATIFIED_TROPHY,	// 트로피 기준 미충족
 		MEMBER_OVER,		// 인원 초과
+		SUCCESS = OK,
 	}
 	
 	public enum peNicknameSetResult {
@@ -39,7 +41,9 @@ namespace TalvoVia.C2S
 		InvalidChar,
 		InvalidWord,
 		InvalidForm,
-		NotEnoughCost
+		NotEnoughCost,
+		Done = Success,
+		None = Success,
 	}
 	
 	public enum peOtherTownResult {
@@ -84,5 +88,6 @@ namespace TalvoVia.C2S
 		NOT_ENOUGH_HERO_SLOT,
 		NO_FREE_PURCHASE,
 		ERROR,
+		SUCCESS = OK,
 	}
 }
