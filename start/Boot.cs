@@ -14,7 +14,7 @@ namespace GameStart
 		public static void Start ()
 		{
 			Engine.Reset ();
-			PlaceholderCounts.Apply ();
+			Prefabs.Apply ();
 			SceneManager.Registry[GameMain.titleSceneName] = BuildTitle;
 			SceneManager.LoadScene (GameMain.titleSceneName);
 			Engine.Step ();

@@ -227,7 +227,7 @@ namespace UnityEngine
 		{
 			for (int guard = 0; guard < 10; guard++)
 			{
-				var pending = sBehaviours.Where (mb => !mb.started && mb.awoken && !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy).ToArray ();
+				var pending = Ordered ().Where (mb => !mb.started && mb.awoken && !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy).ToArray ();
 				if (pending.Length == 0) return;
 				foreach (MonoBehaviour mb in pending)
 				{
@@ -239,9 +239,22 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary> A class's place in the update order, from the game's ScriptExecutionOrder attribute (lower runs earlier). </summary>
+		static int OrderOf (Type type)
+		{
+			if (sOrders.TryGetValue (type, out int order)) return order;
+			object attr = type.GetCustomAttributes (false).FirstOrDefault (a => a.GetType ().Name == "ScriptExecutionOrderAttribute");
+			FieldInfo f = attr?.GetType ().GetField ("order");
+			order = f != null ? Convert.ToInt32 (f.GetValue (attr)) : 0;
+			sOrders[type] = order;
+			return order;
+		}
+		static readonly Dictionary<Type, int> sOrders = new Dictionary<Type, int> ();
+		static MonoBehaviour[] Ordered () { return sBehaviours.OrderBy (mb => OrderOf (mb.GetType ())).ToArray (); }
+
 		static void ForEachLive (Action<MonoBehaviour> action, string method)
 		{
-			foreach (MonoBehaviour mb in sBehaviours.ToArray ())
+			foreach (MonoBehaviour mb in Ordered ())
 				if (mb.started && !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy && FindMethod (mb.GetType (), method) != null)
 					action (mb);
 		}

@@ -98,6 +98,8 @@ namespace UnityEngine
 	{
 		/// <summary> How many placeholders an array or list field gets ("Type.field"); set beside the scene registry. </summary>
 		public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> ();
+		/// <summary> Called after a game component on a placeholder has its fields filled (the prefab's wiring, set by the start program). </summary>
+		public static Action<Component> Filled;
 		static int sDepth;
 		static Dictionary<string, Type> sTypes;
 
@@ -167,6 +169,7 @@ namespace UnityEngine
 						for (int i = 0; i < n; i++) list.Add (Child (c, f.Name + i, ft.GetGenericArguments ()[0]));
 					}
 				}
+				Filled?.Invoke (c);
 			}
 			finally { sDepth--; }
 		}
@@ -188,7 +191,8 @@ namespace UnityEngine
 						yield return f;
 		}
 
-		static Object Child (Component owner, string name, Type type)
+		/// <summary> A blank placeholder child of the component's object, carrying a component of that type. </summary>
+		public static Object Child (Component owner, string name, Type type)
 		{
 			var go = new GameObject (name) { isPlaceholder = true };
 			go.transform.SetParent (owner.transform, false);
