@@ -1001,6 +1001,10 @@ namespace TalvoVia
 			{
 				bd = go.AddComponent<Wall>();
 			}
+			else if (dataId == "HeroHall")
+			{
+				bd = go.AddComponent<HeroHall>();
+			}
 			else
 			{
 				bd = go.AddComponent<Building>();

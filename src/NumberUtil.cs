@@ -117,6 +117,14 @@ namespace TalvoVia
 		}
 
 		/// <summary>
+		/// The target value as text, in whole units.
+		/// </summary>
+		public override string ToString()
+		{
+			return Localization.GetNumberText((int)mValue);
+		}
+
+		/// <summary>
 		/// The target value, as whole units.
 		/// </summary>
 		public static implicit operator int(NumberUtil number)

@@ -10,25 +10,35 @@ namespace GameStart
 {
 	public static class Boot
 	{
+		/// <summary>
+		/// Starts the game server stand-in in this process, on the loopback port that ServerList names (the GAME_SERVER_PORT
+		/// setting, 5080 by default), keeping its players in the persistent data folder.
+		/// </summary>
+		public static GameServer.Host StartServer ()
+		{
+			string setting = Environment.GetEnvironmentVariable ("GAME_SERVER_PORT");
+			int port = string.IsNullOrEmpty (setting) ? 5080 : int.Parse (setting);
+			GameServer.Host server = GameServer.Host.Start (port, System.IO.Path.Combine (Application.persistentDataPath, "..", "GameServerState.json"), Application.dataPath);
+			Environment.SetEnvironmentVariable ("GAME_SERVER_PORT", server.Port.ToString ());
+			return server;
+		}
+
 		/// <summary> Starts an empty world and loads the first scene (GameMain, the UI root with UIManager and its camera). </summary>
 		public static void Start ()
 		{
 			Engine.Reset ();
 			Prefabs.Apply ();
 			SceneManager.Registry[GameMain.titleSceneName] = BuildTitle;
+			Scenes.Register ();
 			SceneManager.LoadScene (GameMain.titleSceneName);
 			Engine.Step ();
 		}
 
-		/// <summary> The first scene: built once; its objects are kept across scene loads. </summary>
+		/// <summary> The first scene: its camera, and once, the objects kept across scene loads. </summary>
 		static void BuildTitle ()
 		{
+			new GameObject ("Main Camera", typeof (Camera)) { tag = "MainCamera" };
 			if (UIRoot.list.Count > 0) return;
-
-			var camera = new GameObject ("Main Camera", typeof (Camera)) { tag = "MainCamera" };
-			camera.transform.position = new Vector3 (0f, 40f, -40f);
-			camera.transform.rotation = Quaternion.Euler (45f, 0f, 0f);
-			UnityEngine.Object.DontDestroyOnLoad (camera);
 
 			var root = new GameObject ("UI Root");
 			root.SetActive (false);
@@ -42,6 +52,7 @@ namespace GameStart
 			UIManager manager = root.AddComponent<UIManager> ();
 			manager.root = root;
 			manager.popupBackpanel = backpanel.GetComponent<UIPanel> ();
+			manager.languageAtlases = new[] { Resources.Load<UIAtlas> ("Atlas_Korean"), Resources.Load<UIAtlas> ("Atlas_English") };
 			manager.loadingUI = NGUITools.AddChild (root, (GameObject)Resources.Load ("Prefabs/UI/LoadingUI")).GetComponent<LoadingUI> ();
 			NGUITools.AddChild (root, (GameObject)Resources.Load ("Prefabs/UI/NetworkingUI"));
 			root.SetActive (true);

@@ -12,6 +12,7 @@ namespace GameStart
 		{
 			Placeholders.Filled = WireClickHandlers;
 			Placeholders.Counts["PlayerCreationUI.raceToggles"] = 3;
+			Placeholders.Counts["ProductionStorage.progress"] = 4;
 		}
 
 		/// <summary>

@@ -12,6 +12,7 @@ namespace GameStart
 	{
 		public static int Main (string[] args)
 		{
+			GameServer.Host server = Boot.StartServer ();
 			Boot.Start ();
 			Engine.Run (0.5f);
 			string line;
@@ -26,6 +27,7 @@ namespace GameStart
 				if (Application.quitRequested) break;
 			}
 			Console.Out.Flush ();
+			server.Stop ();
 			return 0;
 		}
 

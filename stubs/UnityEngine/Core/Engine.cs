@@ -31,6 +31,7 @@ namespace UnityEngine
 			foreach (GameObject go in sRoots.ToArray ()) DestroyNow (go);
 			sRoots.Clear (); sBehaviours.Clear (); sCoroutines.Clear (); sInvokes.Clear (); sScheduled.Clear (); sToDestroy.Clear ();
 			MainThread.Clear ();
+			Resources.Clear ();
 			Time.Reset ();
 			Input.Reset ();
 			mainThread = Thread.CurrentThread;
@@ -308,12 +309,15 @@ namespace UnityEngine
 			var sw = System.Diagnostics.Stopwatch.StartNew ();
 			while (Volatile.Read (ref sPending) > 0 && sw.ElapsedMilliseconds < MaxWaitMs) Thread.Sleep (2);
 		}
+		/// <summary> Runs the work posted before this frame; work posted while it runs waits for the next frame. </summary>
 		internal static void RunPosted ()
 		{
-			while (true)
+			int count;
+			lock (sQueue) count = sQueue.Count;
+			for (int i = 0; i < count; i++)
 			{
 				Action a;
-				lock (sQueue) { if (sQueue.Count == 0) return; a = sQueue.Dequeue (); }
+				lock (sQueue) a = sQueue.Dequeue ();
 				try { a (); } catch (Exception e) { Debug.LogException (e); }
 			}
 		}

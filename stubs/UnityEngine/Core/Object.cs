@@ -164,7 +164,11 @@ namespace UnityEngine
 		public T[] GetComponents<T> () { return components.Where (c => !c.destroyed && c is T).Cast<T> ().ToArray (); }
 		public Component[] GetComponents (Type type) { return components.Where (c => !c.destroyed && type.IsInstanceOfType (c)).ToArray (); }
 		public T GetComponentInChildren<T> () { return GetComponentInChildren<T> (false); }
-		public T GetComponentInChildren<T> (bool includeInactive) { return GetComponentsInChildren<T> (includeInactive).FirstOrDefault (); }
+		public T GetComponentInChildren<T> (bool includeInactive)
+		{
+			T found = GetComponentsInChildren<T> (includeInactive).FirstOrDefault ();
+			return found != null || !isPlaceholder ? found : GetComponent<T> ();
+		}
 		public Component GetComponentInChildren (Type type) { return GetComponentsInChildren (type, false).FirstOrDefault (); }
 		public T[] GetComponentsInChildren<T> () { return GetComponentsInChildren<T> (false); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive) { return GetComponentsInChildren (typeof (T), includeInactive).Cast<T> ().ToArray (); }

@@ -29,6 +29,7 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> sCache = new Dictionary<string, Object> ();
 
+		internal static void Clear () { sCache.Clear (); }
 		public static T Load<T> (string path) where T : Object { return Load (path, typeof (T)) as T; }
 		public static Object Load (string path) { return Load (path, typeof (Object)); }
 		public static Object Load (string path, Type type)
@@ -40,7 +41,8 @@ namespace UnityEngine
 			return asset;
 		}
 		public static ResourceRequest LoadAsync<T> (string path) where T : Object { return new ResourceRequest { asset = Load<T> (path) }; }
-		public static AsyncOperation UnloadUnusedAssets () { return AsyncOperation.Done (); }
+		/// <summary> Done at the next frame, as the engine's unload is. </summary>
+		public static AsyncOperation UnloadUnusedAssets () { var op = new AsyncOperation (); MainThread.Post (op.Complete); return op; }
 		public static void UnloadAsset (Object asset) { }
 	}
 
@@ -151,15 +153,18 @@ namespace UnityEngine
 					{
 						if ((f.GetValue (c) as Object) == null) f.SetValue (c, Child (c, f.Name, ft));
 					}
-					else if (ft.IsArray && IsObjectType (ft.GetElementType ()))
+					else if (ft.IsArray && (IsObjectType (ft.GetElementType ()) || IsPlainSerializable (ft.GetElementType ())))
 					{
 						var arr = f.GetValue (c) as Array;
 						if (arr != null && arr.Length > 0) continue;
 						int n = CountOf (c.GetType (), f.Name);
-						Array a = Array.CreateInstance (ft.GetElementType (), n);
-						for (int i = 0; i < n; i++) a.SetValue (Child (c, f.Name + i, ft.GetElementType ()), i);
+						Type et = ft.GetElementType ();
+						Array a = Array.CreateInstance (et, n);
+						for (int i = 0; i < n; i++) a.SetValue (IsObjectType (et) ? Child (c, f.Name + i, et) : Plain (c, f.Name + i, et), i);
 						f.SetValue (c, a);
 					}
+					else if (IsPlainSerializable (ft) && f.GetValue (c) == null)
+						f.SetValue (c, Plain (c, f.Name, ft));
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition () == typeof (List<>) && IsObjectType (ft.GetGenericArguments ()[0]))
 					{
 						var list = f.GetValue (c) as IList;
@@ -172,6 +177,21 @@ namespace UnityEngine
 				Filled?.Invoke (c);
 			}
 			finally { sDepth--; }
+		}
+
+		/// <summary> A class the engine serializes inline (not an asset): it is never null, and its object fields get placeholders. </summary>
+		static bool IsPlainSerializable (Type t)
+		{
+			return t.IsClass && t.IsSerializable && !typeof (Object).IsAssignableFrom (t) && t != typeof (string) && !t.IsArray
+				&& !typeof (IEnumerable).IsAssignableFrom (t) && !typeof (Delegate).IsAssignableFrom (t) && t.GetConstructor (Type.EmptyTypes) != null;
+		}
+
+		static object Plain (Component owner, string name, Type type)
+		{
+			object o = Activator.CreateInstance (type);
+			foreach (FieldInfo f in type.GetFields (BindingFlags.Instance | BindingFlags.Public))
+				if (IsObjectType (f.FieldType) && f.GetValue (o) == null) f.SetValue (o, Child (owner, name + "_" + f.Name, f.FieldType));
+			return o;
 		}
 
 		static int CountOf (Type t, string field)

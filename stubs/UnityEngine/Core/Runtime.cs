@@ -1,5 +1,5 @@
 // Stand-in for the engine's Time, Debug, Application and PlayerPrefs: game time by a fixed step, logs to standard error,
-// persistent data in a folder chosen by the GAME_DATA_DIR setting.
+// persistent data in the "files" folder of the app's data folder, which the GAME_DATA_DIR setting chooses (as on Android).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,6 +72,7 @@ namespace UnityEngine
 			{
 				string dir = Environment.GetEnvironmentVariable ("GAME_DATA_DIR");
 				if (string.IsNullOrEmpty (dir)) dir = Path.Combine (Directory.GetCurrentDirectory (), "PersistentData");
+				dir = Path.Combine (dir, "files");
 				Directory.CreateDirectory (dir);
 				return dir;
 			}
