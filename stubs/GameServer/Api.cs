@@ -16,7 +16,8 @@ using TalvoVia.C2S;
 
 namespace GameServer
 {
-	public class Api
+	/// <summary> Partial: each feature's handlers are in a file of their own, registered by a method named Register... </summary>
+	public partial class Api
 	{
 		/// <summary> A request being handled: its account (null on the login controller) and whether it changed the state. </summary>
 		public class Call
@@ -39,7 +40,12 @@ namespace GameServer
 			mState = state;
 			mSignalR = signalR;
 			mDataDir = Path.Combine (assetsDir, "Bundles", "data");
+			foreach (System.Reflection.MethodInfo m in GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+				if (m.Name.StartsWith ("Register") && m.GetParameters ().Length == 0) m.Invoke (this, null);
+		}
 
+		void RegisterLogin ()
+		{
 			On<GuestLoginRequest, CognitoLoginResponse> (GuestLogin);
 			On<LoginRequest, LoginResponse> (Login);
 			On<PlayerLoginRequest, PlayerLoginResponse> (PlayerLogin);
