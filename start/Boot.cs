@@ -12,13 +12,20 @@ namespace GameStart
 	{
 		/// <summary>
 		/// Starts the game server stand-in in this process, on the loopback port that ServerList names (the GAME_SERVER_PORT
-		/// setting, 5080 by default), keeping its players in the persistent data folder.
+		/// setting, 5080 by default), keeping its players in the state file that the GAME_SERVER_STATE setting names
+		/// (./ServerData/GameServerState.json by default), which every device shares. Where a game already hosts it on that
+		/// port, this game joins it and null is returned.
 		/// </summary>
-		public static GameServer.Host StartServer ()
+		public static GameServer.Host StartServer (string stateFile = null)
 		{
 			string setting = Environment.GetEnvironmentVariable ("GAME_SERVER_PORT");
 			int port = string.IsNullOrEmpty (setting) ? 5080 : int.Parse (setting);
-			GameServer.Host server = GameServer.Host.Start (port, System.IO.Path.Combine (Application.persistentDataPath, "..", "GameServerState.json"), Application.dataPath);
+			stateFile = stateFile ?? Environment.GetEnvironmentVariable ("GAME_SERVER_STATE");
+			if (string.IsNullOrEmpty (stateFile)) stateFile = System.IO.Path.Combine ("ServerData", "GameServerState.json");
+			System.IO.Directory.CreateDirectory (System.IO.Path.GetDirectoryName (System.IO.Path.GetFullPath (stateFile)));
+			GameServer.Host server;
+			try { server = GameServer.Host.Start (port, stateFile, Application.dataPath); }
+			catch (System.IO.IOException) when (port != 0) { return null; }
 			Environment.SetEnvironmentVariable ("GAME_SERVER_PORT", server.Port.ToString ());
 			return server;
 		}

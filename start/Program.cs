@@ -27,7 +27,7 @@ namespace GameStart
 				if (Application.quitRequested) break;
 			}
 			Console.Out.Flush ();
-			server.Stop ();
+			server?.Stop ();
 			return 0;
 		}
 

@@ -31,7 +31,7 @@ namespace Game.Tests
 			Server?.Stop ();
 			FreshStatics ();
 			Environment.SetEnvironmentVariable ("GAME_SERVER_PORT", "0");
-			Server = GameStart.Boot.StartServer ();
+			Server = GameStart.Boot.StartServer (Path.Combine (Environment.GetEnvironmentVariable ("GAME_DATA_DIR"), "GameServerState.json"));
 			GameStart.Boot.Start ();
 		}
 
