@@ -76,6 +76,7 @@ public class CampaignController : TownController
 				// hero presets take their race from the owner.
 				Battle.Instance.players[1] = new Player();
 				TownMain.Owner = Battle.Instance.players[1];
+				Battle.Instance.useMagics = Avatar.Instance.magics;
 
 				yield return StartCoroutine(LoadPreset(campaignData.assetBundleName, campaignData.assetName));
 
@@ -138,6 +139,7 @@ Battle.Instance.lootableGoldMax = campaignData.gold;
 				if (Battle.Instance.isReplay)
 				{
 					var replayInfo = (RaidReplayResponse) GameMain.Instance.modeParams[1];
+					Battle.Instance.players[0] = Player.FromPacket(replayInfo.attacker);
 					Battle.Instance.useMagics = replayInfo.attacker.magics;
 				}
 				else

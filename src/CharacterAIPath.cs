@@ -259,7 +259,7 @@ namespace TalvoVia
 
 		protected override bool IsEndReached()
 		{
-			if (pathRequestType == ePathRequestType.BattleTarget && lastPathWall == null && IsValidDistance(lastPathTarget, mDistance))
+			if (pathRequestType == ePathRequestType.BattleTarget && IsValidDistance(lastPathWall ?? lastPathTarget, mDistance))
 			{
 				return true;
 			}
@@ -269,8 +269,9 @@ namespace TalvoVia
 				return false;
 			}
 
+			// A path cut before a wall ends at its last point, from where the wall is in reach.
 			List<Vector3> points = path.vectorPath;
-			return FlatDistance(tr.position, points[points.Count - 1]) <= Mathf.Max(mDistance, endReachedDistance);
+			return FlatDistance(tr.position, points[points.Count - 1]) <= (lastPathWall != null ? endReachedDistance : Mathf.Max(mDistance, endReachedDistance));
 		}
 
 		protected void SetPathTarget(Entity entity)

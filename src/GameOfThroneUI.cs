@@ -95,9 +95,7 @@ namespace TalvoVia
 
 
             int startIndex = throneViewCount * mCurPage;
-            // Page bounds come from DataManager.defenceData, so mThrones must hold an entry for
-            // every index up to that length.
-            int endIndex = Mathf.Min(throneViewCount + startIndex, DataManager.defenceData.Length);
+            int endIndex = Mathf.Min(throneViewCount + startIndex, DataManager.gameOfThroneData.Length);
 
             int index = 0;
             for (int i = startIndex; i < endIndex; i++)
@@ -138,7 +136,7 @@ namespace TalvoVia
             throneTexture.depth = 5;
 
             // Counts partial pages, e.g. 7 entries / 3 per page gives 3 pages.
-            int maxPage = Mathf.CeilToInt((float)DataManager.defenceData.Length / throneViewCount);
+            int maxPage = Mathf.CeilToInt((float)DataManager.gameOfThroneData.Length / throneViewCount);
 
             nextButton.isEnabled = mCurPage+1 < maxPage;
             nextButton.GetComponent<UISprite>().spriteName = nextButton.isEnabled ? "btn_next" : "btn_next2";
@@ -149,7 +147,7 @@ namespace TalvoVia
 
         public void OnClick_NextStage()
         {
-            int maxPage = Mathf.CeilToInt((float)DataManager.defenceData.Length / throneViewCount);
+            int maxPage = Mathf.CeilToInt((float)DataManager.gameOfThroneData.Length / throneViewCount);
 
             if (mCurPage+1 < maxPage)
             {

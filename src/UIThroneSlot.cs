@@ -404,7 +404,7 @@ namespace TalvoVia
 
         public void OnClick_Ranking()
         {
-            PopupUI.CreateAsync<PopupThroneRanking>(null, mThroneIndex);
+            PopupUI.CreateAsync<PopupThroneRanking>(mThroneIndex);
         }
     }
 }

@@ -110,7 +110,7 @@ namespace TalvoVia
                                 ChangeBox();
 
                                 string title = Localization.GetText("UI_CLEAR_REWARD");
-                                PopupUI.CreateAsync<PopupChestItemBox>(null, title, response.chestDataId, response.chestContents, response.gold, response.scroll , response.candy, response.gem);
+                                PopupUI.CreateAsync<PopupChestItemBox>(title, response.chestDataId, response.chestContents, response.gold, response.scroll , response.candy, response.gem);
                             }
                         }
             );

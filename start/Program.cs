@@ -115,10 +115,13 @@ namespace GameStart
 
 		static IEnumerable<KeyValuePair<string, GameObject>> Walk (Transform t, string prefix)
 		{
+			var seen = new Dictionary<string, int> ();
 			foreach (Transform child in t)
 			{
 				if (!child.gameObject.activeSelf) continue;
-				string path = prefix + child.name;
+				// Siblings of one name (a list's cells) are told apart by their place: NAME, NAME#2, NAME#3 ...
+				seen[child.name] = seen.TryGetValue (child.name, out int n) ? ++n : (n = 1);
+				string path = prefix + child.name + (n > 1 ? "#" + n : string.Empty);
 				yield return new KeyValuePair<string, GameObject> (path, child.gameObject);
 				foreach (var pair in Walk (child, path + "/")) yield return pair;
 			}

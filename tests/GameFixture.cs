@@ -35,6 +35,19 @@ namespace Game.Tests
 			GameStart.Boot.Start ();
 		}
 
+		/// <summary>
+		/// Another device on the running server: the game quits (its SignalR connection closed as on quitting) and starts again
+		/// with that data folder, as a second start program joining the server would.
+		/// </summary>
+		public static void UseDevice (string dir)
+		{
+			TalvoVia.SignalRClient.Instance?.Close ();
+			Directory.CreateDirectory (dir);
+			Environment.SetEnvironmentVariable ("GAME_DATA_DIR", dir);
+			FreshStatics ();
+			GameStart.Boot.Start ();
+		}
+
 		static List<KeyValuePair<FieldInfo, object>> sInitial;
 
 		/// <summary> The game and the engine start with their static state as a new process has it (taken before the first boot). </summary>

@@ -93,6 +93,8 @@ namespace TalvoVia.C2S
     /// </summary>
     public class GameOfThroneReplayResponse : GameOfThroneBattleResponse
     {
+        // Sent under a name of its own: the hidden base field keeps "result".
+        [Newtonsoft.Json.JsonProperty("replayResult")]
         public new peRaidReplayResult result;
         public PM_RaidPlayer attacker;
         public List<PM_Hero> attackerHeroes;

@@ -57,13 +57,12 @@ namespace GameServer
 				expNextLevel = c.account.avatar.expNextLevel, expTotal = c.account.avatar.expTotal, heroHallIds = c.account.avatar.heroHallIds,
 			});
 			On<InventoryRequest, InventoryResponse> ((c, r) => new InventoryResponse { items = c.account.items });
-			On<MailListRequest, MailListResponse> ((c, r) => new MailListResponse { update = true, mails = c.account.mails, delMailIds = new List<string> () });
-			On<QuestListRequest, QuestListResponse> ((c, r) => new QuestListResponse { questList = c.account.quests });
 			On<MyHeroesRequest, MyHeroesResponse> ((c, r) => new MyHeroesResponse { heroes = c.account.heroes, lockHeroIds = c.account.lockHeroIds });
-			// Revival is not kept yet: every hero is up.
+			// A hero is up from its revival time on (kept by the town's revival handlers).
 			On<GetHeroRevivalTimeRequest, GetHeroRevivalTimeResponse> ((c, r) => new GetHeroRevivalTimeResponse
 			{
-				revivalTime = (r.heroIds ?? new List<string> ()).Select (id => DateTime.UtcNow).ToList (),
+				revivalTime = (r.heroIds ?? new List<string> ()).Select (id =>
+					c.account.heroRevivalTimes.TryGetValue (id, out DateTime up) && up > DateTime.UtcNow ? up : DateTime.UtcNow).ToList (),
 			});
 		}
 
@@ -122,6 +121,7 @@ namespace GameServer
 						throw new PacketHandleException (PacketErrorType.Title, "UI_PLAYER_LOGIN_FAILED", "no player");
 				}
 				PacketCore reply = handler (call, packet.data);
+				CountQuestTask (call, packet.name, packet.data);
 				reply.index = packet.index;
 				answer = JsonConvert.SerializeObject (reply, Formatting.None, PacketUtil.json_ops);
 			}
@@ -235,12 +235,7 @@ namespace GameServer
 			account.heroes = (preset?.heros ?? new TownPresetData.HeroInfo[0]).Select (h =>
 			{
 				HeroPresetData p = heroPresets.FirstOrDefault (x => x.heroId == h.id && x.level == h.level);
-				return new PM_Hero
-				{
-					uid = mState.NewId ("h"), dataId = h.id, level = h.level, medal = p?.medal ?? 0, createTime = now,
-					minion = new PM_Minion { level = p?.minionLevel ?? 1, count = p?.minionCount ?? 0, skillLevel = 1 },
-					activeSkill = new PM_ActiveSkill { level = 1 }, passiveSkills = new PM_PassiveSkill[0], aidHeroes = new PM_AidHero[0],
-				};
+				return NewHero (h.id, h.level, p?.medal ?? 0, p?.minionLevel ?? 1, now);
 			}).ToList ();
 
 			List<string> halls = account.buildings.Where (b => b.dataId == "HeroHall").Select (b => b.uid).ToList ();
@@ -251,7 +246,7 @@ namespace GameServer
 			account.avatar = new PM_Avatar
 			{
 				uid = mState.NewId ("p"), name = string.Empty, race = request.race, level = 1,
-				gold = 1000, gem = 100, heroSlotNum = 10, key = level1?.maxCampaignKey ?? 0, keyUsedTime = now, shieldStartTime = now,
+				gold = 1000, gem = 100, candy = 500, heroSlotNum = 10, key = level1?.maxCampaignKey ?? 0, keyUsedTime = now, shieldStartTime = now,
 				formations = new Dictionary<eFormationGroup, PM_FormationInfo> { { eFormationGroup.TownDefense, defence } },
 				bFormationActive = new Dictionary<eFormationGroup, bool> { { eFormationGroup.TownDefense, true } },
 				heroHallIds = halls, magics = new List<PM_Magic> (),

@@ -83,6 +83,7 @@ namespace GameServer
 			WebApplication app = builder.Build ();
 			patch.Map (app);
 			api.Map (app);
+			Api.MapStaticImage (app);
 			host.SignalR.Map (app);
 			app.StartAsync ().GetAwaiter ().GetResult ();
 			host.mApp = app;

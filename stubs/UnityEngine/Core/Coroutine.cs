@@ -22,9 +22,20 @@ namespace UnityEngine
 	}
 	public class WaitForSecondsRealtime : CustomYieldInstruction
 	{
-		readonly float mUntil;
-		public WaitForSecondsRealtime (float time) { mUntil = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < mUntil; } }
+		readonly float mTime;
+		float mUntil = -1f;
+		public WaitForSecondsRealtime (float time) { mTime = time; }
+		// The wait starts when first asked and again after it ended, so one instance can be yielded again and again.
+		public override bool keepWaiting
+		{
+			get
+			{
+				if (mUntil < 0f) mUntil = Time.realtimeSinceStartup + mTime;
+				bool wait = Time.realtimeSinceStartup < mUntil;
+				if (!wait) mUntil = -1f;
+				return wait;
+			}
+		}
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }

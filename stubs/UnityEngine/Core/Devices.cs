@@ -10,26 +10,46 @@ namespace UnityEngine
 	{
 		internal int shortHash, pathHash, tag;
 		internal float normalized, len;
+		/// <summary> A state of the controller that loops or holds (an unknown state ends with its clip). </summary>
+		internal bool held;
 		public int shortNameHash { get { return shortHash; } }
 		public int nameHash { get { return pathHash; } }
 		public int fullPathHash { get { return pathHash; } }
-		public int tagHash { get { return normalized < 1f ? tag : 0; } }
+		public int tagHash { get { return normalized < 1f || held ? tag : 0; } }
 		public float normalizedTime { get { return normalized; } }
 		public float length { get { return len; } }
-		public bool loop { get { return false; } }
+		public bool loop { get { return held; } }
 		public bool IsName (string name) { int h = Animator.StringToHash (name); return h == shortHash || h == pathHash; }
 		public bool IsTag (string t) { return Animator.StringToHash (t) == tagHash; }
 	}
 
-	/// <summary> Keeps parameters and the current state; a state lasts a fixed placeholder clip length. </summary>
+	/// <summary>
+	/// Keeps parameters and the current state. A state of the controller's state machine plays its clip: the clip's events
+	/// are sent to this object's scripts as its time passes them, and at its end the state goes on to its next state. Triggers
+	/// and bools enter the states of the controller's transitions. Any other state lasts a fixed placeholder clip length.
+	/// </summary>
 	public class Animator : Behaviour
 	{
 		/// <summary> The length of every placeholder clip, in seconds. </summary>
 		public static float ClipLength = 1f;
 		readonly Dictionary<int, object> mParams = new Dictionary<int, object> ();
 		AnimatorStateInfo mState;
+		AnimatorState mCurrent;
+		AnimationClip mClip;
+		AnimatorState mPending;
 		public float speed = 1f;
-		public RuntimeAnimatorController runtimeAnimatorController;
+		RuntimeAnimatorController mController;
+		/// <summary> A placeholder model's animator has the placeholder art's controller (Placeholders.AnimatorController) unless one is set. </summary>
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get
+			{
+				if (mController == null && gameObject != null && gameObject.isPlaceholder && Placeholders.AnimatorController != null)
+					mController = Placeholders.AnimatorController ();
+				return mController;
+			}
+			set { mController = value; }
+		}
 		public AnimatorUpdateMode updateMode;
 		public AnimatorCullingMode cullingMode;
 		public bool applyRootMotion;
@@ -55,16 +75,45 @@ namespace UnityEngine
 		public void Play (string stateName, int layer = -1, float normalizedTime = 0f) { Play (StringToHash (stateName), layer, normalizedTime); }
 		public void Play (int stateNameHash, int layer = -1, float normalizedTime = 0f)
 		{
+			AnimatorState known = runtimeAnimatorController?.states.Find (st => StringToHash (st.path) == stateNameHash || StringToHash (ShortName (st.path)) == stateNameHash);
+			if (known != null) { Enter (known, normalizedTime); return; }
+			mCurrent = null;
+			mClip = null;
 			mState = new AnimatorStateInfo { shortHash = stateNameHash, pathHash = stateNameHash, tag = stateNameHash, normalized = Math.Max (0f, normalizedTime), len = ClipLength };
+		}
+
+		static string ShortName (string path) { return path.Substring (path.LastIndexOf ('.') + 1); }
+
+		void Enter (AnimatorState st, float normalizedTime = 0f)
+		{
+			RuntimeAnimatorController c = runtimeAnimatorController;
+			mCurrent = st;
+			mPending = null;
+			mClip = st.clip == null ? null : c is AnimatorOverrideController o ? o[st.clip] : c.animationClips.FirstOrDefault (x => x != null && x.name == st.clip);
+			mState = new AnimatorStateInfo
+			{
+				shortHash = StringToHash (ShortName (st.path)), pathHash = StringToHash (st.path), tag = st.tag == null ? 0 : StringToHash (st.tag),
+				normalized = Math.Max (0f, normalizedTime), len = mClip != null ? mClip.length : ClipLength, held = st.next == null,
+			};
+		}
+
+		/// <summary> The controller's transition on that parameter and value is taken at the next update. </summary>
+		bool Transit (int id, bool value)
+		{
+			RuntimeAnimatorController c = runtimeAnimatorController;
+			AnimatorTransition t = c?.transitions.Find (x => StringToHash (x.parameter) == id && x.value == value);
+			AnimatorState st = t == null ? null : c.states.Find (x => x.path == t.state);
+			if (st != null) mPending = st;
+			return st != null;
 		}
 		public void CrossFade (string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play (stateName, layer, normalizedTime); }
 		public void CrossFade (int stateNameHash, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play (stateNameHash, layer, normalizedTime); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo (int layerIndex) { return mState; }
-		public void SetTrigger (string name) { mParams[StringToHash (name)] = true; }
-		public void SetTrigger (int id) { mParams[id] = true; }
+		public void SetTrigger (string name) { SetTrigger (StringToHash (name)); }
+		public void SetTrigger (int id) { if (!Transit (id, true)) mParams[id] = true; }
 		public void ResetTrigger (string name) { mParams.Remove (StringToHash (name)); }
-		public void SetBool (string name, bool value) { mParams[StringToHash (name)] = value; }
-		public void SetBool (int id, bool value) { mParams[id] = value; }
+		public void SetBool (string name, bool value) { SetBool (StringToHash (name), value); }
+		public void SetBool (int id, bool value) { mParams[id] = value; Transit (id, value); }
 		public bool GetBool (string name) { return mParams.TryGetValue (StringToHash (name), out object v) && (bool)v; }
 		public void SetFloat (string name, float value) { mParams[StringToHash (name)] = value; }
 		public void SetFloat (int id, float value) { mParams[id] = value; }
@@ -72,9 +121,25 @@ namespace UnityEngine
 		public void SetInteger (string name, int value) { mParams[StringToHash (name)] = value; }
 		public void SetInteger (int id, int value) { mParams[id] = value; }
 		public void Stop () { mState.normalized = 1f; }
-		public void Rebind () { mParams.Clear (); mState = default (AnimatorStateInfo); }
-		/// <summary> Advances the current state by that much time. </summary>
-		public void Update (float deltaTime) { if (mState.len > 0f) mState.normalized += deltaTime * speed / mState.len; }
+		public void Rebind () { mParams.Clear (); mState = default (AnimatorStateInfo); mCurrent = mPending = null; mClip = null; }
+		/// <summary> Takes a pending transition, advances the current state by that much time, sends the clip's events passed and ends the clip. </summary>
+		public void Update (float deltaTime)
+		{
+			if (mPending != null) Enter (mPending);
+			if (mState.len <= 0f) return;
+			float from = mState.normalized * mState.len;
+			mState.normalized += deltaTime * speed / mState.len;
+			float to = mState.normalized * mState.len;
+			AnimatorState playing = mCurrent;
+			if (mClip != null)
+				foreach (AnimationEvent e in mClip.events.ToArray ())
+					if (e.time >= from && e.time < to && mCurrent == playing) gameObject.SendMessage (e.functionName, e, SendMessageOptions.DontRequireReceiver);
+			if (mCurrent != null && mCurrent == playing && mPending == null && mState.normalized >= 1f && mCurrent.next != null)
+			{
+				AnimatorState next = runtimeAnimatorController.states.Find (x => x.path == mCurrent.next);
+				if (next != null) Enter (next);
+			}
+		}
 	}
 
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }

@@ -102,6 +102,10 @@ namespace UnityEngine
 		public static readonly Dictionary<string, int> Counts = new Dictionary<string, int> ();
 		/// <summary> Called after a game component on a placeholder has its fields filled (the prefab's wiring, set by the start program). </summary>
 		public static Action<Component> Filled;
+		/// <summary> Called on each new placeholder asset, by its name (the parts of a prefab that no component names, set by the start program). </summary>
+		public static Action<GameObject> Created;
+		/// <summary> Makes the controller of a placeholder model's animator (its states, transitions and clips with their events). </summary>
+		public static Func<RuntimeAnimatorController> AnimatorController;
 		static int sDepth;
 		static Dictionary<string, Type> sTypes;
 
@@ -132,6 +136,7 @@ namespace UnityEngine
 				var go = new GameObject (name) { isPlaceholder = true };
 				Type t = FindComponentType (name);
 				if (t != null) go.AddComponent (t);
+				Created?.Invoke (go);
 				return go;
 			}
 			finally { Engine.creatingAsset = was; }
@@ -180,7 +185,7 @@ namespace UnityEngine
 		}
 
 		/// <summary> A class the engine serializes inline (not an asset): it is never null, and its object fields get placeholders. </summary>
-		static bool IsPlainSerializable (Type t)
+		internal static bool IsPlainSerializable (Type t)
 		{
 			return t.IsClass && t.IsSerializable && !typeof (Object).IsAssignableFrom (t) && t != typeof (string) && !t.IsArray
 				&& !typeof (IEnumerable).IsAssignableFrom (t) && !typeof (Delegate).IsAssignableFrom (t) && t.GetConstructor (Type.EmptyTypes) != null;
@@ -248,10 +253,12 @@ namespace UnityEngine
 			root.name = srcRoot.name + "(Clone)";
 			root.transform.localPosition = pos ?? srcRoot.transform.localPosition;
 			root.transform.localRotation = rot ?? srcRoot.transform.localRotation;
-			Engine.SetAsset (root, false);
-			if (parent != null) root.transform.SetParent (parent, worldStays);
+			// Under a parent, SetParent makes the clone live (Awake, OnEnable) as it leaves the assets.
+			if (parent != null)
+				root.transform.SetParent (parent, worldStays);
 			else
 			{
+				Engine.SetAsset (root, false);
 				root.sceneRef = SceneManagement.SceneManager.GetActiveScene ();
 				Engine.AddRoot (root);
 				if (root.activeInHierarchy) Engine.OnActivation (root, true);
@@ -316,6 +323,14 @@ namespace UnityEngine
 				var list = (IList)Activator.CreateInstance (vt);
 				foreach (object e in (IList)v) list.Add (Remap (e, null, map));
 				return list;
+			}
+			// A class the engine serializes inline is copied, its references remapped (each copy has its own).
+			if (Placeholders.IsPlainSerializable (vt))
+			{
+				object copy = Activator.CreateInstance (vt);
+				foreach (FieldInfo f in vt.GetFields (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+					if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue (copy, Remap (f.GetValue (v), f.FieldType, map));
+				return copy;
 			}
 			return v;
 		}

@@ -21,19 +21,45 @@ namespace UnityEngine
         public float length => Animator.ClipLength;
     }
 
+    // A state of a controller's state machine: its full path, tag and clip, and the state it goes on to when the clip ends
+    // (none: it stays, looping).
+    public class AnimatorState
+    {
+        public string path, tag, clip, next;
+    }
+
+    // A transition from any state: set a trigger (bool true) or a bool to the value, and the animator enters the state.
+    public class AnimatorTransition
+    {
+        public string parameter, state;
+        public bool value = true;
+    }
+
     public class RuntimeAnimatorController : Object
     {
         public virtual AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        // The state machine (the controller asset's graph, as the placeholder art gives it).
+        public List<AnimatorState> states = new List<AnimatorState>();
+        public List<AnimatorTransition> transitions = new List<AnimatorTransition>();
     }
 
     // Replaces clips of another controller by the original clip's name.
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         readonly Dictionary<string, AnimationClip> mOverrides = new Dictionary<string, AnimationClip>();
-        public RuntimeAnimatorController runtimeAnimatorController;
 
         public AnimatorOverrideController() { }
-        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
+        public AnimatorOverrideController(RuntimeAnimatorController controller) { Base(controller); }
+
+        // The controller whose states and clips this one plays.
+        public RuntimeAnimatorController runtimeAnimatorController { get => mBase; set => Base(value); }
+        RuntimeAnimatorController mBase;
+        void Base(RuntimeAnimatorController controller)
+        {
+            mBase = controller;
+            states = controller?.states ?? new List<AnimatorState>();
+            transitions = controller?.transitions ?? new List<AnimatorTransition>();
+        }
 
         AnimationClip Original(string name)
         {

@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using GameServer;
+using TalvoVia;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ArenaTests
+	{
+		/// <summary> The player's account on the server stand-in (the stand-in players aside). </summary>
+		static Account Me () { return GameFixture.Server.State.accounts.Single (a => a.avatar != null && !a.identityId.StartsWith ("standin:")); }
+
+		/// <summary> A new player whose town also has these buildings (level 1), as a returning player. </summary>
+		static void NewPlayerWith (params string[] buildings)
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			lock (GameFixture.Server.State)
+			{
+				Account me = Me ();
+				int x = 4;
+				foreach (string id in buildings)
+				{
+					me.buildings.Add (new PM_Building { uid = GameFixture.Server.State.NewId ("b"), dataId = id, level = 1, x = x, z = 4, updateTime = DateTime.UtcNow });
+					x += 6;
+				}
+				GameFixture.Server.State.Save ();
+			}
+			GameFixture.Restart ();
+			GameFixture.RunUntilInTown ();
+		}
+
+		/// <summary> From the battle's Ready, the Start button, then the opponent's arena hall falls in the Wartime. </summary>
+		static void StartAndTakeTheEnemyHall ()
+		{
+			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready && GameFixture.Screen ().Contains ("BattleUI(Clone)/Start")), GameFixture.Screen ());
+			GameFixture.Do ("click BattleUI(Clone)/Start");
+			Assert.True (GameFixture.RunUntil (() => Battle.Instance.status == eBattleStatus.Wartime), GameFixture.Screen ());
+			Ground.Instance.GetBuildingByDataId ("ArenaHall", 1).hp = 0;
+		}
+
+		[Fact]
+		public void ArenaWinOverAnOpponentRaisesThePoints ()
+		{
+			NewPlayerWith ("ArenaHall");
+			GameFixture.Do ("click ArenaButton");
+			GameFixture.RunUntilShown ("ArenaUI(Clone)/remainChallengeCountLabel: \"5/5\"");
+			GameFixture.Do ("click listGrid/listSlot/challengeButton");
+			GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)");
+			GameFixture.Do ("click featureButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/Cancel");
+			StartAndTakeTheEnemyHall ();
+
+			string screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/resultLabel: \"Victory\"");
+			Assert.Contains ("ArenaBattleResultUI(Clone)/rewardPointLabel: \"+20 points\"", screen);
+			Assert.Equal (20, Me ().arenaPoint);
+			Assert.Equal (4, Me ().arena.challenges);
+			Assert.Null (Me ().arena.opponent);
+		}
+
+		[Fact]
+		public void ChallengeWithNoneLeftOffersToBuyAndTooFewGemsSayWhy ()
+		{
+			NewPlayerWith ("ArenaHall");
+			lock (GameFixture.Server.State)
+			{
+				Me ().arena.day = DateTime.UtcNow.Date;
+				Me ().arena.challenges = 0;
+			}
+			GameFixture.Do ("click ArenaButton");
+			GameFixture.RunUntilShown ("ArenaUI(Clone)/remainChallengeCountLabel: \"0/5\"");
+			GameFixture.Do ("click listGrid/listSlot/challengeButton");
+			GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)");
+			GameFixture.Do ("click featureButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/Cancel");
+
+			GameFixture.RunUntilShown ("No challenges left.\\nBuy more for 150 gems?\\n\\n5 purchases left");
+			GameFixture.Do ("click PopupMessageBoxEx(Clone)/OK");
+			GameFixture.RunUntilShown ("Not enough gems. Open the shop?");
+			Assert.Equal (100, Me ().avatar.gem);
+			Assert.Equal (0, Me ().arena.bought);
+		}
+
+		[Fact]
+		public void TombStepWonGivesRelicThenItsBoxOnce ()
+		{
+			NewPlayerWith ("Ruins");
+			GameFixture.Do ("click TownUI(Clone)/TombRaid");
+			GameFixture.RunUntilShown ("TombRaidUI(Clone)/myHeroesTable/myHeroObj/Slot");
+			GameFixture.Do ("click myHeroesTable/myHeroObj/Slot");
+			GameFixture.Do ("click TombRaidUI(Clone)/Enter");
+			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.RunUntilShown ("TombRaidUI(Clone)/stepStateLabel: \"Step 0/3\"");
+			string hero = Me ().tombRaid.heroIds.Single ();
+			Assert.Contains (hero, Me ().lockHeroIds);
+			GameFixture.Do ("click TombRaidUI(Clone)/Formation");
+			GameFixture.Do ("click PopupTombFormation(Clone)/heroGrid/heroObj/Slot");
+			GameFixture.Do ("click PopupTombHeroInfo(Clone)/heroTable/heroObj(Clone)/Slot");
+			GameFixture.Do ("click PopupTombFormation(Clone)/Apply");
+			GameFixture.RunUntilShown ("Changed.");
+			Assert.Equal (hero, Me ().tombRaid.formations[0][0]);
+			GameFixture.Do ("click TombRaidUI(Clone)/Challenge");
+			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			StartAndTakeTheEnemyHall ();
+
+			string screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/rewardRelicLabel: \"+5\"");
+			Assert.Contains ("resultLabel: \"Victory\"", screen);
+			Assert.Equal (1, Me ().tombRaid.clearStep);
+			Assert.Equal (5, Me ().avatar.relic);
+
+			GameFixture.Do ("click ArenaBattleResultUI(Clone)/ReturnButton");
+			GameFixture.RunUntilInTown ();
+			GameFixture.Do ("click TownUI(Clone)/TombRaid");
+			GameFixture.RunUntilShown ("TombRaidUI(Clone)/stepStateLabel: \"Step 1/3\"");
+			GameFixture.Do ("click TombRaidUI(Clone)/stepGrid/stepObj/Reward");
+			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.RunUntilShown ("PopupChestItemBox(Clone)/messageLabel: \"Clear reward\"");
+			Assert.True (Me ().tombRaid.isStepRewards[0]);
+			Assert.Equal (1, Me ().items.Single (i => i.dataId == "ITEM_GOLDCHARGE_1").quantity);
+		}
+	}
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Linq;
+using TalvoVia;
+using TalvoVia.C2S;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary> The profile's nickname, the daily quests and their rewards, and a visit to another player's town from the ranking. </summary>
+	public class ProfileTests
+	{
+		static GameServer.Account Player { get { return GameFixture.Server.State.accounts.Single (a => a.identityId == GameSetting.Instance.identityId); } }
+
+		/// <summary> Sends a request through the game's network client and runs until its answer. </summary>
+		static TResp Send<TReq, TResp> (TReq request) where TReq : class where TResp : class
+		{
+			TResp answer = null;
+			Network.Instance.SendPacketAsync<TReq, TResp> (request, (q, r) => answer = r);
+			Assert.True (GameFixture.RunUntil (() => answer != null, 10f), typeof (TReq).Name + " not answered");
+			return answer;
+		}
+
+		static PM_Quest Quest (string id) { lock (GameFixture.Server.State) return Player.quests.Single (q => q.questGroupID == id); }
+
+		[Fact]
+		public void TheNicknameIsSetAndShownWhileAnEmptyOrTakenOneIsRefused ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Lucia");
+			lock (GameFixture.Server.State)
+				GameFixture.Server.State.accounts.Add (new GameServer.Account { identityId = "other", avatar = new PM_Avatar { uid = "p-other", name = "Aldric", race = eRaceType.Union, level = 1 } });
+			GameFixture.Do ("click TownUI(Clone)/Profile");
+			GameFixture.Do ("click PopupProfile(Clone)/NickNameButton");
+			GameFixture.RunUntilShown ("PopupNickname(Clone)/nicknameInput");
+			GameFixture.Do ("wait 1");
+
+			GameFixture.Do ("type nicknameInput ");
+			string screen = GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			Assert.Contains ("PopupNickname(Clone)/statusLabel: \"Use 2 to 12 characters.\"", screen);
+
+			GameFixture.Do ("type nicknameInput aldric");
+			GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			GameFixture.RunUntilShown ("PopupNickname(Clone)/statusLabel: \"This name is taken.\"");
+			lock (GameFixture.Server.State) Assert.Equal (string.Empty, Player.avatar.name);
+
+			GameFixture.Do ("type nicknameInput Kinglet");
+			GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			screen = GameFixture.RunUntilShown ("PopupProfile(Clone)/profile/nameLabel: \"Kinglet\"");
+			Assert.DoesNotContain ("PopupNickname(Clone)", screen);
+			Assert.Contains ("TownUI(Clone)/playerProfile/nameLabel: \"Kinglet\"", screen);
+			lock (GameFixture.Server.State) Assert.Equal ("Kinglet", Player.avatar.name);
+		}
+
+		[Fact]
+		public void MusicTurnedOffInTheOptionsIsStillOffAfterARestart ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Lucia");
+			GameFixture.Do ("click TownUI(Clone)/OptionButton");
+			string screen = GameFixture.Do ("click PopupOption(Clone)/soundToggle");
+			Assert.Contains ("PopupOption(Clone)/soundToggle: [ ]", screen);
+
+			GameFixture.Restart ();
+			GameFixture.RunUntilInTown ();
+			Assert.Equal (0, GameSetting.Instance.musicVolume);
+			screen = GameFixture.Do ("click TownUI(Clone)/OptionButton");
+			Assert.Contains ("PopupOption(Clone)/soundToggle: [ ]", screen);
+			Assert.Contains ("PopupOption(Clone)/effectToggle: [x]", screen);
+		}
+
+		[Fact]
+		public void ADoneDailyQuestsRewardIsTakenFromTheQuestList ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			int candy;
+			lock (GameFixture.Server.State)
+			{
+				candy = Player.avatar.candy;
+				PM_Quest collect = Player.quests.Single (q => q.questGroupID == "QUEST_DAILY_COLLECT");
+				collect.iAcquire = collect.iRequire;
+			}
+
+			GameFixture.Do ("click TownUI(Clone)/Event");
+			string screen = GameFixture.RunUntilShown ("\"Collect gold 5 times\"");
+			Assert.Contains ("\"Win 3 campaign battles\"", screen);
+			Assert.Contains ("remainTimeLabel: \"0/3\"", screen);
+			GameFixture.Do ("click QuestReceiveRequest");
+			screen = GameFixture.RunUntilShown ("SystemMessageUI(Clone)/textLabel: \"Received\"");
+
+			Assert.DoesNotContain ("QuestReceiveRequest", screen);
+			GameFixture.RunUntilShown ("resourceTable/Candy/resourceInfo1_label: \"" + (candy + 50).ToString ("#,##0") + "\"");
+			lock (GameFixture.Server.State) Assert.Equal (candy + 50, Player.avatar.candy);
+			Assert.True (Quest ("QUEST_DAILY_COLLECT").bReceives);
+		}
+
+		[Fact]
+		public void CampaignWinsCountTowardTheDailyQuestWhoseRewardIsPaidOnceAndANewDayStartsItAgain ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Abyss");
+			int gold;
+			lock (GameFixture.Server.State) gold = Player.avatar.gold;
+			var win = new CampaignFinishRequest { result = eBattleResult.Win, stageDataIdx = 0 };
+			var claim = new QuestRewardRequest { questGroupID = "QUEST_DAILY_CAMPAIGN", step = 1 };
+
+			Send<CampaignFinishRequest, RaidFinishResponse> (win);
+			Send<CampaignFinishRequest, RaidFinishResponse> (new CampaignFinishRequest { result = eBattleResult.Lose, stageDataIdx = 0 });
+			Send<CampaignFinishRequest, RaidFinishResponse> (win);
+			Assert.Equal (2, Quest ("QUEST_DAILY_CAMPAIGN").iAcquire);
+			Assert.False (Send<QuestRewardRequest, QuestRewardResponse> (claim).result);
+
+			Send<CampaignFinishRequest, RaidFinishResponse> (win);
+			Send<CampaignFinishRequest, RaidFinishResponse> (win);
+			Assert.Equal (3, Quest ("QUEST_DAILY_CAMPAIGN").iAcquire);
+			QuestRewardResponse paid = Send<QuestRewardRequest, QuestRewardResponse> (claim);
+			Assert.True (paid.result);
+			Assert.Equal (500, paid.getResources[eResourceType.Gold]);
+			Assert.False (Send<QuestRewardRequest, QuestRewardResponse> (claim).result);
+			lock (GameFixture.Server.State) Assert.Equal (gold + 500, Player.avatar.gold);
+
+			lock (GameFixture.Server.State) Player.questDay = DateTime.UtcNow.Date.AddDays (-1);
+			PM_Quest again = Send<QuestListRequest, QuestListResponse> (new QuestListRequest ()).questList.Single (q => q.questGroupID == "QUEST_DAILY_CAMPAIGN");
+			Assert.Equal (0, again.iAcquire);
+			Assert.False (again.bReceives);
+		}
+
+		[Fact]
+		public void AnotherPlayersTownIsVisitedFromTheRankingAndLeft ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			int myBuildings = Ground.Instance.Buildings.Count;
+
+			GameFixture.Do ("click TownUI(Clone)/Ranking");
+			GameFixture.RunUntilShown ("playerProfile/nameLabel: \"Lord Ashmaw\"");
+			GameServer.Account bot;
+			lock (GameFixture.Server.State) bot = GameFixture.Server.State.accounts.Single (a => a.avatar?.name == "Lord Ashmaw");
+			GameObject row = UnityEngine.Object.FindObjectsOfType<UIRankingProfile> ().First (p => p.playerProfile.nameLabel.text == "Lord Ashmaw" && p.transform.parent.name == "wrapContent").gameObject;
+			UICamera.Click (row);
+			string screen = GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)/featureLabel: \"Visit town\"");
+			Assert.Contains ("rankingProfile/playerProfile/levelLabel: \"Lv.5\"", screen);
+
+			GameFixture.Do ("click PopupArenaOpponentDetail(Clone)/featureButton");
+			screen = GameFixture.RunUntilShown ("OtherTownUI(Clone)/playerProfiles1/nameLabel: \"Lord Ashmaw\"");
+			Assert.True (GameFixture.RunUntil (() => TownMain.Instance != null && TownMain.Instance.townMode == eTownMode.OtherTown && Ground.Instance.Buildings.Count == bot.buildings.Count));
+			Assert.Contains (Ground.Instance.Buildings, b => b.dataId == "MagicTower");
+
+			GameFixture.Do ("click OtherTownUI(Clone)/Exit");
+			GameFixture.RunUntilInTown ();
+			Assert.Equal (eTownMode.My, TownMain.Instance.townMode);
+			Assert.Equal (myBuildings, Ground.Instance.Buildings.Count);
+			Assert.DoesNotContain (Ground.Instance.Buildings, b => b.dataId == "MagicTower");
+		}
+	}
+}
