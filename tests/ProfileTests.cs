@@ -68,16 +68,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ADoneDailyQuestsRewardIsTakenFromTheQuestList ()
+		public void AQuestsTaskIsDoneAndItsRewardTakenFromTheQuestList ()
 		{
+			// Four gold collections done today; the mine last emptied ten minutes ago.
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			int candy;
 			lock (GameFixture.Server.State)
 			{
 				candy = Player.avatar.candy;
-				PM_Quest collect = Player.quests.Single (q => q.questGroupID == "QUEST_DAILY_COLLECT");
-				collect.iAcquire = collect.iRequire;
+				Player.quests.Single (q => q.questGroupID == "QUEST_DAILY_COLLECT").iAcquire = 4;
+				Player.buildings.First (b => b.dataId == "MakeGold").updateTime = DateTime.UtcNow.AddSeconds (-600);
+				GameFixture.Server.State.Save ();
 			}
+			GameFixture.Restart ();
+			GameFixture.RunUntilInTown ();
+			GameFixture.Do ("wait 3");
+
+			Vector3 mine = RtsCamera.Instance.cachedCamera.WorldToScreenPoint (Ground.Instance.GetBuildingByDataId ("MakeGold").cachedTransform.position);
+			GameFixture.Do (FormattableString.Invariant ($"tap {mine.x} {mine.y}"));
+			Assert.True (GameFixture.RunUntil (() => Quest ("QUEST_DAILY_COLLECT").iAcquire == 5, 10f));
 
 			GameFixture.Do ("click TownUI(Clone)/Event");
 			string screen = GameFixture.RunUntilShown ("\"Collect gold 5 times\"");

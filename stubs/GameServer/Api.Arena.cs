@@ -267,16 +267,7 @@ namespace GameServer
 			if (item.type == ItemType.Resource && Enum.TryParse (item.stringValue, out eResourceType type))
 			{
 				int amount = item.intValue * quantity;
-				switch (type)
-				{
-				case eResourceType.Gold: v.gold += amount; break;
-				case eResourceType.Gem: v.gem += amount; break;
-				case eResourceType.Scroll: v.scroll += amount; break;
-				case eResourceType.Candy: v.candy += amount; break;
-				case eResourceType.Trophy: v.trophy += amount; break;
-				case eResourceType.Relic: v.relic += amount; break;
-				case eResourceType.Key: v.key += amount; break;
-				}
+				Credit (v, type, amount);
 				resources[type] = (resources.TryGetValue (type, out int n) ? n : 0) + amount;
 			}
 			else if (item.type == ItemType.Hero)
