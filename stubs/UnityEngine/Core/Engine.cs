@@ -32,6 +32,7 @@ namespace UnityEngine
 			sRoots.Clear (); sBehaviours.Clear (); sCoroutines.Clear (); sInvokes.Clear (); sScheduled.Clear (); sToDestroy.Clear ();
 			MainThread.Clear ();
 			Resources.Clear ();
+			Random.InitState (0);
 			Time.Reset ();
 			Input.Reset ();
 			mainThread = Thread.CurrentThread;

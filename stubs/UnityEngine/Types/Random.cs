@@ -1,9 +1,12 @@
-// Stand-in for UnityEngine.Random: a process-wide pseudo-random source.
+// Stand-in for UnityEngine.Random: a process-wide pseudo-random source, seeded anew by each start of the engine so that
+// a run of the same inputs plays the same.
 namespace UnityEngine
 {
     public static class Random
     {
         static System.Random rng = new System.Random();
+
+        public static void InitState(int seed) { rng = new System.Random(seed); }
 
         // [0, 1] inclusive.
         public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
