@@ -125,10 +125,14 @@ namespace Game.Tests
 			return Screen ();
 		}
 
-		/// <summary> A new device: the title's guest login, a race chosen on the player creation screen, then the town. </summary>
-		public static string EnterTownAsNewPlayer (string race)
+		/// <summary>
+		/// A new device (on a new server, or on the running one): the title's guest login, a race chosen on the player creation
+		/// screen, then the town.
+		/// </summary>
+		public static string EnterTownAsNewPlayer (string race, bool sameServer = false)
 		{
-			Boot ();
+			if (sameServer) UseDevice (Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N")));
+			else Boot ();
 			RunUntilLoginOffered ();
 			Do ("click guestButton");
 			RunUntilShown ("PlayerCreationUI");

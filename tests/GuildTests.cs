@@ -155,19 +155,7 @@ namespace Game.Tests
 		/// </summary>
 		static string NewPlayerWithGuildHall (string race, int gems, int gold = 1000, bool sameServer = false)
 		{
-			if (!sameServer) GameFixture.EnterTownAsNewPlayer (race);
-			else
-			{
-				GameFixture.UseDevice (Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N")));
-				GameFixture.RunUntilLoginOffered ();
-				GameFixture.Do ("click guestButton");
-				GameFixture.RunUntilShown ("PlayerCreationUI");
-				GameFixture.Do ("click " + race);
-				GameFixture.Do ("wait 3");
-				GameFixture.Do ("click Finish");
-				GameFixture.Do ("click PopupMessageBoxEx(Clone)/OK");
-				GameFixture.RunUntilInTown ();
-			}
+			GameFixture.EnterTownAsNewPlayer (race, sameServer);
 			string device = Environment.GetEnvironmentVariable ("GAME_DATA_DIR");
 			lock (GameFixture.Server.State)
 			{

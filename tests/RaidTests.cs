@@ -41,7 +41,7 @@ namespace Game.Tests
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			string defenderDevice = Device;
 			string defender = Avatar.Instance.uid;
-			NewPlayerOnThisServer ("Lucia");
+			GameFixture.EnterTownAsNewPlayer ("Lucia", true);
 			int gold = Me ().avatar.gold;
 
 			string screen = GoldRaid ();
@@ -66,7 +66,7 @@ namespace Game.Tests
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			string defenderDevice = Device;
 			string defender = Avatar.Instance.uid;
-			NewPlayerOnThisServer ("Abyss");
+			GameFixture.EnterTownAsNewPlayer ("Abyss", true);
 			GoldRaid ();
 			PM_RaidReport report = Player (defender).raidReports.Single ();
 			PM_Replay.Record deploy = Me ().raids.Single ().battle.replayData.records[eRecordType.DeployHero].Single ();
@@ -144,20 +144,6 @@ namespace Game.Tests
 
 		/// <summary> The player of the game running now. </summary>
 		static Account Me () { return Player (Avatar.Instance.uid); }
-
-		/// <summary> A new device on this server: the guest login and a new player of that race, in its town. </summary>
-		static void NewPlayerOnThisServer (string race)
-		{
-			GameFixture.UseDevice (Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N")));
-			GameFixture.RunUntilLoginOffered ();
-			GameFixture.Do ("click guestButton");
-			GameFixture.RunUntilShown ("PlayerCreationUI");
-			GameFixture.Do ("click " + race);
-			GameFixture.Do ("wait 3");
-			GameFixture.Do ("click Finish");
-			GameFixture.Do ("click PopupMessageBoxEx(Clone)/OK");
-			GameFixture.RunUntilInTown ();
-		}
 
 		/// <summary> From the town: a gold raid, fought to its result screen. </summary>
 		static string GoldRaid ()
