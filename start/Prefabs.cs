@@ -18,6 +18,7 @@ namespace GameStart
 				GuildButtonNames (c);
 				WireClickHandlers (c);
 				GuildParts (c);
+				if (c is TalvoVia.TitleUI title) TitleParts (title);
 				if (c is TalvoVia.PopupOption option) OptionTabs (option);
 				if (c is TalvoVia.QuestUI quest) CategoryTab (quest.categoryGrid, quest.categoryObj);
 				if (c is TalvoVia.RankingUI ranking) CategoryTab (ranking.categoryGrid, ranking.categoryObj);
@@ -121,6 +122,20 @@ namespace GameStart
 		}
 
 		/// <summary> The top frame's resource table holds a row per resource (scroll, candy, relic, gold, gem) with its label. </summary>
+		/// <summary>
+		/// The title's login providers sit in their table inside the login part, and its start button in the start part; both
+		/// parts are hidden until the title shows them.
+		/// </summary>
+		static void TitleParts (TalvoVia.TitleUI ui)
+		{
+			ui.providerTable.transform.SetParent (ui.loginObj.transform, false);
+			foreach (UIButton b in new[] { ui.facebookButton, ui.kakaoButton, ui.googleButton, ui.gameCenterButton, ui.guestButton })
+				b.transform.SetParent (ui.providerTable.transform, false);
+			ui.transform.Find ("GameStartButton").SetParent (ui.gameStartObj.transform, false);
+			ui.loginObj.SetActive (false);
+			ui.gameStartObj.SetActive (false);
+		}
+
 		static void ResourceRows (TalvoVia.TopFrameUI top)
 		{
 			string[] names = { "Scroll", "Candy", "Relic", "Gold", "Gem" };

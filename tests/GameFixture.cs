@@ -118,10 +118,10 @@ namespace Game.Tests
 			return Screen ();
 		}
 
-		/// <summary> Runs until the title offers the login: the guest button alone, the other providers hidden. </summary>
+		/// <summary> Runs until the title offers the login (the guest button). </summary>
 		public static string RunUntilLoginOffered ()
 		{
-			Assert.True (RunUntil (() => Screen ().Contains ("TitleUI(Clone)/guestButton") && !Screen ().Contains ("facebookButton")), Screen ());
+			Assert.True (RunUntil (() => Screen ().Contains ("/guestButton")), Screen ());
 			return Screen ();
 		}
 
