@@ -128,7 +128,7 @@ namespace GameServer
 			{
 				ItemData item = items.FirstOrDefault (i => i.id == reward.strItemID);
 				if (item == null || item.type != ItemType.Resource || !Enum.TryParse (item.stringValue, out eResourceType type)) continue;
-				AddResource (call.account.avatar, type, reward.iRewardAmount);
+				Credit (call.account.avatar, type, reward.iRewardAmount);
 				gained[type] = (gained.TryGetValue (type, out int n) ? n : 0) + reward.iRewardAmount;
 			}
 			if (step.iNextStep != 0 && group.kQuestArr.Any (s => s.iStep == step.iNextStep))
@@ -140,19 +140,6 @@ namespace GameServer
 			else q.bReceives = true;
 			call.changed = true;
 			return new QuestRewardResponse { result = true, getResources = gained };
-		}
-
-		static void AddResource (PM_Avatar avatar, eResourceType type, int amount)
-		{
-			switch (type)
-			{
-			case eResourceType.Gold: avatar.gold += amount; break;
-			case eResourceType.Gem: avatar.gem += amount; break;
-			case eResourceType.Scroll: avatar.scroll += amount; break;
-			case eResourceType.Candy: avatar.candy += amount; break;
-			case eResourceType.Relic: avatar.relic += amount; break;
-			case eResourceType.Trophy: avatar.trophy += amount; break;
-			}
 		}
 
 		// ---------------------------------------------------------------- rankings and visits
