@@ -236,6 +236,12 @@ namespace TalvoVia
 			base.OnPathComplete(p);
 			CheckWall(p);
 
+			// The last node may lie beside the target: the walk goes on to the target itself.
+			if (pathRequestType == ePathRequestType.BattleTarget && lastPathWall == null)
+			{
+				p.vectorPath.Add(mDestination);
+			}
+
 			if (IsEndReached())
 			{
 				targetReached = true;
@@ -262,6 +268,12 @@ namespace TalvoVia
 			if (pathRequestType == ePathRequestType.BattleTarget && IsValidDistance(lastPathWall ?? lastPathTarget, mDistance))
 			{
 				return true;
+			}
+
+			// A battle path ends within reach of its target itself, not at a node beside it.
+			if (pathRequestType == ePathRequestType.BattleTarget && lastPathWall == null)
+			{
+				return false;
 			}
 
 			if (path == null || path.vectorPath.Count == 0)

@@ -18,14 +18,14 @@ namespace Game.Tests
 		static GameServer.Account Account { get { return GameFixture.Server.State.accounts.Single (a => a.avatar != null); } }
 
 		/// <summary> From the town: the campaign, its stage on offer entered, and once the battle is ready, the first hero deployed. </summary>
-		static void EnterStageAndDeploy ()
+		static void EnterStageAndDeploy (string tap = null)
 		{
 			GameFixture.Do ("click TownUI(Clone)/Campaign");
 			GameFixture.RunUntilShown ("CampaignUI(Clone)/remainChargeTimeLabel");
 			GameFixture.Do ("click EnterButton");
 			GameFixture.RunUntilShown ("Battle starts in");
 			GameFixture.Do ("wait 1");
-			string screen = GameFixture.Do (DeployTap ());
+			string screen = GameFixture.Do (tap ?? DeployTap ());
 			Assert.True (Battle.Instance.status == eBattleStatus.Wartime, screen);
 		}
 
@@ -74,6 +74,15 @@ namespace Game.Tests
 			screen = GameFixture.RunUntilShown ("CampaignUI(Clone)/remainChargeTimeLabel");
 			Assert.Contains ("stageSelectGrid/stagePrefab(Clone)#2: [x]", screen);
 			Assert.Contains ("stageSelectGrid/stagePrefab(Clone): [ ]", screen);
+		}
+
+		[Fact]
+		public void AMeleeHeroDeployedBesideABuildingWalksIntoReachAndHitsIt ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			EnterStageAndDeploy ("tap 1100 150");
+			Hero hero = CharacterManager.Instance.heroes.Single (h => h.side == eBattleSide.Offense);
+			Assert.True (GameFixture.RunUntil (() => Ground.Instance.Buildings.Any (b => b.hp < b.hpMax) && hero.hp < hero.hpMax, 60f), "the hero stood short of its target");
 		}
 
 		[Fact]
