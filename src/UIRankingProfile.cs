@@ -50,7 +50,7 @@ public class UIRankingProfile : MonoBehaviour
         if (selectSprite)
             selectSprite.gameObject.SetActive(isOur);
 
-        // Honor and RaidGuild rankings show honor points, the other categories arena points.
+        // RaidPlayer and RaidGuild rankings show honor points, the other categories arena points.
         if (category == eRankingCategory.RaidPlayer || category == eRankingCategory.RaidGuild)
         {
             pointSprite.spriteName = "icon_honor";

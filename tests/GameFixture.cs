@@ -54,6 +54,7 @@ namespace Game.Tests
 		static void FreshStatics ()
 		{
 			Engine.Reset ();
+			Engine.Paced = false;
 			if (sInitial == null)
 			{
 				sInitial = new List<KeyValuePair<FieldInfo, object>> ();

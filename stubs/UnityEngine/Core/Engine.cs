@@ -13,6 +13,10 @@ namespace UnityEngine
 	{
 		/// <summary> Game time that one frame advances. </summary>
 		public static float FrameStep = 0.05f;
+		/// <summary> Frames run no faster than the wall clock, as on a device; a test may run them unpaced. </summary>
+		public static bool Paced = true;
+		static readonly System.Diagnostics.Stopwatch sClock = System.Diagnostics.Stopwatch.StartNew ();
+		static double sNextFrame;
 		internal static bool creatingAsset;
 		static readonly List<GameObject> sRoots = new List<GameObject> ();
 		static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour> ();
@@ -202,6 +206,12 @@ namespace UnityEngine
 		{
 			if (mainThread == null) mainThread = Thread.CurrentThread;
 			MainThread.WaitForPending ();
+			if (Paced)
+			{
+				double early = sNextFrame - sClock.Elapsed.TotalSeconds;
+				if (early > 0) Thread.Sleep (TimeSpan.FromSeconds (early));
+				sNextFrame = Math.Max (sNextFrame, sClock.Elapsed.TotalSeconds) + FrameStep;
+			}
 			Time.Advance (FrameStep);
 			SceneManagement.SceneManager.ProcessPending ();
 			MainThread.RunPosted ();
