@@ -120,6 +120,8 @@ namespace GameServer
 						&& packet.name != typeof (PlayerLogoutRequest).FullName)
 						throw new PacketHandleException (PacketErrorType.Title, "UI_PLAYER_LOGIN_FAILED", "no player");
 				}
+				// Upgrades whose time has run out end before any handler reads a town or its buildings.
+				foreach (Account a in mState.accounts) TownFinishUpgrades (a, DateTime.UtcNow);
 				PacketCore reply = handler (call, packet.data);
 				CountQuestTask (call, packet.name, packet.data);
 				reply.index = packet.index;
