@@ -55,9 +55,32 @@ namespace Game.Tests
 			Assert.Equal (report.raidTime, Me ().attackReports.Single ().raidTime);
 
 			GameFixture.UseDevice (defenderDevice);
-			GameFixture.RunUntilShown ("PopupUnderAttack(Clone)/enterButton: [button]");
-			GameFixture.Do ("click enterButton");
 			Assert.Contains ("goldLabel: \"" + Localization.GetNumberText (1000 - report.lootGold.Value) + "\"", GameFixture.RunUntilInTown ());
+		}
+
+		[Fact]
+		public void ADefenderLoggingInDuringARaidWaitsForItsTimeLeft ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			string defenderDevice = Device;
+			GameFixture.EnterTownAsNewPlayer ("Lucia", true);
+			Account attacker = Me ();
+			GameFixture.Do ("click TownUI(Clone)/GoldRaid");
+			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready), GameFixture.Screen ());
+			GameFixture.Do ("wait 2");
+			GameFixture.Do ("click myHeroObj/button");
+			GameFixture.Do ("tap " + BesideTheGoldStorage);
+			Assert.True (GameFixture.RunUntil (() => attacker.raid?.warStart != null), GameFixture.Screen ());
+
+			GameFixture.UseDevice (defenderDevice);
+			string screen = GameFixture.RunUntilShown ("PopupUnderAttack(Clone)/enterButton: [button, disabled]");
+			Assert.Matches ("timerLabel: \"Your town is under attack. Try again in (3m|2m 5\\ds)\\.\"", screen);
+
+			// The raid's time runs out: the count ends and the player enters the town.
+			lock (GameFixture.Server.State) attacker.raid.warStart -= TimeSpan.FromMinutes (3);
+			GameFixture.Do ("wait 185");
+			GameFixture.Do ("click PopupUnderAttack(Clone)/enterButton");
+			GameFixture.RunUntilInTown ();
 		}
 
 		[Fact]
@@ -72,8 +95,6 @@ namespace Game.Tests
 			PM_Replay.Record deploy = Me ().raids.Single ().battle.replayData.records[eRecordType.DeployHero].Single ();
 
 			GameFixture.UseDevice (defenderDevice);
-			GameFixture.RunUntilShown ("PopupUnderAttack(Clone)/enterButton: [button]");
-			GameFixture.Do ("click enterButton");
 			GameFixture.RunUntilInTown ();
 			GameFixture.Do ("click TownUI(Clone)/Mail");
 			GameFixture.Do ("click Category2");

@@ -21,6 +21,8 @@ namespace GameServer
 		public int rewardCandy;
 		/// <summary> The defender's town and heroes, the attacker and its heroes, and after the finish the recorded actions. </summary>
 		public RaidReplayResponse battle;
+		/// <summary> When its war began (the attacker's first update), null before. </summary>
+		public DateTime? warStart;
 		/// <summary> When it finished (ISO), as its reports give it. </summary>
 		public string raidTime;
 	}
@@ -39,6 +41,8 @@ namespace GameServer
 		const int RaidLevelRange = 2;
 		/// <summary> Reports and replays kept a player. </summary>
 		const int RaidsKept = 30;
+		/// <summary> A raid's war time in seconds, as the client's battle counts it. </summary>
+		const int RaidWarSeconds = 180;
 
 		static readonly Random sRandom = new Random ();
 
@@ -46,7 +50,12 @@ namespace GameServer
 		{
 			On<RaidGoldBattleRequest, RaidGoldBattleResponse> (RaidGoldBattle);
 			On<ShieldCancelRequest, ShieldCancelResponse> (ShieldCancel);
-			On<RaidUpdateRequest, RaidUpdateResponse> ((c, r) => new RaidUpdateResponse ());
+			On<RaidUpdateRequest, RaidUpdateResponse> ((c, r) =>
+			{
+				if (c.account.raid != null) c.account.raid.warStart ??= DateTime.UtcNow;
+				c.changed = c.account.raid != null;
+				return new RaidUpdateResponse ();
+			});
 			On<RaidFinishRequest, RaidFinishResponse> (RaidFinish);
 			On<RaidRankingBattleOpponentListRequest, RaidRankingBattleOpponentListResponse> (RankingOpponentList);
 			On<RaidRankingBattleOpponentRequest, RaidRankingBattleOpponentResponse> (RankingOpponent);

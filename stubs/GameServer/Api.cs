@@ -188,7 +188,7 @@ namespace GameServer
 
 		// ---------------------------------------------------------------- player
 
-		/// <summary> NEW when the identity has no player yet; UNDER_ATTACK once when a raid on the player was recorded since the last login; else OK. </summary>
+		/// <summary> NEW when the identity has no player yet; UNDER_ATTACK with the time left while a raid on the player is at war; else OK. </summary>
 		PlayerLoginResponse PlayerLogin (Call call, PlayerLoginRequest request)
 		{
 			Account account = call.account;
@@ -198,11 +198,12 @@ namespace GameServer
 				response.result = pePlayerLoginResult.NEW;
 				return response;
 			}
-			DateTime last = account.lastLogin;
-			if (account.raidReports.Any (r => DateTime.TryParse (r.raidTime, null, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime t) && t.ToUniversalTime () > last))
+			TimeSpan left = mState.accounts.Where (a => a.raid?.warStart != null && a.raid.battle.playerInfo.uid == account.avatar.uid)
+				.Select (a => a.raid.warStart.Value.AddSeconds (RaidWarSeconds) - DateTime.UtcNow).DefaultIfEmpty ().Max ();
+			if (left > TimeSpan.Zero)
 			{
 				response.result = pePlayerLoginResult.UNDER_ATTACK;
-				response.resultValue = TimeSpan.Zero.ToString ();
+				response.resultValue = left.ToString ();
 			}
 			else
 			{
