@@ -66,6 +66,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACellOfTheHeroListsSecondRowActsOnItsOwnHero ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			GameFixture.Do ("click HeroInfoButton");
+			GameFixture.RunUntilShown ("HeroInfoUI(Clone)/uiHeroInfo/levelLabel: \"1 / 10\"");
+
+			// Below 'Medic' Sana, an EXP Slime: a material hero, which the hero info refuses.
+			GameFixture.Do ("click uiHeroList/wrapContent/goRow(Clone)/Hero(Clone)");
+			string screen = GameFixture.RunUntilShown ("\"Material heroes cannot be chosen.\"");
+			Assert.Contains ("HeroInfoUI(Clone)/heroNameLabel: \"'Warrior' Brann\"", screen);
+		}
+
+		[Fact]
 		public void SkillAndMinionLevelUpSpendScrollsAndCandy ()
 		{
 			GameFixture.EnterTownAsNewPlayer ("Lucia");

@@ -1,12 +1,14 @@
 // Stand-in for NGUI's EventDelegate: a callback kept in a list, run by Execute.
 using System.Collections.Generic;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback ();
 
 	Callback mCallback;
 
+	public EventDelegate () { }
 	public EventDelegate (Callback call) { mCallback = call; }
 
 	public bool isValid { get { return mCallback != null; } }

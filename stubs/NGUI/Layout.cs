@@ -127,6 +127,7 @@ public class UIWrapContent : MonoBehaviour
 	public int minIndex;
 	public int maxIndex;
 	public OnInitializeItem onInitializeItem;
+	readonly HashSet<Transform> mLaidOut = new HashSet<Transform> ();
 
 	void Start () { SortBasedOnScrollMovement (); }
 
@@ -141,16 +142,20 @@ public class UIWrapContent : MonoBehaviour
 	{
 		List<Transform> list = Children ();
 		for (int i = 0; i < list.Count; ++i)
+		{
 			list[i].localPosition = new Vector3 (0f, -i * itemSize, list[i].localPosition.z);
+			mLaidOut.Add (list[i]);
+		}
 		WrapContent (true);
 	}
 
-	// No row moves here, so every row in range is handed over whether or not all were asked for.
+	// No row moves here, so every laid-out row in range is handed over whether or not all were asked for.
 	public void WrapContent (bool updateAll = false)
 	{
 		List<Transform> list = Children ();
 		for (int i = 0; i < list.Count; ++i)
 		{
+			if (!mLaidOut.Contains (list[i])) continue;
 			int realIndex = Mathf.RoundToInt (list[i].localPosition.y / itemSize);
 			if (minIndex != maxIndex && (realIndex < minIndex || realIndex > maxIndex)) continue;
 			if (onInitializeItem != null) onInitializeItem (list[i].gameObject, i, realIndex);

@@ -311,6 +311,13 @@ namespace UnityEngine
 		{
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue (o, out Object m) ? m : o;
+			// A delegate bound to a component inside the original is bound to the copy's counterpart. A closure that holds
+			// an object is not serialized, so the copy goes without it; one that holds none (a prefab's wiring) stays.
+			if (v is Delegate d)
+			{
+				if (d.Target is Object t) return Delegate.CreateDelegate (d.GetType (), Remap (t, null, map), d.Method);
+				return d.Target != null && d.Target.GetType ().GetFields (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any (f => f.GetValue (d.Target) is Object) ? null : d;
+			}
 			if (v is Array arr && !(v is string))
 			{
 				Array a = Array.CreateInstance (arr.GetType ().GetElementType (), arr.Length);
