@@ -20,6 +20,14 @@ namespace GameStart
 				GuildParts (c);
 				if (c is TalvoVia.TitleUI title) TitleParts (title);
 				if (c is TalvoVia.PopupOption option) OptionTabs (option);
+				if (c is TalvoVia.PlayerCreationUI creation) foreach (UIToggle t in creation.raceToggles) t.group = 1306;
+				// The building popup's price button confirms the upgrade or purchase that its code puts on the feature button.
+				if (c is TalvoVia.PopupBuildingManagement building)
+					EventDelegate.Add (building.priceButton.onClick, new EventDelegate (() => EventDelegate.Execute (UIButton.current.GetComponentInParent<TalvoVia.PopupBuildingManagement> ().featureButton.onClick)));
+				// The portal map's AR view (its second mode, shown when a portal is tapped) holds the place's parts and its buttons.
+				if (c is TalvoVia.PortalMapUI map)
+					foreach (Component part in new Component[] { map.arPlaceNameLabel, map.arDebugTextLabel, map.arPlaceFarObj.transform, map.arPlacePhotoTexture, map.arBattleStartButton, map.transform.Find ("ARViewClose") })
+						part.transform.SetParent (map.modeWidgets[1].transform, false);
 				if (c is TalvoVia.QuestUI quest) CategoryTab (quest.categoryGrid, quest.categoryObj);
 				if (c is TalvoVia.RankingUI ranking) CategoryTab (ranking.categoryGrid, ranking.categoryObj);
 				if (c is TalvoVia.TopFrameUI top) ResourceRows (top);
@@ -39,7 +47,6 @@ namespace GameStart
 				if (c is TalvoVia.PopupHeroHireResult hire) HireResultButtons (hire);
 				if (c is TalvoVia.MagicUI magic) MagicSlots (magic);
 				if (c is TalvoVia.BattleUI battleMagic) BattleMagicSlots (battleMagic);
-				if (c is TalvoVia.UIMagicSlot magicSlot) MagicSlotButton (magicSlot);
 				if (c is TalvoVia.MailUI mail) MailParts (mail);
 				if (c is TalvoVia.RaidOpponentSelectUI raid) RaidOpponentParts (raid);
 				if (c is TalvoVia.BattleResultUI result) LootRows (result);
@@ -390,17 +397,14 @@ namespace GameStart
 		{
 			popup.payButton.transform.SetParent (popup.payObj.transform, false);
 			popup.purchaseButton.transform.SetParent (popup.purchaseObj.transform, false);
-			foreach (UIButton b in new[] { popup.payButton, popup.purchaseButton })
-				EventDelegate.Add (b.onClick, new EventDelegate (() => UIButton.current.GetComponentInParent<TalvoVia.PopupShopItemPurchase> ().OnClick_Purchase ()));
+			EventDelegate.Add (popup.payButton.onClick, new EventDelegate (() => UIButton.current.GetComponentInParent<TalvoVia.PopupShopItemPurchase> ().OnClick_Purchase ()));
 		}
 
-		/// <summary> The hire result's next, skip and buy-again buttons call its handlers. </summary>
+		/// <summary> The hire result's buy-again buttons call its purchase handler. </summary>
 		static void HireResultButtons (TalvoVia.PopupHeroHireResult popup)
 		{
-			System.Func<TalvoVia.PopupHeroHireResult> current = () => UIButton.current.GetComponentInParent<TalvoVia.PopupHeroHireResult> ();
-			EventDelegate.Add (popup.nextButton.onClick, new EventDelegate (() => current ().OnClick_Next ()));
-			EventDelegate.Add (popup.skipButton.onClick, new EventDelegate (() => current ().OnClick_Skip ()));
-			foreach (UIButton b in popup.purchaseButtons) EventDelegate.Add (b.onClick, new EventDelegate (() => current ().OnClick_Purchase ()));
+			foreach (UIButton b in popup.purchaseButtons)
+				EventDelegate.Add (b.onClick, new EventDelegate (() => UIButton.current.GetComponentInParent<TalvoVia.PopupHeroHireResult> ().OnClick_Purchase ()));
 		}
 
 		/// <summary>
@@ -442,13 +446,6 @@ namespace GameStart
 			var click = ui.magicObj.AddComponent<UIEventTrigger> ();
 			EventDelegate.Add (click.onClick, new EventDelegate (() => UIEventTrigger.current.GetComponentInParent<TalvoVia.BattleUI> ().OnClick_PlayerMagic ()));
 			ui.magicObj.transform.SetParent (ui.magicTable.transform, false);
-		}
-
-		/// <summary> A magic slot's button calls OnClickSlot of the slot it is on (of a copy too). </summary>
-		static void MagicSlotButton (TalvoVia.UIMagicSlot slot)
-		{
-			var trigger = slot.slotButton.gameObject.AddComponent<UIEventTrigger> ();
-			EventDelegate.Add (trigger.onClick, new EventDelegate (() => UIEventTrigger.current.GetComponentInParent<TalvoVia.UIMagicSlot> ().OnClickSlot ()));
 		}
 
 		/// <summary>
@@ -512,11 +509,19 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The option popup's tabs: the game settings, the account links and the account info; its test button is the one that
-		/// calls OnClick_TestOption.
+		/// The option popup's tabs, toggles of a group: the game settings (open first), the account links and the account info;
+		/// its test button is the one that calls OnClick_TestOption.
 		/// </summary>
 		static void OptionTabs (TalvoVia.PopupOption option)
 		{
+			for (int i = 0; i < option.tabs.Length; i++)
+			{
+				option.tabs[i].toggle.group = 1307;
+				option.tabs[i].toggle.Set (i == 0, false);
+				option.tabs[i].contents.SetActive (i == 0);
+			}
+			foreach (UIToggle t in new[] { option.soundToggle, option.effectToggle, option.cameraRotationToggle })
+				t.transform.SetParent (option.tabs[0].contents.transform, false);
 			option.tabs[1].contents.AddComponent<TalvoVia.UIOptionAccount> ();
 			option.tabs[2].contents.AddComponent<TalvoVia.UIOptionInfo> ();
 			option.m_TestOptionButtonObj = option.transform.Find ("TestOption").gameObject;
@@ -559,8 +564,24 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// A prefab's buttons call its UI's click handlers: each public OnClick method without parameters gets a blank button
-		/// named after it (OnClick_Lucia: "Lucia", OnClickGameStartButton: "GameStartButton").
+		/// A screen's own button (or toggle) for a click handler where the names differ: the one its code shows, hides or enables
+		/// around that handler. Empty: the code puts the handler on a button itself (the building popup's feature button).
+		/// </summary>
+		static readonly System.Collections.Generic.Dictionary<string, string> OwnButtons = new System.Collections.Generic.Dictionary<string, string>
+		{
+			["PopupBuildingManagement.SetBuildingLevel"] = "setLevelButton", ["PopupBuildingManagement.Upgrade"] = "", ["PopupBuildingManagement.Purchase"] = "",
+			["PortalMapUI.BattleStart"] = "arBattleStartButton", ["UISpecialShopItemView.Slot"] = "purchaseButton", ["EveryplayUI.SaveRecFile"] = "saveVideoButton",
+			["BattleResultUI.ReturnButton"] = "townReturnButton", ["ArenaBattleResultUI.ReturnButton"] = "townReturnButton",
+			["HeroFormationUI.ActiveFormation"] = "formationActToggle", ["PlayerCreationUI.Finish"] = "selectButton", ["TombRaidUI.Formation"] = "teamButton",
+			["BattleUI.Research"] = "changeButton", ["HeroInfoUI.ShowList"] = "showButton", ["PopupChestItemBox.ShowReward"] = "shoRewardButton",
+			["UIMinionInfo.MinionLevelUp"] = "levelUpButton", ["UIMinionInfo.SkillLevelUp"] = "skillUpButton",
+			["DefenceUI.NextStage"] = "nextButton", ["DefenceUI.PrevStage"] = "prevButton", ["GameOfThroneUI.NextStage"] = "nextButton", ["GameOfThroneUI.PrevStage"] = "prevButton",
+		};
+
+		/// <summary>
+		/// A prefab's buttons call its UI's click handlers: each public OnClick method without parameters sits on the screen's own
+		/// button for it (OnClick_OpenMenu: openMenuButton, OnClick_BattleStart: arBattleStartButton), else on a blank button
+		/// named after it (OnClick_Lucia: "Lucia", OnClickGameStartButton: "GameStartButton"). A toggle turns before its handler runs.
 		/// </summary>
 		static void WireClickHandlers (Component owner)
 		{
@@ -569,8 +590,11 @@ namespace GameStart
 				if (!m.Name.StartsWith ("OnClick", System.StringComparison.OrdinalIgnoreCase) || m.GetParameters ().Length > 0 || m.DeclaringType.Assembly == typeof (UIButton).Assembly) continue;
 				string name = m.Name.Substring ("OnClick".Length).TrimStart ('_');
 				if (name.Length == 0) continue;
-				// A field's placeholder of that name (any case) is the button; else a new one.
-				Transform existing = owner.transform.Cast<Transform> ().FirstOrDefault (t => string.Equals (t.name, name, System.StringComparison.OrdinalIgnoreCase));
+				// The screen's own button (or toggle): the field's placeholder of that name, with or without "Button" (any case),
+				// or the one named in OwnButtons; else a new one.
+				OwnButtons.TryGetValue (owner.GetType ().Name + "." + name, out string own);
+				if (own == string.Empty) continue;
+				Transform existing = owner.transform.Cast<Transform> ().FirstOrDefault (t => new[] { name, name + "Button", own }.Any (n => string.Equals (t.name, n, System.StringComparison.OrdinalIgnoreCase)));
 				var button = existing != null ? existing.GetComponent<UIButton> () : (UIButton)Placeholders.Child (owner, name, typeof (UIButton));
 				MethodInfo handler = m;
 				System.Type type = owner.GetType ();

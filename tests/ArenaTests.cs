@@ -33,8 +33,8 @@ namespace Game.Tests
 		/// <summary> From the battle's Ready, the Start button, then the opponent's arena hall falls in the Wartime. </summary>
 		static void StartAndTakeTheEnemyHall ()
 		{
-			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready && GameFixture.Screen ().Contains ("BattleUI(Clone)/Start")), GameFixture.Screen ());
-			GameFixture.Do ("click BattleUI(Clone)/Start");
+			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready && GameFixture.Screen ().Contains ("BattleUI(Clone)/startButton")), GameFixture.Screen ());
+			GameFixture.Do ("click BattleUI(Clone)/startButton");
 			Assert.True (GameFixture.RunUntil (() => Battle.Instance.status == eBattleStatus.Wartime), GameFixture.Screen ());
 			Ground.Instance.GetBuildingByDataId ("ArenaHall", 1).hp = 0;
 		}
@@ -48,7 +48,7 @@ namespace Game.Tests
 			GameFixture.Do ("click listGrid/listSlot/challengeButton");
 			GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)");
 			GameFixture.Do ("click featureButton");
-			GameFixture.Do ("click PopupMessageBox(Clone)/Cancel");
+			GameFixture.Do ("click PopupMessageBox(Clone)/cancelButton");
 			StartAndTakeTheEnemyHall ();
 
 			string screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/resultLabel: \"Victory\"");
@@ -72,10 +72,10 @@ namespace Game.Tests
 			GameFixture.Do ("click listGrid/listSlot/challengeButton");
 			GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)");
 			GameFixture.Do ("click featureButton");
-			GameFixture.Do ("click PopupMessageBox(Clone)/Cancel");
+			GameFixture.Do ("click PopupMessageBox(Clone)/cancelButton");
 
 			GameFixture.RunUntilShown ("No challenges left.\\nBuy more for 150 gems?\\n\\n5 purchases left");
-			GameFixture.Do ("click PopupMessageBoxEx(Clone)/OK");
+			GameFixture.Do ("click PopupMessageBoxEx(Clone)/okButton");
 			GameFixture.RunUntilShown ("Not enough gems. Open the shop?");
 			Assert.Equal (100, Me ().avatar.gem);
 			Assert.Equal (0, Me ().arena.bought);
@@ -89,18 +89,18 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("TombRaidUI(Clone)/myHeroesTable/myHeroObj/Slot");
 			GameFixture.Do ("click myHeroesTable/myHeroObj/Slot");
 			GameFixture.Do ("click TombRaidUI(Clone)/Enter");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			GameFixture.RunUntilShown ("TombRaidUI(Clone)/stepStateLabel: \"Step 0/3\"");
 			string hero = Me ().tombRaid.heroIds.Single ();
 			Assert.Contains (hero, Me ().lockHeroIds);
-			GameFixture.Do ("click TombRaidUI(Clone)/Formation");
+			GameFixture.Do ("click TombRaidUI(Clone)/teamButton");
 			GameFixture.Do ("click PopupTombFormation(Clone)/heroGrid/heroObj/Slot");
 			GameFixture.Do ("click PopupTombHeroInfo(Clone)/heroTable/heroObj(Clone)/Slot");
 			GameFixture.Do ("click PopupTombFormation(Clone)/Apply");
 			GameFixture.RunUntilShown ("Changed.");
 			Assert.Equal (hero, Me ().tombRaid.formations[0][0]);
-			GameFixture.Do ("click TombRaidUI(Clone)/Challenge");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click TombRaidUI(Clone)/challengeButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			StartAndTakeTheEnemyHall ();
 
 			string screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/rewardRelicLabel: \"+5\"");
@@ -108,12 +108,13 @@ namespace Game.Tests
 			Assert.Equal (1, Me ().tombRaid.clearStep);
 			Assert.Equal (5, Me ().avatar.relic);
 
-			GameFixture.Do ("click ArenaBattleResultUI(Clone)/ReturnButton");
+			GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/townReturnButton");
+			GameFixture.Do ("click ArenaBattleResultUI(Clone)/townReturnButton");
 			GameFixture.RunUntilInTown ();
 			GameFixture.Do ("click TownUI(Clone)/TombRaid");
 			GameFixture.RunUntilShown ("TombRaidUI(Clone)/stepStateLabel: \"Step 1/3\"");
-			GameFixture.Do ("click TombRaidUI(Clone)/stepGrid/stepObj/Reward");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click TombRaidUI(Clone)/stepGrid/stepObj/rewardButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			GameFixture.RunUntilShown ("PopupChestItemBox(Clone)/messageLabel: \"Clear reward\"");
 			Assert.True (Me ().tombRaid.isStepRewards[0]);
 			Assert.Equal (1, Me ().items.Single (i => i.dataId == "ITEM_GOLDCHARGE_1").quantity);

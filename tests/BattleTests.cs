@@ -66,7 +66,7 @@ namespace Game.Tests
 			}
 
 			GameFixture.Do ("click PopupRewardItemBox(Clone)/OK");
-			GameFixture.Do ("click BattleResultUI(Clone)/ReturnButton");
+			GameFixture.Do ("click BattleResultUI(Clone)/townReturnButton");
 			screen = GameFixture.RunUntilInTown ();
 			Assert.Contains ("TownUI(Clone)/goldLabel: \"" + Account.avatar.gold.ToString ("#,##0") + "\"", screen);
 

@@ -138,8 +138,8 @@ namespace Game.Tests
 			RunUntilShown ("PlayerCreationUI");
 			Do ("click " + race);
 			Do ("wait 3");
-			Do ("click Finish");
-			Do ("click PopupMessageBoxEx(Clone)/OK");
+			Do ("click selectButton");
+			Do ("click PopupMessageBoxEx(Clone)/okButton");
 			return RunUntilInTown ();
 		}
 	}

@@ -25,7 +25,7 @@ namespace Game.Tests
 			Assert.Contains ("searchObj/guildTable/Guild0/guildNameLabel: \"Wolves\"", screen);
 			Assert.Contains ("searchObj/guildTable/Guild0/guildJoinRoleLabel: \"Approval needed\"", screen);
 			GameFixture.Do ("click Guild0/JoinRequest");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"Request sent.\"", screen);
 			Assert.Contains ("joinObj/waitObj/waitGuildSlot/guildNameLabel: \"Wolves\"", screen);
 
@@ -34,16 +34,16 @@ namespace Game.Tests
 			screen = GameFixture.Do ("click WaitList");
 			Assert.Contains ("waitMemberTable/Wait0/requestTimeLabel: \"Request : Just now\"", screen);
 			GameFixture.Do ("click Wait0/OK");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"You joined the guild.\"", screen);
 			Assert.Contains ("guildSlot/guildCountLabel: \"Members 2/50\"", screen);
 			Assert.Contains ("memberTable/Member1/rankLabel: \"Member\"", screen);
 			GameFixture.Do ("click Member1/RankUp");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("memberTable/Member1/rankLabel: \"Elder\"", screen);
 			// The master leaves only as the last member.
 			GameFixture.Do ("click Member0/DropOut");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"The guild master cannot leave.\"", screen);
 
 			Play (member);
@@ -52,7 +52,7 @@ namespace Game.Tests
 			Assert.Contains ("memberTable/Member1/rankLabel: \"Elder\"", screen);
 			Assert.DoesNotContain ("guildObj/Setting", screen);
 			GameFixture.Do ("click Member1/DropOut");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"You left the guild.\"", screen);
 			Assert.Contains ("joinObj/recommendObj/guildTable/Guild0/guildCountLabel: \"1/50\"", screen);
 			lock (GameFixture.Server.State)
@@ -66,14 +66,14 @@ namespace Game.Tests
 			CreateGuild ("Ravens");
 			GameFixture.Do ("click guildObj/Upgrade");
 			string screen = GameFixture.Do ("click DonateGold");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("PopupGuildUpgrade(Clone)/guildExpLabel: \"6/1,000 (1%)\"", screen);
 			Assert.Contains ("PopupGuildUpgrade(Clone)/donateGoldLabel: \"5,000\"", screen);
 			Assert.Equal (49000, (int)Avatar.Instance.gold);
 			for (int i = 0; i < 5; i++)
 			{
 				GameFixture.Do ("click DonateGem");
-				screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+				screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			}
 			Assert.Contains ("PopupGuildUpgrade(Clone)/guildLevelLabel: \"2/5\"", screen);
 			Assert.Contains ("PopupGuildUpgrade(Clone)/guildExpLabel: \"6/4,000 (0%)\"", screen);
@@ -81,7 +81,7 @@ namespace Game.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				GameFixture.Do ("click DonateGold");
-				screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+				screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			}
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"You cannot donate more today.\"", screen);
 			Assert.Equal (24000, (int)Avatar.Instance.gold);
@@ -143,7 +143,7 @@ namespace Game.Tests
 			GameFixture.Do ("type createObj/guildNameInput " + name);
 			GameFixture.Do ("click createObj/Create");
 			GameFixture.RunUntilShown ("PopupMessageBox(Clone)/messageLabel: \"Guild created.");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			return GameFixture.RunUntilShown ("guildSlot/guildNameLabel: \"" + name + "\"");
 		}
 

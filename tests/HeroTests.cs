@@ -54,7 +54,7 @@ namespace Game.Tests
 			GameFixture.Do ("click " + LevelUpList + "Hero");
 			screen = GameFixture.Do ("click " + LevelUpList + "Hero(Clone)");
 			Assert.Contains ("HeroLevelUpUI(Clone)/expLabel: \"1000 / 120 [9cff00](+1000)[-]\"", screen);
-			GameFixture.Do ("click HeroLevelUpUI(Clone)/LevelUp");
+			GameFixture.Do ("click HeroLevelUpUI(Clone)/levelUpButton");
 
 			// 1000 exp: 120 to level 2, 280 to 3, 480 to 4, and 120 of the 720 to level 5.
 			screen = GameFixture.RunUntilShown ("HeroLevelUpUI(Clone)/levelLabel: \"Lv. 4 / 10\"");
@@ -89,7 +89,7 @@ namespace Game.Tests
 
 			GameFixture.Do ("click categoryGrid/categoryObj(Clone)");
 			GameFixture.RunUntilShown ("uiMinionInfo/minionPriceLabel: \"100\"");
-			GameFixture.Do ("click uiMinionInfo/MinionLevelUp");
+			GameFixture.Do ("click uiMinionInfo/levelUpButton");
 			screen = GameFixture.RunUntilShown ("uiMinionInfo/minionLevelLabel: \"Lv. 2/10\"");
 			Assert.Contains ("uiMinionInfo/minionPriceLabel: \"400\"", screen);
 
@@ -115,7 +115,7 @@ namespace Game.Tests
 			GameFixture.Do ("click uiHeroInfo/HeroLevelUp");
 			string screen = GameFixture.RunUntilShown ("HeroLevelUpUI(Clone)/uiHeroList/heroCountLabel: \"4 / 10\"");
 			Assert.Equal (2, Names (screen, "HeroLevelUpUI(Clone)/uiHeroList/").Count (n => n == "EXP Slime"));
-			GameFixture.Do ("click HeroLevelUpUI(Clone)/LevelUp");
+			GameFixture.Do ("click HeroLevelUpUI(Clone)/levelUpButton");
 			GameFixture.RunUntilShown ("\"Not enough material heroes.\"");
 
 			// The server refuses the same, and consumes nothing.
@@ -160,6 +160,31 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("HeroFormationUI(Clone)/locationGrid/locationObj(Clone)");
 			GameFixture.Do ("click locationGrid/locationObj(Clone)");
 			GameFixture.RunUntilShown ("goFormationSlot(Clone)/aidHeroViews0/heroVIew/nameLabel: \"'Warrior' Brann\"");
+		}
+
+		[Fact]
+		public void TheCampaignTeamIsTurnedOnByItsToggleAndStaysOnAfterARestart ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			GameFixture.Do ("click FormationButton");
+			GameFixture.RunUntilShown ("HeroFormationUI(Clone)/locationGrid/locationObj(Clone)/label: \"Campaign and raids\"");
+			GameFixture.Do ("click locationGrid/locationObj(Clone)");
+			Assert.Contains ("HeroFormationUI(Clone)/formationActToggle: [button] [ ]", GameFixture.Screen ());
+
+			Assert.Contains ("messageLabel: \"Turn this team on?\"", GameFixture.Do ("click HeroFormationUI(Clone)/formationActToggle"));
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
+			GameFixture.Do ("click BackButton");
+			Assert.True (GameFixture.RunUntil (() =>
+			{
+				lock (GameFixture.Server.State) return Player ().avatar.bFormationActive.TryGetValue (eFormationGroup.CampaignAndPlayerBattle, out bool on) && on;
+			}, 10f));
+
+			GameFixture.Restart ();
+			GameFixture.RunUntilInTown ();
+			GameFixture.Do ("click FormationButton");
+			GameFixture.RunUntilShown ("HeroFormationUI(Clone)/locationGrid/locationObj(Clone)");
+			GameFixture.Do ("click locationGrid/locationObj(Clone)");
+			Assert.Contains ("HeroFormationUI(Clone)/formationActToggle: [button] [x]", GameFixture.Screen ());
 		}
 
 		[Fact]

@@ -12,13 +12,13 @@ namespace Game.Tests
 		{
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			GameFixture.Do ("click TownUI(Clone)/Defence");
-			GameFixture.RunUntilShown ("stageObj(Clone)/Challenge");
-			GameFixture.Do ("click stageObj(Clone)/Challenge");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.RunUntilShown ("stageObj(Clone)/challengeButton");
+			GameFixture.Do ("click stageObj(Clone)/challengeButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready), GameFixture.Screen ());
 			GameFixture.Do ("wait 2");
-			GameFixture.Do ("click BattleUI(Clone)/Start");
-			string screen = GameFixture.RunUntilShown ("BattleResultUI(Clone)/ReturnButton", 400f);
+			GameFixture.Do ("click BattleUI(Clone)/startButton");
+			string screen = GameFixture.RunUntilShown ("BattleResultUI(Clone)/townReturnButton", 400f);
 
 			Assert.Contains ("BattleResultUI(Clone)/stageLabel: \"First Night\"", screen);
 			int stars = Me ().defenceStars[0];
@@ -46,20 +46,20 @@ namespace Game.Tests
 		{
 			GameFixture.EnterTownAsNewPlayer ("Abyss");
 			GameFixture.Do ("click TownUI(Clone)/GameOfThrone");
-			GameFixture.RunUntilShown ("throneObj(Clone)/Challenge");
-			GameFixture.Do ("click throneObj(Clone)/Challenge");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.RunUntilShown ("throneObj(Clone)/challengeButton");
+			GameFixture.Do ("click throneObj(Clone)/challengeButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready), GameFixture.Screen ());
 			GameFixture.Do ("wait 2");
 			GameFixture.Do ("click myHeroObj/button");
 			GameFixture.Do ("tap 640 200");
-			GameFixture.RunUntilShown ("BattleResultUI(Clone)/ReturnButton", 300f);
+			GameFixture.RunUntilShown ("BattleResultUI(Clone)/townReturnButton", 300f);
 			Throne throne;
 			lock (GameFixture.Server.State) throne = GameFixture.Server.State.thrones[0];
 			long damage = throne.damage[Avatar.Instance.uid];
 			Assert.Contains ("totalDamageLabel: \"" + damage.ToString ("#,##0") + "\"", GameFixture.Screen ());
 
-			GameFixture.Do ("click BattleResultUI(Clone)/ReturnButton");
+			GameFixture.Do ("click BattleResultUI(Clone)/townReturnButton");
 			GameFixture.RunUntilInTown ();
 			GameFixture.Do ("click TownUI(Clone)/GameOfThrone");
 			GameFixture.RunUntilShown ("throneObj(Clone)/Ranking");
@@ -82,13 +82,13 @@ namespace Game.Tests
 			UnityEngine.Vector3 portal = UnityEngine.Camera.main.WorldToScreenPoint (PortalMapMain.Instance.mapsAPI.m_kPortalRoot.GetChild (0).position);
 			GameFixture.Do ("tap " + (int)portal.x + " " + (int)portal.y);
 			GameFixture.RunUntilShown ("arPlaceNameLabel: \"점령 장소 : 37.50000, 127.00000\"");
-			GameFixture.Do ("click PortalMapUI(Clone)/BattleStart");
+			GameFixture.Do ("click PortalMapUI(Clone)/modeWidgets1/arBattleStartButton");
 			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready), GameFixture.Screen ());
 			Assert.Equal (eBattleMode.Portal, Battle.mode);
 			GameFixture.Do ("wait 2");
 			GameFixture.Do ("click myHeroObj/button");
 			GameFixture.Do ("tap 495 471");
-			GameFixture.RunUntilShown ("BattleResultUI(Clone)/ReturnButton", 300f);
+			GameFixture.RunUntilShown ("BattleResultUI(Clone)/townReturnButton", 300f);
 			Assert.Null (Me ().raid);
 			Assert.Equal (Battle.Instance.result, Me ().attackReports.Single ().result);
 		}

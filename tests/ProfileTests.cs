@@ -35,16 +35,16 @@ namespace Game.Tests
 			GameFixture.Do ("wait 1");
 
 			GameFixture.Do ("type nicknameInput ");
-			string screen = GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			string screen = GameFixture.Do ("click PopupNickname(Clone)/submitButton");
 			Assert.Contains ("PopupNickname(Clone)/statusLabel: \"Use 2 to 12 characters.\"", screen);
 
 			GameFixture.Do ("type nicknameInput aldric");
-			GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			GameFixture.Do ("click PopupNickname(Clone)/submitButton");
 			GameFixture.RunUntilShown ("PopupNickname(Clone)/statusLabel: \"This name is taken.\"");
 			lock (GameFixture.Server.State) Assert.Equal (string.Empty, Player.avatar.name);
 
 			GameFixture.Do ("type nicknameInput Kinglet");
-			GameFixture.Do ("click PopupNickname(Clone)/Submit");
+			GameFixture.Do ("click PopupNickname(Clone)/submitButton");
 			screen = GameFixture.RunUntilShown ("PopupProfile(Clone)/profile/nameLabel: \"Kinglet\"");
 			Assert.DoesNotContain ("PopupNickname(Clone)", screen);
 			Assert.Contains ("TownUI(Clone)/playerProfile/nameLabel: \"Kinglet\"", screen);
@@ -56,15 +56,15 @@ namespace Game.Tests
 		{
 			GameFixture.EnterTownAsNewPlayer ("Lucia");
 			GameFixture.Do ("click TownUI(Clone)/OptionButton");
-			string screen = GameFixture.Do ("click PopupOption(Clone)/soundToggle");
-			Assert.Contains ("PopupOption(Clone)/soundToggle: [ ]", screen);
+			string screen = GameFixture.Do ("click PopupOption(Clone)/tabs0_contents/soundToggle");
+			Assert.Contains ("PopupOption(Clone)/tabs0_contents/soundToggle: [ ]", screen);
 
 			GameFixture.Restart ();
 			GameFixture.RunUntilInTown ();
 			Assert.Equal (0, GameSetting.Instance.musicVolume);
 			screen = GameFixture.Do ("click TownUI(Clone)/OptionButton");
-			Assert.Contains ("PopupOption(Clone)/soundToggle: [ ]", screen);
-			Assert.Contains ("PopupOption(Clone)/effectToggle: [x]", screen);
+			Assert.Contains ("PopupOption(Clone)/tabs0_contents/soundToggle: [ ]", screen);
+			Assert.Contains ("PopupOption(Clone)/tabs0_contents/effectToggle: [x]", screen);
 		}
 
 		[Fact]

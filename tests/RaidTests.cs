@@ -77,13 +77,13 @@ namespace Game.Tests
 			GameFixture.RunUntilInTown ();
 			GameFixture.Do ("click TownUI(Clone)/Mail");
 			GameFixture.Do ("click Category2");
-			string screen = GameFixture.RunUntilShown ("Report0/Replay");
+			string screen = GameFixture.RunUntilShown ("Report0/replayButton");
 			Assert.Contains ("Report0/resultLabel: \"" + (report.result == eBattleResult.Win ? "Defense lost" : "Defense won") + "\"", screen);
 			Assert.Contains ("Report0/destroyRateLabel: \"" + report.destroyRate + "%\"", screen);
 
-			GameFixture.Do ("click Report0/Replay");
-			GameFixture.RunUntilShown ("PopupMessageBox(Clone)/OK");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click Report0/replayButton");
+			GameFixture.RunUntilShown ("PopupMessageBox(Clone)/okButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			GameFixture.RunUntilShown ("BattleReplayResultUI(Clone)/Return", 300f);
 
 			Assert.True (Battle.Instance.isReplay);

@@ -77,7 +77,7 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("PopupShopItemPurchase(Clone)/confirmLabel: \"Hire this hero?\"");
 			GameFixture.Do ("click PopupShopItemPurchase(Clone)/purchaseObj/purchaseButton");
 			GameFixture.RunUntilShown ("PopupMessageBox(Clone)/messageLabel: \"Not enough gold. Open the shop?\"");
-			GameFixture.Do ("click PopupMessageBox(Clone)/Cancel");
+			GameFixture.Do ("click PopupMessageBox(Clone)/cancelButton");
 			GameFixture.Do ("click PopupShopItemPurchase(Clone)/CloseButton");
 
 			// The gold was spent elsewhere meanwhile: the server refuses, and the client says so.
@@ -215,7 +215,7 @@ namespace Game.Tests
 
 			// Ready now for the gems of the time left.
 			GameFixture.Do ("click Instant");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			GameFixture.RunUntil (() => Player.avatar.gem == 95, 5f);
 			Assert.Equal (95, Player.avatar.gem);
 			Assert.True (Player.avatar.magics.Single ().castEndTime <= DateTime.UtcNow);

@@ -49,7 +49,7 @@ namespace Game.Tests
 			GameFixture.Do ("click Tab2");
 			Assert.Contains ("Item1/nameLabel: \"Gold Mine\"", GameFixture.Do ("wait 1"));
 			GameFixture.Do ("click Item1/purchaseButton");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Purchase");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			Assert.Contains ("UICommandBar(Clone)/infoLabel: \"Gold Mine\"", GameFixture.Screen ());
 			GameFixture.Do ("click OK/button");
 
@@ -80,7 +80,7 @@ namespace Game.Tests
 			GameFixture.Do ("click Tab2");
 			GameFixture.Do ("wait 1");
 			GameFixture.Do ("click Item1/purchaseButton");
-			string screen = GameFixture.Do ("click PopupBuildingManagement(Clone)/Purchase");
+			string screen = GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 
 			Assert.Contains ("PopupBuildingManagement(Clone)/bottomTitleLabel: \"Not enough resources to build\"", screen);
 			Assert.Contains ("PopupMessageBox(Clone)/messageLabel: \"Not enough gold. Open the shop?\"", screen);
@@ -89,17 +89,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APurchasePopupHasNoSetLevelButtonToClick ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			GameFixture.Do ("click BuildingShopButton");
+			GameFixture.RunUntilShown ("Item0/nameLabel");
+			GameFixture.Do ("click Tab2");
+			GameFixture.Do ("wait 1");
+			string screen = GameFixture.Do ("click Item1/purchaseButton");
+
+			Assert.Contains ("PopupBuildingManagement(Clone)/priceButton", screen);
+			Assert.DoesNotContain ("SetBuildingLevel", screen);
+			Assert.DoesNotContain ("setLevelButton", screen);
+			Assert.Equal ("nothing at setLevelButton", GameStart.Program.Command ("click setLevelButton"));
+		}
+
+		[Fact]
 		public void APlacementTheServerRefusesIsTakenOffTheGround ()
 		{
-			// At main hall level 1 the town already has its one gold mine.
-			Town (a => { });
+			// The client's main hall allows a second gold mine; the server's, back at level 1, allows only the one there is.
+			Town (a => SetLevel (a, "MainHall", 2));
+			lock (GameFixture.Server.State) SetLevel (Account, "MainHall", 1);
 
 			GameFixture.Do ("click BuildingShopButton");
 			GameFixture.RunUntilShown ("Item0/nameLabel");
 			GameFixture.Do ("click Tab2");
 			GameFixture.Do ("wait 1");
 			GameFixture.Do ("click Item1/purchaseButton");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Purchase");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			GameFixture.Do ("click OK/button");
 
 			// Paid and placed here, refused there: the placement goes, the local price stays paid.
@@ -116,14 +133,14 @@ namespace Game.Tests
 
 			Tap (OnGround ("MakeGold"));
 			GameFixture.Do ("click Upgrade/button");
-			string screen = GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
+			string screen = GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			Assert.Contains ("UIUpgrade(Clone)/timeLeftLabel: \"1m\"", screen);
 			Assert.True (GameFixture.RunUntil (() => ServerBuilding ("MakeGold").upgradeTimeLeft == 60f, 10f));
 			Assert.Equal (200, Account.avatar.gold);
 
 			Assert.Contains ("Finish now/priceLabel: \"Free\"", GameFixture.Screen ());
 			GameFixture.Do ("click Finish now/button");
-			screen = GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("UICommandBar(Clone)/infoLabel: \"Gold Mine (level 2)\"", screen);
 			Assert.DoesNotContain ("UIUpgrade(Clone)", screen);
 			Assert.True (GameFixture.RunUntil (() => ServerBuilding ("MakeGold").level == 2, 10f));
@@ -143,9 +160,9 @@ namespace Game.Tests
 
 			Tap (OnGround ("MakeGold"));
 			GameFixture.Do ("click Upgrade/button");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			GameFixture.Do ("click Cancel/button");
-			GameFixture.Do ("click PopupMessageBox(Clone)/OK");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 
 			GameFixture.RunUntilShown ("TownUI(Clone)/goldLabel: \"600\"");
 			Assert.DoesNotContain ("UIUpgrade(Clone)", GameFixture.Screen ());
@@ -198,7 +215,7 @@ namespace Game.Tests
 			GameFixture.Do ("click BuildingShopButton");
 			GameFixture.RunUntilShown ("Item0/nameLabel: \"Wall\"");
 			GameFixture.Do ("click Item0/purchaseButton");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Purchase");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			GameFixture.Do ("click OK/button");
 			// The next wall is offered beside the first: placed too, then the third is declined.
 			GameFixture.Do ("click OK/button");
@@ -245,7 +262,7 @@ namespace Game.Tests
 
 			Tap (OnGround ("MakeGold"));
 			GameFixture.Do ("click Upgrade/button");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			GameFixture.Do ("wait 61");
 			Assert.Equal (2, OnGround ("MakeGold").level);
 			Assert.Equal (60f, ServerBuilding ("MakeGold").upgradeTimeLeft);
@@ -253,7 +270,7 @@ namespace Game.Tests
 			GameFixture.Do ("tap 100 650");
 			Tap (OnGround ("MakeGold"));
 			GameFixture.Do ("click Upgrade/button");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 
 			Assert.True (GameFixture.RunUntil (() => ServerBuilding ("MakeGold").upgradeTimeLeft == 300f, 10f));
 			Assert.Equal (2, ServerBuilding ("MakeGold").level);
