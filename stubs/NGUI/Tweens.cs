@@ -61,7 +61,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void PlayForward () { Play (true); }
-	public void PlayReverse () { Play (false); }
 
 	public void Play (bool forward)
 	{

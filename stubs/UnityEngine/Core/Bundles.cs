@@ -22,8 +22,6 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public bool isDone { get { return mDone; } }
 		public float progress { get { return mDone ? 1f : 0f; } }
-		public byte[] bytes { get { return mBytes; } }
-		public string text { get { return mBytes == null ? null : System.Text.Encoding.UTF8.GetString (mBytes); } }
 		public override bool keepWaiting { get { return !mDone; } }
 		public Texture2D texture { get { return mTexture ?? (mTexture = new Texture2D (2, 2)); } }
 		public AssetBundle assetBundle
@@ -44,7 +42,6 @@ namespace UnityEngine
 			string file = Path.Combine (Caching.Folder, Uri.EscapeDataString (url) + "_" + hash);
 			return new WWW (url, file);
 		}
-		public static WWW LoadFromCacheOrDownload (string url, int version) { return LoadFromCacheOrDownload (url, Hash128.Parse (version.ToString ("x32"))); }
 
 		void Fetch (string cacheFile)
 		{
@@ -81,9 +78,7 @@ namespace UnityEngine
 	{
 		internal readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]> (StringComparer.OrdinalIgnoreCase);
 		static readonly List<AssetBundle> sLoaded = new List<AssetBundle> ();
-		public bool isStreamedSceneAssetBundle { get { return entries.Keys.Any (k => k.EndsWith (".unity")); } }
 
-		public static AssetBundle LoadFromFile (string path) { return File.Exists (path) ? LoadFromMemory (File.ReadAllBytes (path)) : null; }
 		public static AssetBundle LoadFromMemory (byte[] binary)
 		{
 			var bundle = new AssetBundle ();
@@ -100,20 +95,13 @@ namespace UnityEngine
 			sLoaded.Add (bundle);
 			return bundle;
 		}
-		public static AssetBundleCreateRequest LoadFromMemoryAsync (byte[] binary) { return new AssetBundleCreateRequest (LoadFromMemory (binary)); }
-		public static AssetBundleCreateRequest LoadFromFileAsync (string path) { return new AssetBundleCreateRequest (LoadFromFile (path)); }
 
-		public bool Contains (string name) { return Entry (name) != null; }
 		string Entry (string name)
 		{
 			name = Path.GetFileNameWithoutExtension (name);
 			return entries.Keys.FirstOrDefault (k => string.Equals (Path.GetFileNameWithoutExtension (k), name, StringComparison.OrdinalIgnoreCase));
 		}
-		public string[] GetAllAssetNames () { return entries.Keys.Where (k => !k.EndsWith (".unity")).ToArray (); }
-		public string[] GetAllScenePaths () { return entries.Keys.Where (k => k.EndsWith (".unity")).ToArray (); }
 
-		public T LoadAsset<T> (string name) where T : Object { return (T)LoadAsset (name, typeof (T)); }
-		public Object LoadAsset (string name) { return LoadAsset (name, typeof (Object)); }
 		public Object LoadAsset (string name, Type type)
 		{
 			if (type == typeof (AssetBundleManifest))
@@ -127,36 +115,23 @@ namespace UnityEngine
 			if (type == typeof (TextAsset)) return null;
 			return Assets.Make (string.Empty, Path.GetFileNameWithoutExtension (name), type == typeof (Object) ? typeof (GameObject) : type);
 		}
-		public AssetBundleRequest LoadAssetAsync<T> (string name) where T : Object { return LoadAssetAsync (name, typeof (T)); }
 		public AssetBundleRequest LoadAssetAsync (string name, Type type) { return new AssetBundleRequest (LoadAsset (name, type)); }
-		public Object[] LoadAllAssets () { return GetAllAssetNames ().Select (n => LoadAsset (n)).ToArray (); }
 		public void Unload (bool unloadAllLoadedObjects) { sLoaded.Remove (this); destroyed = true; }
-		public static void UnloadAllAssetBundles (bool unloadAllObjects) { foreach (AssetBundle b in sLoaded.ToArray ()) b.Unload (unloadAllObjects); }
 	}
 
 	public class AssetBundleRequest : AsyncOperation
 	{
 		public Object asset { get; private set; }
-		public Object[] allAssets { get { return new[] { asset }; } }
 		public AssetBundleRequest (Object asset) { this.asset = asset; Complete (); }
-	}
-
-	public class AssetBundleCreateRequest : AsyncOperation
-	{
-		public AssetBundle assetBundle { get; private set; }
-		public AssetBundleCreateRequest (AssetBundle bundle) { assetBundle = bundle; Complete (); }
 	}
 
 	public class AssetBundleManifest : Object
 	{
-		class Data { public Dictionary<string, string> bundles = new Dictionary<string, string> (); public Dictionary<string, string[]> dependencies = new Dictionary<string, string[]> (); }
+		class Data { public Dictionary<string, string> bundles = new Dictionary<string, string> (); }
 		readonly Data mData;
 		public AssetBundleManifest () { mData = new Data (); }
 		internal AssetBundleManifest (string json) { mData = JsonConvert.DeserializeObject<Data> (json) ?? new Data (); }
 		public string[] GetAllAssetBundles () { return mData.bundles.Keys.ToArray (); }
 		public Hash128 GetAssetBundleHash (string name) { return mData.bundles.TryGetValue (name, out string h) ? Hash128.Parse (h) : new Hash128 (); }
-		public string[] GetAllDependencies (string name) { return mData.dependencies.TryGetValue (name, out string[] d) ? d : new string[0]; }
-		public string[] GetDirectDependencies (string name) { return GetAllDependencies (name); }
-		public string[] GetAllAssetBundlesWithVariant () { return new string[0]; }
 	}
 }

@@ -39,18 +39,6 @@ namespace UnityEngine
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitUntil (Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return !mPredicate (); } }
-	}
-	public class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> mPredicate;
-		public WaitWhile (Func<bool> predicate) { mPredicate = predicate; }
-		public override bool keepWaiting { get { return mPredicate (); } }
-	}
 
 	public sealed class Coroutine : YieldInstruction
 	{

@@ -12,15 +12,8 @@ namespace UnityEngine
 		internal float normalized, len;
 		/// <summary> A state of the controller that loops or holds (an unknown state ends with its clip). </summary>
 		internal bool held;
-		public int shortNameHash { get { return shortHash; } }
-		public int nameHash { get { return pathHash; } }
 		public int fullPathHash { get { return pathHash; } }
 		public int tagHash { get { return normalized < 1f || held ? tag : 0; } }
-		public float normalizedTime { get { return normalized; } }
-		public float length { get { return len; } }
-		public bool loop { get { return held; } }
-		public bool IsName (string name) { int h = Animator.StringToHash (name); return h == shortHash || h == pathHash; }
-		public bool IsTag (string t) { return Animator.StringToHash (t) == tagHash; }
 	}
 
 	/// <summary>
@@ -52,7 +45,6 @@ namespace UnityEngine
 		}
 		public AnimatorUpdateMode updateMode;
 		public AnimatorCullingMode cullingMode;
-		public bool applyRootMotion;
 		static readonly List<Animator> sAll = new List<Animator> ();
 		public Animator () { sAll.Add (this); }
 		internal static void Tick (float dt)
@@ -106,22 +98,14 @@ namespace UnityEngine
 			if (st != null) mPending = st;
 			return st != null;
 		}
-		public void CrossFade (string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play (stateName, layer, normalizedTime); }
 		public void CrossFade (int stateNameHash, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play (stateNameHash, layer, normalizedTime); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo (int layerIndex) { return mState; }
 		public void SetTrigger (string name) { SetTrigger (StringToHash (name)); }
 		public void SetTrigger (int id) { if (!Transit (id, true)) mParams[id] = true; }
-		public void ResetTrigger (string name) { mParams.Remove (StringToHash (name)); }
 		public void SetBool (string name, bool value) { SetBool (StringToHash (name), value); }
 		public void SetBool (int id, bool value) { mParams[id] = value; Transit (id, value); }
-		public bool GetBool (string name) { return mParams.TryGetValue (StringToHash (name), out object v) && (bool)v; }
 		public void SetFloat (string name, float value) { mParams[StringToHash (name)] = value; }
-		public void SetFloat (int id, float value) { mParams[id] = value; }
-		public float GetFloat (string name) { return mParams.TryGetValue (StringToHash (name), out object v) ? (float)v : 0f; }
-		public void SetInteger (string name, int value) { mParams[StringToHash (name)] = value; }
-		public void SetInteger (int id, int value) { mParams[id] = value; }
 		public void Stop () { mState.normalized = 1f; }
-		public void Rebind () { mParams.Clear (); mState = default (AnimatorStateInfo); mCurrent = mPending = null; mClip = null; }
 		/// <summary> Takes a pending transition, advances the current state by that much time, sends the clip's events passed and ends the clip. </summary>
 		public void Update (float deltaTime)
 		{
@@ -142,30 +126,18 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public class Camera : Behaviour
 	{
 		static readonly List<Camera> sAll = new List<Camera> ();
 		public float fieldOfView = 60f;
 		public bool orthographic;
 		public float orthographicSize = 1f;
-		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-		public int cullingMask = -1;
-		public float depth;
-		public Color backgroundColor;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public RenderTexture targetTexture;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		public Camera () { sAll.Add (this); }
 		static IEnumerable<Camera> Live { get { sAll.RemoveAll (c => c.destroyed); return sAll.Where (c => c.isActiveAndEnabled); } }
 		public static Camera main { get { return Live.FirstOrDefault (c => c.CompareTag ("MainCamera")); } }
-		public static Camera current { get { return main; } }
-		public static Camera[] allCameras { get { return Live.ToArray (); } }
-		public static int allCamerasCount { get { return Live.Count (); } }
 
 		public Ray ScreenPointToRay (Vector3 p) { return ViewportPointToRay (new Vector3 (p.x / Screen.width, p.y / Screen.height, p.z)); }
 		public Ray ViewportPointToRay (Vector3 v)
@@ -197,8 +169,6 @@ namespace UnityEngine
 			Vector3 v = WorldToViewportPoint (w);
 			return new Vector3 (v.x * Screen.width, v.y * Screen.height, v.z);
 		}
-		public Vector3 ScreenToViewportPoint (Vector3 p) { return new Vector3 (p.x / Screen.width, p.y / Screen.height, p.z); }
-		public void Render () { }
 	}
 
 	/// <summary> The player's hands: the console sets the pointer and keys; a press lasts until released. </summary>
@@ -208,18 +178,12 @@ namespace UnityEngine
 		static bool sHeld, sDown, sUp;
 		static readonly HashSet<KeyCode> sKeys = new HashSet<KeyCode> (), sKeysDown = new HashSet<KeyCode> ();
 		public static Vector3 mousePosition { get { return sMouse; } }
-		public static bool touchSupported { get { return false; } }
-		public static bool multiTouchEnabled = false;
 		public static readonly LocationService location = new LocationService ();
-		public static bool anyKey { get { return sHeld || sKeys.Count > 0; } }
-		public static bool anyKeyDown { get { return sDown || sKeysDown.Count > 0; } }
 		public static bool GetMouseButton (int button) { return button == 0 && sHeld; }
 		public static bool GetMouseButtonDown (int button) { return button == 0 && sDown; }
 		public static bool GetMouseButtonUp (int button) { return button == 0 && sUp; }
 		public static bool GetKey (KeyCode key) { return sKeys.Contains (key); }
 		public static bool GetKeyDown (KeyCode key) { return sKeysDown.Contains (key); }
-		public static bool GetKeyUp (KeyCode key) { return false; }
-		public static float GetAxis (string axis) { return 0f; }
 
 		internal static void Reset () { sHeld = sDown = sUp = false; sKeys.Clear (); sKeysDown.Clear (); }
 		/// <summary> Moves the pointer, pressing or releasing the button (for the frames that follow). </summary>
@@ -230,7 +194,6 @@ namespace UnityEngine
 			if (!pressed && sHeld) sUp = true;
 			sHeld = pressed;
 		}
-		public static void PressKey (KeyCode key) { sKeys.Add (key); sKeysDown.Add (key); }
 		/// <summary> Ends the frame's one-frame flags (down and up). </summary>
 		internal static void EndFrame () { sDown = sUp = false; sKeysDown.Clear (); sKeys.Clear (); }
 	}
@@ -241,25 +204,19 @@ namespace UnityEngine
 		public float distance;
 		public Collider collider;
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 	}
 
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
 		public static bool Raycast (Ray ray, out RaycastHit hit) { return Raycast (ray, out hit, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static bool Raycast (Ray ray, out RaycastHit hit, float maxDistance) { return Raycast (ray, out hit, maxDistance, DefaultRaycastLayers); }
 		public static bool Raycast (Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
 		{
 			RaycastHit[] all = RaycastAll (ray, maxDistance, layerMask);
 			hit = all.Length > 0 ? all[0] : default (RaycastHit);
 			return all.Length > 0;
 		}
-		public static bool Raycast (Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastAll (ray, maxDistance, layerMask).Length > 0; }
-		public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{ return Raycast (new Ray (origin, direction), out hit, maxDistance, layerMask); }
 
 		/// <summary> Hits, nearest first, of the ray against the world boxes of the live colliders. </summary>
 		public static RaycastHit[] RaycastAll (Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -55,8 +55,6 @@ namespace UnityEngine
 			list.Add (t.gameObject);
 			foreach (Transform c in t.children) Walk (c, list);
 		}
-		/// <summary> The live root objects, for the console. </summary>
-		public static GameObject[] RootObjects { get { return Roots ().ToArray (); } }
 
 		internal static void SetAsset (GameObject go, bool asset)
 		{
@@ -193,7 +191,6 @@ namespace UnityEngine
 		internal static void AddInvoke (MonoBehaviour mb, string method, float time, float repeat)
 		{ sInvokes.Add (new InvokeEntry { owner = mb, method = method, at = Time.time + time, repeat = repeat }); }
 		internal static void CancelInvoke (MonoBehaviour mb, string method) { sInvokes.RemoveAll (e => e.owner == mb && (method == null || e.method == method)); }
-		internal static bool IsInvoking (MonoBehaviour mb, string method) { return sInvokes.Any (e => e.owner == mb && (method == null || e.method == method)); }
 		internal static void Schedule (float at, Action action) { sScheduled.Add (new KeyValuePair<float, Action> (at, action)); }
 
 		// ---- the frame ----

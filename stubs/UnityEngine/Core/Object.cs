@@ -14,10 +14,8 @@ namespace UnityEngine
 		readonly int mId = sNextId++;
 		string mName;
 		internal bool destroyed;
-		public HideFlags hideFlags;
 
 		public virtual string name { get { return mName; } set { mName = value; } }
-		public int GetInstanceID () { return mId; }
 		public override int GetHashCode () { return mId; }
 		public override bool Equals (object other) { return ReferenceEquals (this, other); }
 		public override string ToString () { return name + " (" + GetType ().Name + ")"; }
@@ -37,11 +35,6 @@ namespace UnityEngine
 		{ return (T)Cloner.Clone (original, parent, worldPositionStays, null, null); }
 		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation) where T : Object
 		{ return (T)Cloner.Clone (original, null, false, position, rotation); }
-		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{ return (T)Cloner.Clone (original, parent, false, position, rotation); }
-		public static Object Instantiate (Object original) { return Cloner.Clone (original, null, false, null, null); }
-		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation)
-		{ return Cloner.Clone (original, null, false, position, rotation); }
 
 		public static void Destroy (Object obj) { Destroy (obj, 0f); }
 		public static void Destroy (Object obj, float t)
@@ -74,7 +67,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class GameObject : Object
@@ -107,7 +99,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return mTransform; } }
 		public GameObject gameObject { get { return this; } }
-		public Scene scene { get { return transform.root.gameObject.sceneRef; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy
 		{
@@ -119,7 +110,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		[Obsolete] public bool active { get { return activeSelf; } set { SetActive (value); } }
 
 		public void SetActive (bool value)
 		{
@@ -155,25 +145,15 @@ namespace UnityEngine
 			if (isPlaceholder && typeof (Component).IsAssignableFrom (type) && !type.IsAbstract) return AddComponent (type);
 			return null;
 		}
-		public Component GetComponent (string type)
-		{
-			foreach (Component c in components)
-				if (!c.destroyed && c.GetType ().Name == type) return c;
-			return null;
-		}
 		public T[] GetComponents<T> () { return components.Where (c => !c.destroyed && c is T).Cast<T> ().ToArray (); }
-		public Component[] GetComponents (Type type) { return components.Where (c => !c.destroyed && type.IsInstanceOfType (c)).ToArray (); }
 		public T GetComponentInChildren<T> () { return GetComponentInChildren<T> (false); }
 		public T GetComponentInChildren<T> (bool includeInactive)
 		{
 			T found = GetComponentsInChildren<T> (includeInactive).FirstOrDefault ();
 			return found != null || !isPlaceholder ? found : GetComponent<T> ();
 		}
-		public Component GetComponentInChildren (Type type) { return GetComponentsInChildren (type, false).FirstOrDefault (); }
 		public T[] GetComponentsInChildren<T> () { return GetComponentsInChildren<T> (false); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive) { return GetComponentsInChildren (typeof (T), includeInactive).Cast<T> ().ToArray (); }
-		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result) { result.Clear (); result.AddRange (GetComponentsInChildren<T> (includeInactive)); }
-		public void GetComponentsInChildren<T> (List<T> result) { GetComponentsInChildren (false, result); }
 		public Component[] GetComponentsInChildren (Type type, bool includeInactive = false)
 		{
 			var list = new List<Component> ();
@@ -198,16 +178,7 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public T[] GetComponentsInParent<T> (bool includeInactive = false)
-		{
-			var list = new List<T> ();
-			for (Transform t = transform; t != null; t = t.parent) list.AddRange (t.gameObject.GetComponents<T> ());
-			return list.ToArray ();
-		}
 
-		public void SendMessage (string methodName) { SendMessage (methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage (string methodName, object value) { SendMessage (methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage (string methodName, SendMessageOptions options) { SendMessage (methodName, null, options); }
 		public void SendMessage (string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
@@ -215,12 +186,6 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb && !c.destroyed) received |= Engine.CallMessage (mb, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError ("SendMessage " + methodName + " has no receiver on " + name);
-		}
-		public void BroadcastMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.DontRequireReceiver)
-		{
-			SendMessage (methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in transform.children.ToArray ())
-				if (child.gameObject.activeSelf) child.gameObject.BroadcastMessage (methodName, value, options);
 		}
 
 		public static GameObject Find (string name)
@@ -234,9 +199,6 @@ namespace UnityEngine
 			}
 			return Engine.AllLiveObjects ().FirstOrDefault (g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag (string tag) { return FindGameObjectWithTag (tag); }
-		public static GameObject FindGameObjectWithTag (string tag) { return Engine.AllLiveObjects ().FirstOrDefault (g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject[] FindGameObjectsWithTag (string tag) { return Engine.AllLiveObjects ().Where (g => g.tag == tag && g.activeInHierarchy).ToArray (); }
 	}
 
 	public class Component : Object
@@ -248,21 +210,11 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public bool CompareTag (string t) { return go.CompareTag (t); }
 		public T GetComponent<T> () { return go.GetComponent<T> (); }
-		public Component GetComponent (Type type) { return go.GetComponent (type); }
-		public Component GetComponent (string type) { return go.GetComponent (type); }
 		public T[] GetComponents<T> () { return go.GetComponents<T> (); }
 		public T GetComponentInChildren<T> () { return go.GetComponentInChildren<T> (); }
-		public T GetComponentInChildren<T> (bool includeInactive) { return go.GetComponentInChildren<T> (includeInactive); }
 		public T[] GetComponentsInChildren<T> () { return go.GetComponentsInChildren<T> (); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive) { return go.GetComponentsInChildren<T> (includeInactive); }
-		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result) { go.GetComponentsInChildren (includeInactive, result); }
 		public T GetComponentInParent<T> () { return go.GetComponentInParent<T> (); }
-		public T[] GetComponentsInParent<T> (bool includeInactive = false) { return go.GetComponentsInParent<T> (includeInactive); }
-		public void SendMessage (string methodName) { go.SendMessage (methodName); }
-		public void SendMessage (string methodName, object value) { go.SendMessage (methodName, value); }
-		public void SendMessage (string methodName, object value, SendMessageOptions options) { go.SendMessage (methodName, value, options); }
-		public void SendMessage (string methodName, SendMessageOptions options) { go.SendMessage (methodName, options); }
-		public void BroadcastMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.DontRequireReceiver) { go.BroadcastMessage (methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -285,7 +237,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started, enabledCalled;
-		public bool useGUILayout = true;
 
 		public Coroutine StartCoroutine (IEnumerator routine)
 		{
@@ -297,24 +248,10 @@ namespace UnityEngine
 			}
 			return Engine.StartCoroutine (this, routine);
 		}
-		public Coroutine StartCoroutine (string methodName) { return StartCoroutine (methodName, null); }
-		public Coroutine StartCoroutine (string methodName, object value)
-		{
-			MethodInfo m = Engine.FindMethod (GetType (), methodName);
-			if (m == null) return null;
-			return StartCoroutine ((IEnumerator)m.Invoke (this, m.GetParameters ().Length == 0 ? null : new[] { value }));
-		}
 		public void StopCoroutine (IEnumerator routine) { Engine.StopCoroutines (this, c => c.Holds (routine)); }
 		public void StopCoroutine (Coroutine routine) { Engine.StopCoroutines (this, c => c == routine); }
-		public void StopCoroutine (string methodName) { Engine.StopCoroutines (this, c => c.methodName == methodName); }
 		public void StopAllCoroutines () { Engine.StopCoroutines (this, c => true); }
 
 		public void Invoke (string methodName, float time) { Engine.AddInvoke (this, methodName, time, -1f); }
-		public void InvokeRepeating (string methodName, float time, float repeatRate) { Engine.AddInvoke (this, methodName, time, repeatRate); }
-		public void CancelInvoke () { Engine.CancelInvoke (this, null); }
-		public void CancelInvoke (string methodName) { Engine.CancelInvoke (this, methodName); }
-		public bool IsInvoking () { return Engine.IsInvoking (this, null); }
-		public bool IsInvoking (string methodName) { return Engine.IsInvoking (this, methodName); }
-		public static void print (object message) { Debug.Log (message); }
 	}
 }

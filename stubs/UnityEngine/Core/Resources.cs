@@ -16,13 +16,7 @@ namespace UnityEngine
 		public TextAsset (string text) { mBytes = System.Text.Encoding.UTF8.GetBytes (text ?? string.Empty); }
 		public TextAsset (byte[] bytes, string name) { mBytes = bytes; this.name = name; }
 		public string text { get { return System.Text.Encoding.UTF8.GetString (mBytes).TrimStart ('\uFEFF'); } }
-		public byte[] bytes { get { return mBytes; } }
 		public override string ToString () { return text; }
-	}
-
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T> () where T : ScriptableObject, new () { return new T (); }
 	}
 
 	public static class Resources
@@ -40,16 +34,9 @@ namespace UnityEngine
 			if (asset != null) sCache[key] = asset;
 			return asset;
 		}
-		public static ResourceRequest LoadAsync<T> (string path) where T : Object { return new ResourceRequest { asset = Load<T> (path) }; }
 		/// <summary> Done at the next frame, as the engine's unload is. </summary>
 		public static AsyncOperation UnloadUnusedAssets () { var op = new AsyncOperation (); MainThread.Post (op.Complete); return op; }
 		public static void UnloadAsset (Object asset) { }
-	}
-
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset;
-		public ResourceRequest () { Complete (); }
 	}
 
 	/// <summary> Makes the asset of a name: a text asset from a file, a blank placeholder for a GameObject, a blank object otherwise. </summary>

@@ -16,8 +16,6 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float fixedTime { get { return time; } }
 		public static float fixedDeltaTime { get { return Engine.FrameStep * timeScale; } set { } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static float timeScale = 1f;
 		public static int frameCount { get; private set; }
 
@@ -37,15 +35,12 @@ namespace UnityEngine
 		/// <summary> Info and warnings are printed only when the GAME_VERBOSE setting is set; errors always, one a line. </summary>
 		public static bool verbose = Environment.GetEnvironmentVariable ("GAME_VERBOSE") != null;
 		public static event Action<string> onError;
-		public static bool isDebugBuild { get { return false; } }
 
 		static string OneLine (object message) { return (message ?? "Null").ToString ().Replace ("\r", " ").Replace ("\n", " | "); }
 		static void Info (string level, object message) { if (verbose) Console.Error.WriteLine (level + OneLine (message)); }
 		public static void Log (object message) { Info ("[log] ", message); }
-		public static void Log (object message, Object context) { Log (message); }
 		public static void LogFormat (string format, params object[] args) { Log (string.Format (format, args)); }
 		public static void LogWarning (object message) { Info ("[warning] ", message); }
-		public static void LogWarning (object message, Object context) { LogWarning (message); }
 		public static void LogWarningFormat (string format, params object[] args) { LogWarning (string.Format (format, args)); }
 		public static void LogError (object message)
 		{
@@ -53,14 +48,8 @@ namespace UnityEngine
 			Console.Error.WriteLine ("[error] " + line);
 			onError?.Invoke (line);
 		}
-		public static void LogError (object message, Object context) { LogError (message); }
 		public static void LogErrorFormat (string format, params object[] args) { LogError (string.Format (format, args)); }
 		public static void LogException (Exception e) { LogError (e.GetType ().Name + ": " + e.Message + " " + e.StackTrace); }
-		public static void LogException (Exception e, Object context) { LogException (e); }
-		public static void Assert (bool condition, object message = null) { if (!condition) LogError ("Assertion failed " + message); }
-		public static void DrawLine (Vector3 a, Vector3 b, Color color = default (Color), float duration = 0f) { }
-		public static void DrawRay (Vector3 a, Vector3 d, Color color = default (Color), float duration = 0f) { }
-		public static void Break () { }
 	}
 
 	public static class Application
@@ -90,23 +79,15 @@ namespace UnityEngine
 				return sDataPath ?? "Assets";
 			}
 		}
-		public static string streamingAssetsPath { get { return Path.Combine (dataPath, "StreamingAssets"); } }
 		public static string version = "1.0.0";
 		public static string bundleIdentifier = "com.talvovia.game";
-		public static string identifier { get { return bundleIdentifier; } }
-		public static string productName = "Game";
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static RuntimePlatform platform = RuntimePlatform.Android;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
 		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		public static bool quitRequested;
 		public static event Action<string, string, LogType> logMessageReceived;
-		public static void Quit () { quitRequested = true; }
-		public static void OpenURL (string url) { Debug.Log ("OpenURL " + url); }
 	}
 
 	public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -122,12 +103,5 @@ namespace UnityEngine
 		public static void Save () { File.WriteAllText (FilePath, JsonConvert.SerializeObject (sValues)); }
 		public static string GetString (string key, string defaultValue = "") { return sValues.TryGetValue (key, out string v) ? v : defaultValue; }
 		public static void SetString (string key, string value) { sValues[key] = value; }
-		public static int GetInt (string key, int defaultValue = 0) { return sValues.TryGetValue (key, out string v) && int.TryParse (v, out int i) ? i : defaultValue; }
-		public static void SetInt (string key, int value) { sValues[key] = value.ToString (); }
-		public static float GetFloat (string key, float defaultValue = 0f) { return sValues.TryGetValue (key, out string v) && float.TryParse (v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue; }
-		public static void SetFloat (string key, float value) { sValues[key] = value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
-		public static bool HasKey (string key) { return sValues.ContainsKey (key); }
-		public static void DeleteKey (string key) { sValues.Remove (key); }
-		public static void DeleteAll () { sValues.Clear (); }
 	}
 }

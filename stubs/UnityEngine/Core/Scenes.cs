@@ -9,8 +9,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		bool mDone;
-		public bool allowSceneActivation = true;
-		public int priority;
 		public bool isDone { get { return mDone; } }
 		public float progress { get { return mDone ? 1f : 0f; } }
 		public event Action<AsyncOperation> completed;
@@ -28,11 +26,6 @@ namespace UnityEngine.SceneManagement
 		internal int handle;
 		internal SceneManager.Loaded Data { get { return SceneManager.Find (handle); } }
 		public string name { get { return Data?.name; } }
-		public string path { get { return Data?.name; } }
-		public bool isLoaded { get { return Data != null; } }
-		public int buildIndex { get { return -1; } }
-		public int rootCount { get { return GetRootGameObjects ().Length; } }
-		public bool IsValid () { return Data != null; }
 		public GameObject[] GetRootGameObjects ()
 		{
 			int h = handle;
@@ -95,7 +88,6 @@ namespace UnityEngine.SceneManagement
 			}
 			return AsyncOperation.Done ();
 		}
-		public static AsyncOperation UnloadSceneAsync (string name) { return UnloadSceneAsync (GetSceneByName (name)); }
 
 		internal static void ProcessPending ()
 		{

@@ -80,15 +80,9 @@ namespace UnityEngine
 			return new Vector3 (Div (v.x, localScale.x), Div (v.y, localScale.y), Div (v.z, localScale.z));
 		}
 		public Vector3 TransformDirection (Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection (Vector3 d) { return Quaternion.Inverse (rotation) * d; }
-		public Vector3 TransformVector (Vector3 v) { return TransformPoint (v) - TransformPoint (Vector3.zero); }
 		public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS (position, rotation, lossyScale); } }
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
-		public void Translate (Vector3 t) { Translate (t, Space.Self); }
-		public void Translate (Vector3 t, Space space) { position += space == Space.Self ? TransformDirection (t) : t; }
 		public void Rotate (Vector3 euler) { Rotate (euler, Space.Self); }
-		public void Rotate (float x, float y, float z) { Rotate (new Vector3 (x, y, z), Space.Self); }
 		public void Rotate (Vector3 euler, Space space)
 		{
 			Quaternion q = Quaternion.Euler (euler);
@@ -101,14 +95,7 @@ namespace UnityEngine
 			if (space == Space.Self) localRotation = localRotation * q;
 			else rotation = q * rotation;
 		}
-		public void RotateAround (Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis (angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
 		public void LookAt (Transform target) { LookAt (target.position, Vector3.up); }
-		public void LookAt (Transform target, Vector3 worldUp) { LookAt (target.position, worldUp); }
 		public void LookAt (Vector3 worldPosition) { LookAt (worldPosition, Vector3.up); }
 		public void LookAt (Vector3 worldPosition, Vector3 worldUp)
 		{
@@ -129,8 +116,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild (string n) { return Find (n); }
-		public bool IsChildOf (Transform p) { for (Transform t = this; t != null; t = t.mParent) if (t == p) return true; return false; }
-		public void DetachChildren () { foreach (Transform c in children.ToArray ()) c.SetParent (null); }
 		public int GetSiblingIndex () { return mParent == null ? 0 : mParent.children.IndexOf (this); }
 		public void SetSiblingIndex (int index)
 		{
@@ -140,6 +125,5 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling () { SetSiblingIndex (0); }
 		public void SetAsLastSibling () { SetSiblingIndex (int.MaxValue); }
-		public void SetPositionAndRotation (Vector3 p, Quaternion r) { position = p; rotation = r; }
 	}
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
         public string functionName;
         public string stringParameter;
         public float floatParameter;
-        public int intParameter;
-        public Object objectReferenceParameter;
     }
 
     public class AnimationClip : Object

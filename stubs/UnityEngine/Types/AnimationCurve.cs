@@ -6,8 +6,6 @@ namespace UnityEngine
         public float time, value, inTangent, outTangent;
 
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     public class AnimationCurve
@@ -15,9 +13,6 @@ namespace UnityEngine
         public Keyframe[] keys;
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-
-        public int length => keys.Length;
-        public Keyframe this[int index] => keys[index];
 
         // Clamped at the first and last key.
         public float Evaluate(float time)
@@ -34,12 +29,6 @@ namespace UnityEngine
             float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
             return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * k0.outTangent
                  + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float t = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
     }
 }

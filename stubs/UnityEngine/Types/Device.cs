@@ -62,9 +62,6 @@ namespace UnityEngine
         class LocalUser : ILocalUser
         {
             public string id => "0";
-            public string userName => "";
-            public bool authenticated => false;
-            public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
         }
     }
 
@@ -72,7 +69,6 @@ namespace UnityEngine
     {
         public float latitude { get; internal set; }
         public float longitude { get; internal set; }
-        public float altitude { get; internal set; }
         public float horizontalAccuracy { get; internal set; }
         public float verticalAccuracy { get; internal set; }
         public double timestamp { get; internal set; }
@@ -103,14 +99,11 @@ namespace UnityEngine
         }
 
         public void Start() => Start(10f, 10f);
-        public void Start(float desiredAccuracyInMeters) => Start(desiredAccuracyInMeters, 10f);
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
             mAccuracy = desiredAccuracyInMeters;
             status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed;
         }
-
-        public void Stop() { status = LocationServiceStatus.Stopped; }
 
         static bool Read(out float lat, out float lon) =>
             Parse("GAME_LOCATION_LAT", out lat) & Parse("GAME_LOCATION_LON", out lon);
@@ -125,8 +118,5 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         string id { get; }
-        string userName { get; }
-        bool authenticated { get; }
-        void Authenticate(Action<bool> callback);
     }
 }

@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         ulong hi, lo;
 
-        public Hash128(uint u0, uint u1, uint u2, uint u3) { hi = ((ulong)u0 << 32) | u1; lo = ((ulong)u2 << 32) | u3; }
-
-        public bool isValid => hi != 0 || lo != 0;
-
         // Up to 32 hex digits; missing trailing digits count as zero, anything unreadable gives the zero hash.
         public static Hash128 Parse(string hashString)
         {
@@ -26,8 +22,6 @@ namespace UnityEngine
         }
 
         public override string ToString() => hi.ToString("x16") + lo.ToString("x16");
-        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
-        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
         public bool Equals(Hash128 o) => hi == o.hi && lo == o.lo;
         public override bool Equals(object o) => o is Hash128 h && Equals(h);
         public override int GetHashCode() => HashCode.Combine(hi, lo);

@@ -27,7 +27,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalColor(int nameID, Color value) { sGlobalColors[nameID] = value; }
-        public static void SetGlobalColor(string name, Color value) { SetGlobalColor(PropertyToID(name), value); }
         public static void SetGlobalFloat(int nameID, float value) { sGlobalFloats[nameID] = value; }
         public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
     }
@@ -39,9 +38,6 @@ namespace UnityEngine
 
         public void Clear() { colors.Clear(); }
         public void SetColor(int nameID, Color value) { colors[nameID] = value; }
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : default(Color);
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
         internal void CopyFrom(MaterialPropertyBlock o)
         {
@@ -70,8 +66,6 @@ namespace UnityEngine
 
         // -1 means the shader's own queue (geometry, 2000).
         public int renderQueue { get => mRenderQueue >= 0 ? mRenderQueue : 2000; set => mRenderQueue = value; }
-
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         // An unset colour reads as white, the usual default of a tint.
         public Color GetColor(int nameID) => mColors.TryGetValue(nameID, out Color c) ? c : Color.white;

@@ -20,17 +20,6 @@ namespace UnityEngine
         float m_Distance;
 
         public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-        public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Cross(b - a, c - a).normalized;
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
 
         // enter is the distance along the ray to the plane; false if parallel or behind the origin.
         public bool Raycast(Ray ray, out float enter)

@@ -52,11 +52,6 @@ namespace UnityEngine
             if (mBlock == null) mBlock = new MaterialPropertyBlock();
             mBlock.CopyFrom(properties);
         }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (mBlock != null) dest.CopyFrom(mBlock);
-        }
 
         // Art is blank: the world box of a unit cube on the object.
         public Bounds bounds => Collider.WorldBox(transform, Vector3.zero, Vector3.one);
@@ -81,7 +76,6 @@ namespace UnityEngine
             readonly ParticleSystem mSystem;
             internal MainModule(ParticleSystem system) { mSystem = system; }
             public bool loop { get => mSystem.mLoop; set => mSystem.mLoop = value; }
-            public float duration { get => mSystem.mDuration; set => mSystem.mDuration = value; }
         }
 
         public MainModule main => new MainModule(this);
@@ -98,7 +92,6 @@ namespace UnityEngine
 
         bool SelfAlive => mState != State.Stopped && (mLoop || Elapsed < mDuration);
 
-        public bool isPlaying => mState == State.Playing && SelfAlive;
         public bool IsAlive(bool withChildren = true)
         {
             if (!withChildren) return SelfAlive;
@@ -115,8 +108,6 @@ namespace UnityEngine
                 p.mState = State.Playing;
             }
         }
-
-        public void Stop(bool withChildren = true) { foreach (ParticleSystem p in Systems(withChildren)) p.mState = State.Stopped; }
 
         // No particles are kept, so there are none to clear.
         public void Clear(bool withChildren = true) { }
