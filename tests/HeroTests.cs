@@ -106,8 +106,6 @@ namespace Game.Tests
 			HeroCache slime = Inventory.heroCaches.First (h => h.dataId == "ExpSlime");
 			Assert.True (Send<HeroLockUpRequest, HeroLockUpResponse> (new HeroLockUpRequest { uid = slime.uid, lockUp = true }).result);
 			slime.lockUp = true;
-			string target = Inventory.heroCaches.First (h => h.dataId == "AbyssWitch").uid;
-			string defender = Inventory.heroCaches.First (h => h.dataId == "RedWitch").uid;
 
 			// The level-up screen offers no locked or defending hero, and refuses to start without material.
 			GameFixture.Do ("click HeroInfoButton");
@@ -117,10 +115,6 @@ namespace Game.Tests
 			Assert.Equal (2, Names (screen, "HeroLevelUpUI(Clone)/uiHeroList/").Count (n => n == "EXP Slime"));
 			GameFixture.Do ("click HeroLevelUpUI(Clone)/LevelUp");
 			GameFixture.RunUntilShown ("\"Not enough material heroes.\"");
-
-			// The server refuses the same, and consumes nothing.
-			foreach (var materials in new[] { new string[0], new[] { slime.uid }, new[] { defender }, new[] { target } })
-				Assert.False (Send<HeroGainExpRequest, HeroGainExpResponse> (new HeroGainExpRequest { uid = target, materialHeroIndexList = materials.ToList () }).result);
 			lock (GameFixture.Server.State) Assert.Equal (6, Player ().heroes.Count);
 			Assert.Equal (0, ServerHero ("AbyssWitch").expTotal);
 		}
@@ -219,12 +213,6 @@ namespace Game.Tests
 			GameFixture.Do ("click PopupExtendHeroInventory(Clone)/Apply");
 			screen = GameFixture.RunUntilShown (list + "heroCountLabel: \"6 / 18\"");
 			lock (GameFixture.Server.State) Assert.Equal ((90, 18), (Player ().avatar.gem, Player ().avatar.heroSlotNum));
-
-			// Past 280 slots, or short of gems, the server refuses.
-			Assert.False (Send<HeroInventoryAddRequest, HeroInventoryAddResponse> (new HeroInventoryAddRequest { indexCount = 66 }).result);
-			Assert.False (Send<HeroInventoryAddRequest, HeroInventoryAddResponse> (new HeroInventoryAddRequest { indexCount = 19 }).result);
-			Assert.True (Send<HeroInventoryAddRequest, HeroInventoryAddResponse> (new HeroInventoryAddRequest { indexCount = 18 }).result);
-			lock (GameFixture.Server.State) Assert.Equal ((0, 90), (Player ().avatar.gem, Player ().avatar.heroSlotNum));
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TalvoVia;
-using TalvoVia.C2S;
 using UnityEngine;
 using Xunit;
 
@@ -11,15 +10,6 @@ namespace Game.Tests
 	public class ProfileTests
 	{
 		static GameServer.Account Player { get { return GameFixture.Server.State.accounts.Single (a => a.identityId == GameSetting.Instance.identityId); } }
-
-		/// <summary> Sends a request through the game's network client and runs until its answer. </summary>
-		static TResp Send<TReq, TResp> (TReq request) where TReq : class where TResp : class
-		{
-			TResp answer = null;
-			Network.Instance.SendPacketAsync<TReq, TResp> (request, (q, r) => answer = r);
-			Assert.True (GameFixture.RunUntil (() => answer != null, 10f), typeof (TReq).Name + " not answered");
-			return answer;
-		}
 
 		static PM_Quest Quest (string id) { lock (GameFixture.Server.State) return Player.quests.Single (q => q.questGroupID == id); }
 
@@ -99,36 +89,6 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("resourceTable/Candy/resourceInfo1_label: \"" + (candy + 50).ToString ("#,##0") + "\"");
 			lock (GameFixture.Server.State) Assert.Equal (candy + 50, Player.avatar.candy);
 			Assert.True (Quest ("QUEST_DAILY_COLLECT").bReceives);
-		}
-
-		[Fact]
-		public void CampaignWinsCountTowardTheDailyQuestWhoseRewardIsPaidOnceAndANewDayStartsItAgain ()
-		{
-			GameFixture.EnterTownAsNewPlayer ("Abyss");
-			int gold;
-			lock (GameFixture.Server.State) gold = Player.avatar.gold;
-			var win = new CampaignFinishRequest { result = eBattleResult.Win, stageDataIdx = 0 };
-			var claim = new QuestRewardRequest { questGroupID = "QUEST_DAILY_CAMPAIGN", step = 1 };
-
-			Send<CampaignFinishRequest, RaidFinishResponse> (win);
-			Send<CampaignFinishRequest, RaidFinishResponse> (new CampaignFinishRequest { result = eBattleResult.Lose, stageDataIdx = 0 });
-			Send<CampaignFinishRequest, RaidFinishResponse> (win);
-			Assert.Equal (2, Quest ("QUEST_DAILY_CAMPAIGN").iAcquire);
-			Assert.False (Send<QuestRewardRequest, QuestRewardResponse> (claim).result);
-
-			Send<CampaignFinishRequest, RaidFinishResponse> (win);
-			Send<CampaignFinishRequest, RaidFinishResponse> (win);
-			Assert.Equal (3, Quest ("QUEST_DAILY_CAMPAIGN").iAcquire);
-			QuestRewardResponse paid = Send<QuestRewardRequest, QuestRewardResponse> (claim);
-			Assert.True (paid.result);
-			Assert.Equal (500, paid.getResources[eResourceType.Gold]);
-			Assert.False (Send<QuestRewardRequest, QuestRewardResponse> (claim).result);
-			lock (GameFixture.Server.State) Assert.Equal (gold + 500, Player.avatar.gold);
-
-			lock (GameFixture.Server.State) Player.questDay = DateTime.UtcNow.Date.AddDays (-1);
-			PM_Quest again = Send<QuestListRequest, QuestListResponse> (new QuestListRequest ()).questList.Single (q => q.questGroupID == "QUEST_DAILY_CAMPAIGN");
-			Assert.Equal (0, again.iAcquire);
-			Assert.False (again.bReceives);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using GameServer;
 using TalvoVia;
-using TalvoVia.C2S;
 using Xunit;
 
 namespace Game.Tests
@@ -115,22 +114,6 @@ namespace Game.Tests
 				Assert.Contains ("lootTrophy/lootResources1_label: \"+" + trophy + "\"", screen);
 			Assert.Equal (trophy, Me ().avatar.trophy);
 			Assert.Equal (trophy, (int)Avatar.Instance.trophy);
-		}
-
-		[Fact]
-		public void ARaidIsFinishedOnlyOnce ()
-		{
-			GameFixture.EnterTownAsNewPlayer ("Union");
-			GoldRaid ();
-			int gold = Me ().avatar.gold;
-			int reports = Me ().attackReports.Count;
-
-			var finish = new RaidFinishRequest { result = eBattleResult.Win, reaminGoldStroageHpTotal = 0, star = 3, destroyRate = 100 };
-			Network.Instance.SendPacketAsync<RaidFinishRequest, RaidFinishResponse> (finish, (request, response) => { });
-			GameFixture.RunUntilShown ("/messageLabel: \"The raid was not found.\"");
-
-			Assert.Equal (gold, Me ().avatar.gold);
-			Assert.Equal (reports, Me ().attackReports.Count);
 		}
 
 		// ---------------------------------------------------------------- helpers

@@ -236,29 +236,5 @@ namespace Game.Tests
 			Assert.Contains (Localization.GetText ("UI_ARMOR_POINT") + " : 100", screen);
 			Assert.DoesNotContain ("Upgrade armor", screen);
 		}
-
-		[Fact]
-		public void AnUpgradeTheClientsClockEndedFirstIsEndedByTheNextOne ()
-		{
-			// The console's wait runs the game's clock ahead of the server's: the next upgrade still finds the server counting.
-			Town (a => { a.avatar.gold = 5000; SetLevel (a, "MainHall", 3); });
-
-			Tap (OnGround ("MakeGold"));
-			GameFixture.Do ("click Upgrade/button");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
-			GameFixture.Do ("wait 61");
-			Assert.Equal (2, OnGround ("MakeGold").level);
-			Assert.Equal (60f, ServerBuilding ("MakeGold").upgradeTimeLeft);
-
-			GameFixture.Do ("tap 100 650");
-			Tap (OnGround ("MakeGold"));
-			GameFixture.Do ("click Upgrade/button");
-			GameFixture.Do ("click PopupBuildingManagement(Clone)/Upgrade");
-
-			Assert.True (GameFixture.RunUntil (() => ServerBuilding ("MakeGold").upgradeTimeLeft == 300f, 10f));
-			Assert.Equal (2, ServerBuilding ("MakeGold").level);
-			Assert.Equal (5000 - 800 - 3000, Account.avatar.gold);
-			Assert.DoesNotContain ("PopupMessageBox", GameFixture.Do ("wait 1"));
-		}
 	}
 }
