@@ -7,12 +7,10 @@ namespace TalvoVia
 	/// </summary>
 	public struct ShortGuid
 	{
-		public readonly Guid guid;
 		public readonly string value;
 
 		public ShortGuid(Guid guid)
 		{
-			this.guid = guid;
 			value = Convert.ToBase64String(guid.ToByteArray()).Replace('/', '_').Replace('+', '-').Substring(0, 22);
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for CodeStage's Advanced FPS Counter: an object with its counters' on/off switches; nothing is measured or drawn.
+// Stand-in for CodeStage's Advanced FPS Counter (counters with on/off switches; nothing is measured or drawn) and for the CodeStage.AntiCheat.ObscuredTypes namespace that src only imports.
 using UnityEngine;
 
 namespace CodeStage.AdvancedFPSCounter
