@@ -11,8 +11,6 @@ public class EventDelegate
 	public EventDelegate () { }
 	public EventDelegate (Callback call) { mCallback = call; }
 
-	public bool isValid { get { return mCallback != null; } }
-
 	public bool Execute ()
 	{
 		if (mCallback == null) return false;
