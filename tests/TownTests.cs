@@ -39,6 +39,16 @@ namespace Game.Tests
 
 		static Building OnGround (string dataId) { return Ground.Instance.GetBuildingByDataId (dataId); }
 
+		/// <summary> The building shop's resource tab, and the gold mine's purchase popup from it. </summary>
+		static string OpenMinePurchase ()
+		{
+			GameFixture.Do ("click BuildingShopButton");
+			GameFixture.RunUntilShown ("Item0/nameLabel");
+			GameFixture.Do ("click Tab2");
+			GameFixture.Do ("wait 1");
+			return GameFixture.Do ("click Item1/purchaseButton");
+		}
+
 		[Fact]
 		public void AGoldMineIsBoughtInTheShopAndPlaced ()
 		{
@@ -75,11 +85,7 @@ namespace Game.Tests
 		{
 			Town (a => { a.avatar.gold = 100; SetLevel (a, "MainHall", 2); });
 
-			GameFixture.Do ("click BuildingShopButton");
-			GameFixture.RunUntilShown ("Item0/nameLabel");
-			GameFixture.Do ("click Tab2");
-			GameFixture.Do ("wait 1");
-			GameFixture.Do ("click Item1/purchaseButton");
+			OpenMinePurchase ();
 			string screen = GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 
 			Assert.Contains ("PopupBuildingManagement(Clone)/bottomTitleLabel: \"Not enough resources to build\"", screen);
@@ -92,11 +98,7 @@ namespace Game.Tests
 		public void APurchasePopupHasNoSetLevelButtonToClick ()
 		{
 			GameFixture.EnterTownAsNewPlayer ("Union");
-			GameFixture.Do ("click BuildingShopButton");
-			GameFixture.RunUntilShown ("Item0/nameLabel");
-			GameFixture.Do ("click Tab2");
-			GameFixture.Do ("wait 1");
-			string screen = GameFixture.Do ("click Item1/purchaseButton");
+			string screen = OpenMinePurchase ();
 
 			Assert.Contains ("PopupBuildingManagement(Clone)/priceButton", screen);
 			Assert.DoesNotContain ("SetBuildingLevel", screen);
@@ -111,11 +113,7 @@ namespace Game.Tests
 			Town (a => SetLevel (a, "MainHall", 2));
 			lock (GameFixture.Server.State) SetLevel (Account, "MainHall", 1);
 
-			GameFixture.Do ("click BuildingShopButton");
-			GameFixture.RunUntilShown ("Item0/nameLabel");
-			GameFixture.Do ("click Tab2");
-			GameFixture.Do ("wait 1");
-			GameFixture.Do ("click Item1/purchaseButton");
+			OpenMinePurchase ();
 			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
 			GameFixture.Do ("click OK/button");
 
