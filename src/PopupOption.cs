@@ -29,8 +29,7 @@ namespace TalvoVia
         {
             base.Awake();
 
-            // This loop stops before the last tab, so the last tab gets no change handler.
-            for (int i = 0; i < tabs.Length - 1; i++)
+            for (int i = 0; i < tabs.Length; i++)
             {
                 int tabIndex = i;
                 EventDelegate.Set(tabs[i].toggle.onChange, () =>

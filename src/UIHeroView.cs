@@ -401,6 +401,16 @@ namespace TalvoVia
 				nameLabel.text = string.Empty;
 			}
 
+			if (jobNameLabel)
+			{
+				jobNameLabel.text = string.Empty;
+			}
+
+			if (shortNameLabel)
+			{
+				shortNameLabel.text = string.Empty;
+			}
+
 			if (hpLabel)
 			{
 				hpLabel.text = string.Empty;

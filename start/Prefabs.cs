@@ -48,6 +48,7 @@ namespace GameStart
 				if (c is TalvoVia.MagicUI magic) MagicSlots (magic);
 				if (c is TalvoVia.BattleUI battleMagic) BattleMagicSlots (battleMagic);
 				if (c is TalvoVia.MailUI mail) MailParts (mail);
+				if (c is TalvoVia.EveryplayUI recording) RecordingMenu (recording);
 				if (c is TalvoVia.RaidOpponentSelectUI raid) RaidOpponentParts (raid);
 				if (c is TalvoVia.BattleResultUI result) LootRows (result);
 				// The defence result's enemy slots are widgets (their list fades them in).
@@ -202,13 +203,13 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The mail screen: its first category tab (with its label) is in the category grid, the tabs named Category0..; the
-		/// first mail slot and the add-more row are in the mail grid; the report slots, copies of the hidden template, are
-		/// named Report0..; the empty-list text is on the empty-list mark.
+		/// The mail screen: its first category tab (a toggle of a group, with its label) is in the category grid, the tabs named
+		/// Category0..; the first mail slot and the add-more row are in the mail grid; the report slots, copies of the hidden
+		/// template, are named Report0..; the empty-list text is on the empty-list mark.
 		/// </summary>
 		static void MailParts (TalvoVia.MailUI ui)
 		{
-			Child (Under (ui.categoryObj, ui.categoryGrid), "label").AddComponent<UILabel> ();
+			CategoryTab (ui.categoryGrid, ui.categoryObj);
 			ui.categoryGrid.gameObject.AddComponent<RowNames> ().prefix = "Category";
 			Under (ui.mailObj, ui.mailGrid).GetComponent<TalvoVia.UIMailSlot> ();
 			Under (ui.mailAddObj, ui.mailGrid);
@@ -238,6 +239,18 @@ namespace GameStart
 			ui.listGrid.transform.SetParent (ui.listObj.transform, false);
 			ui.listSlot.AddComponent<UIWidget> ();
 			ui.listGrid.gameObject.AddComponent<RowNames> ().prefix = "Row";
+		}
+
+		/// <summary>
+		/// The recording menu: its sprite holds the table of the start, share, edit and save buttons (the menu and stop buttons
+		/// stay outside). The face-cam toggle is turned by its handler alone, not by its own click.
+		/// </summary>
+		static void RecordingMenu (TalvoVia.EveryplayUI ui)
+		{
+			ui.menuTable.transform.SetParent (ui.menuSprite.transform, false);
+			foreach (UIButton b in new[] { ui.startRecordingButton, ui.shareVideoButton, ui.editVideoButton, ui.saveVideoButton })
+				b.transform.SetParent (ui.menuTable.transform, false);
+			ui.faceCamToggleButton.enabled = false;
 		}
 
 		/// <summary> The battle result's loot rows (gold, trophy, candy) are in its loot part, each with its amount's label. </summary>
@@ -300,7 +313,7 @@ namespace GameStart
 				InGuild (ui.createObj.AddComponent<TalvoVia.UIGuildCreate> (), ui);
 				break;
 			case TalvoVia.UIGuildJoin ui:
-				foreach (Transform t in new[] { ui.scrollView.transform, ui.guildTable.transform, ui.transform.Find ("Refresh"), ui.transform.Find ("AddSlot") })
+				foreach (Transform t in new[] { ui.scrollView.transform, ui.guildTable.transform, ui.transform.Find ("Refresh"), ui.addObj.transform })
 					t.SetParent (ui.recommendObj.transform, false);
 				foreach (Transform t in new[] { ui.waitGuildSlot.transform, ui.requestTimeLabel.transform, ui.transform.Find ("JoinCancel") })
 					t.SetParent (ui.waitObj.transform, false);
@@ -575,6 +588,7 @@ namespace GameStart
 			["HeroFormationUI.ActiveFormation"] = "formationActToggle", ["PlayerCreationUI.Finish"] = "selectButton", ["TombRaidUI.Formation"] = "teamButton",
 			["BattleUI.Research"] = "changeButton", ["HeroInfoUI.ShowList"] = "showButton", ["PopupChestItemBox.ShowReward"] = "shoRewardButton",
 			["UIMinionInfo.MinionLevelUp"] = "levelUpButton", ["UIMinionInfo.SkillLevelUp"] = "skillUpButton",
+			["UIGuildJoin.AddSlot"] = "addObj", ["UIGuildSearch.AddSlot"] = "addObj",
 			["DefenceUI.NextStage"] = "nextButton", ["DefenceUI.PrevStage"] = "prevButton", ["GameOfThroneUI.NextStage"] = "nextButton", ["GameOfThroneUI.PrevStage"] = "prevButton",
 		};
 

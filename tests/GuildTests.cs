@@ -51,6 +51,7 @@ namespace Game.Tests
 			screen = OpenGuild ();
 			Assert.Contains ("memberTable/Member1/rankLabel: \"Elder\"", screen);
 			Assert.DoesNotContain ("guildObj/Setting", screen);
+			Assert.Contains ("guildObj/GuildMark: [button, disabled]", screen);
 			GameFixture.Do ("click Member1/DropOut");
 			screen = GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"You left the guild.\"", screen);

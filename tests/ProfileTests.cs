@@ -58,6 +58,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheAccountInfoTabShowsTheIdentityAndItsLogoutGoesBackToTheTitle ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Lucia");
+			GameFixture.Do ("click TownUI(Clone)/OptionButton");
+			string screen = GameFixture.Do ("click PopupOption(Clone)/tabs2_toggle");
+			Assert.Contains ("PopupOption(Clone)/tabs2_contents/identityIdLabel: \"ID " + GameSetting.Instance.identityId.Split (':')[1].ToUpper () + "\"", screen);
+			Assert.DoesNotContain ("tabs0_contents/", screen);
+
+			GameFixture.Do ("click PopupOption(Clone)/tabs2_contents/LogoutButton");
+			GameFixture.RunUntilShown ("TitleUI(Clone)/gameStartObj/GameStartButton");
+			Assert.False (GameSetting.Instance.autoLogin);
+		}
+
+		[Fact]
 		public void AQuestsTaskIsDoneAndItsRewardTakenFromTheQuestList ()
 		{
 			// Four gold collections done today; the mine last emptied ten minutes ago.

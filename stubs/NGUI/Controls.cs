@@ -27,7 +27,8 @@ public class UIButton : UIButtonColor
 
 	public bool isEnabled
 	{
-		get { return enabled && mCanClick; }
+		// As in NGUI, a button whose collider is switched off reads as disabled.
+		get { return enabled && mCanClick && System.Array.TrueForAll (GetComponents<Collider2D> (), c => c.enabled); }
 		set
 		{
 			if (mCanClick == value) return;
