@@ -11,19 +11,15 @@ namespace Game.Tests
 		/// <summary> The player's account on the server stand-in (the stand-in players aside). </summary>
 		static Account Me () { return GameFixture.Server.State.accounts.Single (a => a.avatar != null && !a.identityId.StartsWith ("standin:")); }
 
-		/// <summary> A new player whose town also has these buildings (level 1), as a returning player. </summary>
-		static void NewPlayerWith (params string[] buildings)
+		/// <summary> A new player whose town also has this building (level 1), with that many relics, as a returning player. </summary>
+		static void NewPlayerWith (string building, int relic = 0)
 		{
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			lock (GameFixture.Server.State)
 			{
 				Account me = Me ();
-				int x = 4;
-				foreach (string id in buildings)
-				{
-					me.buildings.Add (new PM_Building { uid = GameFixture.Server.State.NewId ("b"), dataId = id, level = 1, x = x, z = 4, updateTime = DateTime.UtcNow });
-					x += 6;
-				}
+				me.buildings.Add (new PM_Building { uid = GameFixture.Server.State.NewId ("b"), dataId = building, level = 1, x = 4, z = 4, updateTime = DateTime.UtcNow });
+				me.avatar.relic = relic;
 				GameFixture.Server.State.Save ();
 			}
 			GameFixture.Restart ();
@@ -79,6 +75,57 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("Not enough gems. Open the shop?");
 			Assert.Equal (100, Me ().avatar.gem);
 			Assert.Equal (0, Me ().arena.bought);
+		}
+
+		[Fact]
+		public void AnEarnedTiersRewardIsPaidOnceAndAnUnearnedOneNot ()
+		{
+			NewPlayerWith ("ArenaHall");
+			GameFixture.Do ("click ArenaButton");
+			GameFixture.RunUntilShown ("ArenaUI(Clone)/TierReward");
+			GameFixture.Do ("click ArenaUI(Clone)/TierReward");
+			GameFixture.RunUntilShown ("rewardGrid/rewardSlot/tierLabel: \"Bronze\"");
+			GameFixture.Do ("click rewardGrid/rewardSlot/RewardButton");
+			GameFixture.RunUntilShown ("resourceInfo4_label: \"110\"");
+			Assert.Equal (110, Me ().avatar.gem);
+
+			// Again, from a popup opened anew; and Silver, which needs 100 points.
+			GameFixture.Do ("click PopupArenaTierReward(Clone)/CloseButton");
+			GameFixture.Do ("click ArenaUI(Clone)/TierReward");
+			GameFixture.RunUntilShown ("rewardGrid/rewardSlot/tierLabel: \"Bronze\"");
+			GameFixture.Do ("click rewardGrid/rewardSlot/RewardButton");
+			GameFixture.Do ("click rewardGrid/rewardSlot(Clone)/RewardButton");
+			string screen = GameFixture.Do ("wait 2");
+			Assert.Contains ("resourceInfo4_label: \"110\"", screen);
+			Assert.Equal (110, Me ().avatar.gem);
+			Assert.Equal (new[] { true, false }, Me ().arena.tierRewards.Take (2));
+		}
+
+		[Fact]
+		public void ATombShopItemIsBoughtWithRelicsAndTooFewRelicsAreRefused ()
+		{
+			NewPlayerWith ("Ruins", 30);
+			int heroes = Me ().heroes.Count;
+			GameFixture.Do ("click TownUI(Clone)/TombRaid");
+			GameFixture.RunUntilShown ("TombRaidUI(Clone)/myHeroesTable/myHeroObj/Slot");
+			// This draw of the shop: a gold refill (10 relics), 10 gems (8 relics), a hero (40 relics).
+			lock (GameFixture.Server.State)
+			{
+				Me ().tombRaid.shopItems = new[] { 1, 3, 5 };
+				Me ().tombRaid.shopIsPurchases = new bool[3];
+				Me ().tombRaid.shopRenewalTime = DateTime.UtcNow;
+			}
+			GameFixture.Do ("click TombRaidUI(Clone)/Shop");
+			GameFixture.RunUntilShown ("itemTable/itemObj(Clone)/priceLabel: \"8\"");
+			GameFixture.Do ("click itemTable/itemObj(Clone)/purchaseButton");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
+			GameFixture.RunUntilShown ("resourceInfo2_label: \"22\"");
+			Assert.Equal ((22, 110), (Me ().avatar.relic, Me ().avatar.gem));
+
+			string screen = GameFixture.Do ("click itemTable/itemObj(Clone)#2/purchaseButton");
+			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"Not enough relics.\"", screen);
+			Assert.Equal (22, Me ().avatar.relic);
+			Assert.Equal (heroes, Me ().heroes.Count);
 		}
 
 		[Fact]

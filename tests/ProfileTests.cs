@@ -72,6 +72,47 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AHeroChosenAsThumbnailShowsInTheProfileAndTheTownHeader ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			GameFixture.Do ("click TownUI(Clone)/Profile");
+			GameFixture.Do ("click PopupProfile(Clone)/profile/ThumbnailButton");
+			GameFixture.RunUntilShown ("PopupThumbnailSelect(Clone)/uiHeroList/wrapContent/goRow/Hero/name: \"'Medic' Sana\"");
+			GameFixture.Do ("click PopupThumbnailSelect(Clone)/uiHeroList/wrapContent/goRow/Hero");
+
+			string screen = GameFixture.RunUntilShown ("PopupProfile(Clone)/profile/thumbnailName: \"'Medic' Sana\"");
+			Assert.DoesNotContain ("PopupThumbnailSelect(Clone)", screen);
+			Assert.Contains ("TownUI(Clone)/playerProfile/thumbnailName: \"'Medic' Sana\"", screen);
+			lock (GameFixture.Server.State) Assert.Equal ("'Medic' Sana", DataManager.GetHeroData (Player.avatar.thumbnailId).fullName);
+		}
+
+		[Fact]
+		public void TheAccountLinksTabShowsEachProviderDisconnectedAndKeepsTheGuestLogin ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Lucia");
+			GameFixture.Do ("click TownUI(Clone)/OptionButton");
+			string screen = GameFixture.Do ("click PopupOption(Clone)/tabs1_toggle");
+			foreach (string provider in new[] { "google", "facebook", "kakao" })
+				Assert.Contains ("PopupOption(Clone)/tabs1_contents/" + provider + "_go: \"Disconnected\"", screen);
+
+			screen = GameFixture.Do ("click tabs1_contents/google_go");
+			Assert.Contains ("PopupOption(Clone)/tabs1_contents/google_go: \"Disconnected\"", screen);
+			Assert.Equal (new[] { eIdentityProvider.Guest }, GameSetting.Instance.logins);
+		}
+
+		[Fact]
+		public void TheRecordingMenuOpensWithItsStartButtonDisabledAndCloses ()
+		{
+			string screen = GameFixture.EnterTownAsNewPlayer ("Union");
+			Assert.DoesNotContain ("startRecordingButton", screen);
+
+			screen = GameFixture.Do ("click EveryplayUI(Clone)/openMenuButton");
+			Assert.Contains ("EveryplayUI(Clone)/menuSprite/menuTable/startRecordingButton: [button, disabled]", screen);
+			screen = GameFixture.Do ("click EveryplayUI(Clone)/openMenuButton");
+			Assert.DoesNotContain ("startRecordingButton", screen);
+		}
+
+		[Fact]
 		public void AQuestsTaskIsDoneAndItsRewardTakenFromTheQuestList ()
 		{
 			// Four gold collections done today; the mine last emptied ten minutes ago.

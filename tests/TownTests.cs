@@ -107,6 +107,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheSetLevelButtonSetsTheMainHallToLevelSixteen ()
+		{
+			GameFixture.EnterTownAsNewPlayer ("Union");
+			GameFixture.Do ("wait 3");
+			Tap (OnGround ("MainHall"));
+			GameFixture.Do ("click Upgrade/button");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/setLevelButton");
+
+			Assert.True (GameFixture.RunUntil (() => ServerBuilding ("MainHall").level == 16, 10f));
+			Assert.True (GameFixture.RunUntil (() => OnGround ("MainHall").level == 16, 10f));
+		}
+
+		[Fact]
 		public void APlacementTheServerRefusesIsTakenOffTheGround ()
 		{
 			// The client's main hall allows a second gold mine; the server's, back at level 1, allows only the one there is.
