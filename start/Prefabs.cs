@@ -205,7 +205,8 @@ namespace GameStart
 		/// <summary>
 		/// The mail screen: its first category tab (a toggle of a group, with its label) is in the category grid, the tabs named
 		/// Category0..; the first mail slot and the add-more row are in the mail grid; the report slots, copies of the hidden
-		/// template, are named Report0..; the empty-list text is on the empty-list mark.
+		/// template, are named Report0.. and followed by their add-more row; both add-more rows page the open list; the
+		/// empty-list text is on the empty-list mark.
 		/// </summary>
 		static void MailParts (TalvoVia.MailUI ui)
 		{
@@ -215,7 +216,10 @@ namespace GameStart
 			Under (ui.mailAddObj, ui.mailGrid);
 			ui.reportObj.GetComponent<TalvoVia.UIRaidReportSlot> ();
 			ui.reportObj.SetActive (false);
-			ui.reportGrid.gameObject.AddComponent<RowNames> ().prefix = "Report";
+			var reportRows = ui.reportGrid.gameObject.AddComponent<RowNames> ();
+			reportRows.prefix = "Report";
+			reportRows.addRow = Under (ui.reportAddObj, ui.reportGrid);
+			ui.reportAddObj.GetComponent<UIButton> ().onClick.AddRange (ui.mailAddObj.GetComponent<UIButton> ().onClick);
 			ui.emptyListLabel.transform.SetParent (ui.emptyListObj.transform, false);
 		}
 
@@ -494,14 +498,16 @@ namespace GameStart
 			}
 		}
 
-		/// <summary> Names the children of a grid after their place (prefix and index), so the copies of a template differ. </summary>
+		/// <summary> Names the children of a grid after their place (prefix and index), so the copies of a template differ; its add-more row keeps its name. </summary>
 		sealed class RowNames : MonoBehaviour
 		{
 			public string prefix;
+			internal GameObject addRow;
 
 			void LateUpdate ()
 			{
-				for (int i = 0; i < transform.childCount; i++) transform.GetChild (i).name = prefix + i;
+				for (int i = 0, n = 0; i < transform.childCount; i++)
+					if (transform.GetChild (i).gameObject != addRow) transform.GetChild (i).name = prefix + n++;
 			}
 		}
 
@@ -588,7 +594,7 @@ namespace GameStart
 			["HeroFormationUI.ActiveFormation"] = "formationActToggle", ["PlayerCreationUI.Finish"] = "selectButton", ["TombRaidUI.Formation"] = "teamButton",
 			["BattleUI.Research"] = "changeButton", ["HeroInfoUI.ShowList"] = "showButton", ["PopupChestItemBox.ShowReward"] = "shoRewardButton",
 			["UIMinionInfo.MinionLevelUp"] = "levelUpButton", ["UIMinionInfo.SkillLevelUp"] = "skillUpButton",
-			["UIGuildJoin.AddSlot"] = "addObj", ["UIGuildSearch.AddSlot"] = "addObj",
+			["UIGuildJoin.AddSlot"] = "addObj", ["UIGuildSearch.AddSlot"] = "addObj", ["MailUI.AddSlot"] = "mailAddObj",
 			["DefenceUI.NextStage"] = "nextButton", ["DefenceUI.PrevStage"] = "prevButton", ["GameOfThroneUI.NextStage"] = "nextButton", ["GameOfThroneUI.PrevStage"] = "prevButton",
 		};
 
