@@ -380,7 +380,7 @@ namespace TalvoVia
 
                 appliedActionTargets.AddRange(targets);
 
-                if (firstLook)
+                if (firstLook && targets.Count > 0)
                 {
                     // The owner turns to face the first real target only once per invocation. This
                     // is skipped for relayed starts, Transform functions, caster-side targets and
@@ -576,6 +576,11 @@ namespace TalvoVia
                             }
                         }
                     })));
+                    if (areaTargets.Count == 0 && whileActionCoroutine != null)
+                    {
+                        CharacterManager.Instance.StopCoroutine(whileActionCoroutine);
+                        whileActionCoroutine = null;
+                    }
                 }
                 else enumerators.Add(InvokeFunction(actionIndex, funcIndex, function, target, () =>
                 {
