@@ -59,6 +59,10 @@ namespace TalvoVia
 
             yield return StartCoroutine(LoadBackground("map/arena"));
 
+            // BattleUI may still be coming from CreateAsync; both mode branches below dereference it.
+            while (mBattleUI == null)
+                yield return Const.WAIT_FOR_END_OF_FRAME;
+
             if (Battle.mode == eBattleMode.Arena)
             {
                 C2S.ArenaBattlePrepareResponse arenaInfo = (C2S.ArenaBattlePrepareResponse)Singleton<GameMain>.Instance.modeParams[1];
@@ -275,7 +279,7 @@ namespace TalvoVia
             // zone.
             Ground.Instance.activeZoneIndex = 0;
 
-            // BattleUI may still be coming from CreateAsync; Prepare and the status handlers
+            // BattleUI must exist before this point; Prepare and the status handlers
             // dereference it.
             while (mBattleUI == null)
                 yield return Const.WAIT_FOR_END_OF_FRAME;
