@@ -120,7 +120,7 @@ namespace TalvoVia
 			if(level == DataManager.playerData.Length)
 				return;
 
-			int lv = Math.Min(Math.Max(1, level), DataManager.playerData.Length);
+			int lv = DataManager.playerData.Length;
 			expNextLevel += gainExp;
 			for(int i = level; i < DataManager.playerData.Length; ++i) {
 				int nextExp = DataManager.playerData[i - 1].exp;
@@ -220,6 +220,9 @@ namespace TalvoVia
 					break;
 				case eResourceType.Trophy:
 					trophy.value += resAmount;
+					break;
+				case eResourceType.Relic:
+					relic.value += resAmount;
 					break;
 			}
 		}
@@ -672,7 +675,8 @@ namespace TalvoVia
 		public bool IsLockHallIndex(int index)
 		{
 			if(index < heroHallIds.Count) {
-				if(Ground.Instance.GetBuilding(heroHallIds[index]).level > 0) {
+				Building building = Ground.Instance.GetBuilding(heroHallIds[index]);
+				if(building != null && building.level > 0) {
 					return false;
 				}
 			}
