@@ -205,15 +205,6 @@ namespace TalvoVia
                         string campaignId = DataManager.GetDefenceData(defenceStageIdx).id;
                         stageLabel.text = Localization.GetText(campaignId);
 
-                        if (battleWin)
-                        {
-                            DefenceClearRewardRequest defenceRequest = new DefenceClearRewardRequest();
-                            defenceRequest.stageIdx = defenceStageIdx;
-                            defenceRequest.curStar = Battle.Instance.GetStarNum();
-
-                            Network.Instance.SendPacketAsync<DefenceClearRewardRequest, DefenceClearRewardResponse>(defenceRequest, OnDefenceClearRewardResponse);
-                        }
-
                         SetResultButton();
                     }
                     else
@@ -776,11 +767,14 @@ namespace TalvoVia
 
                 // Items and heroes in the chest are added to the inventory whatever its result
                 // code was.
-                foreach (PM_Item item in chest.items)
-                    Inventory.AddItem(item);
+                if (chest != null)
+                {
+                    foreach (PM_Item item in chest.items)
+                        Inventory.AddItem(item);
 
-                foreach (PM_Hero hero in chest.heroes)
-                    Inventory.AddHero(HeroCache.FromPacket(hero));
+                    foreach (PM_Hero hero in chest.heroes)
+                        Inventory.AddHero(HeroCache.FromPacket(hero));
+                }
             }
 
             if (errorMessage != null)
@@ -894,6 +888,7 @@ namespace TalvoVia
 
         public void OnClick_ShowReward()
         {
+            showRewardButton.isEnabled = false;
             StartCoroutine(ShowRewards());
         }
 
