@@ -252,7 +252,7 @@ namespace TalvoVia
 			{
 				// Keyboard and joystick shortcuts apply only to live battles. GetKey on joystick
 				// buttons repeats each frame the button is held, unlike GetKeyDown.
-				if (Input.GetKeyDown(KeyCode.F8) || Input.GetKey(KeyCode.JoystickButton10))
+				if (startButton.gameObject.activeSelf && (Input.GetKeyDown(KeyCode.F8) || Input.GetKey(KeyCode.JoystickButton10)))
 				{
 					OnClick_Start();
 				}
@@ -321,7 +321,7 @@ namespace TalvoVia
 				{
 					Hero hero = CharacterManager.Instance.GetHero(heroSlot.uid);
 
-					if (hero && hero.activeSkill.isInvoking == false)
+					if (hero && hero.activeSkill != null && hero.activeSkill.isInvoking == false)
 					{
 						// When a ReplayManager exists, the skill goes through it so the use is
 						// recorded. Otherwise the battle invokes it directly.
