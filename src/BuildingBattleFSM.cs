@@ -281,11 +281,14 @@ namespace TalvoVia
         // 해당 프레임이 끝나야 Die상태인지 변경되있는지 알수 있다
         yield return Const.WAIT_FOR_FIXED_UPDATE;
 
-        if (animator)
+        if (animator && !owner.isDead)
         {
           animator.SetTrigger("IdleTrigger");
         }
-        owner.SetState(eEntityState.Idle);
+        if (!owner.isDead)
+        {
+          owner.SetState(eEntityState.Idle);
+        }
       }
 
       // Cleared last so OnAttackStart can start a new loop and animation events fire only while a
@@ -340,6 +343,13 @@ namespace TalvoVia
       {
         MasterAudio.PlaySound(GetSoundGroupName(eSoundType.AttackFire));
         GameObject fireEffect = owner.PlayEffect(eEffectType.AttackFire, startDummy != null ? startDummy.position : owner.cachedTransform.position);
+        if (fireEffect == null)
+        {
+          List<Unit> hitUnits = CharacterManager.Instance.GetUnits(owner.targetEntity.cachedTransform, eBattleSide.Offense, 0f, (owner.def.attackRangeMax - owner.def.attackRangeMin) * 0.5f);
+          for (int i = 0; i < hitUnits.Count; ++i)
+            OnAttackHit(hitUnits[i], applyRate);
+          return;
+        }
 
         Vector3 halfPos = Vector3.Lerp(owner.cachedTransform.position, owner.targetEntity.cachedTransform.position, 0.5f);
         // The arc's peak is 70% of the firing distance, at least 1. Example: 10 units away peaks
@@ -541,7 +551,7 @@ namespace TalvoVia
                       animator.enabled = false;
                     }
 
-                    owner.lookTransform.Rotate(Vector3.up, mRotDir);
+                    (owner.lookTransform ? owner.lookTransform : owner.cachedTransform).Rotate(Vector3.up, mRotDir);
                     mRotPeriod -= GameTime.fixedDeltaTime;
                   }
                   else if (animator)
