@@ -279,7 +279,7 @@ namespace TalvoVia
 				}
 			}
 
-			return 0;
+			return Mathf.Max(arenaTierData.Length - 1, 0);
         }
         public static int GetArenaTierPoint(int tier)
         {
@@ -301,7 +301,7 @@ namespace TalvoVia
 				}
 			}
 
-			return null;
+			return arenaTierData.Length > 0 ? arenaTierData[arenaTierData.Length - 1] : null;
 		}
 
         // world
