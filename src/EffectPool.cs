@@ -14,6 +14,8 @@ namespace TalvoVia
 
         private static int mLoadingCount = 0;
 
+        private static int mGeneration = 0;
+
         /// <summary>
         /// True only when no asset load started by Preload is still pending.
         /// </summary>
@@ -120,9 +122,15 @@ namespace TalvoVia
             // A null entry marks the uid as loading, so repeat calls do not start a second load.
             mDictionary.Add(uid, null);
             mLoadingCount++;
+            int _Generation = mGeneration;
 
             Singleton<AssetBundleManager>.Instance.StartCoroutine(AssetBundleManager.GetAssetAsync<GameObject>(assetBundleName, assetName, delegate (GameObject prefab)
             {
+                if (_Generation != mGeneration)
+                {
+                    return;
+                }
+
                 mLoadingCount--;
 
                 Add(uid, prefab);
@@ -155,10 +163,11 @@ namespace TalvoVia
 
         /// <summary>
         /// Static state outlives this component, so destroying it empties the cache. Loads still
-        /// running will add entries again when they finish and lower mLoadingCount below zero.
+        /// running are ignored when they finish.
         /// </summary>
         public static void Clear()
         {
+            mGeneration++;
             mDictionary.Clear();
             mTempPreloadCount.Clear();
             mLoadingCount = 0;
