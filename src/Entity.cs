@@ -586,6 +586,7 @@ namespace TalvoVia
                     break;
                 case eSkillFunction.LimitDamage_P:
                     damageLimitValue = 99999999;
+                    ret = true;
                     break;
             }
 
@@ -821,7 +822,7 @@ namespace TalvoVia
             buff.stringValue = stringValue;
             // Only debuffs are lengthened or shortened by debuffMultiplier. For example, a
             // duration of 4 with a multiplier of 1.5 gives 6.
-            buff.remainDuration = skill.IsDebuff(this) ? buffData.duration*debuffMultiplier : buffData.duration;
+            buff.remainDuration = (null != skill && skill.IsDebuff(this)) ? buffData.duration*debuffMultiplier : buffData.duration;
             buff.repeatTerm = buffData.repeatTerm;
             buff.remainRepeatTime = buff.repeatTerm;
             buff.skill = skill;
