@@ -99,13 +99,13 @@ namespace TalvoVia
 		public void Leave(string uid)
 		{
 			foreach (var item in heroIds) {
-				if (item.Value[0] != null && item.Value[0].Contains(uid)) {
+				if (item.Value[0] != null && item.Value[0] == uid) {
 					heroIds.Remove(item.Key);
 					break;
 				}
 				else {
 					for (int i = 1; i < item.Value.Length; ++i) {
-						if (item.Value[i] != null && item.Value[i].Contains(uid)) {
+						if (item.Value[i] != null && item.Value[i] == uid) {
 							item.Value[i] = null;
 							break;
 						}
