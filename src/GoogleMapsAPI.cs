@@ -92,7 +92,7 @@ public class GoogleMapsAPI : MonoBehaviour
         long lElapsedTicks = lCurrentTicks - lLastTicks;
 
         
-        ulong lCardLength = Convert.ToUInt64(lElapsedTicks / mcTicksPerHour);
+        ulong lCardLength = Convert.ToUInt64(Math.Max(0L, lElapsedTicks / mcTicksPerHour));
         lCardLength = Math.Min(lCardLength, 5);
 
         if(lCardLength > 0)
