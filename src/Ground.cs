@@ -219,6 +219,11 @@ namespace TalvoVia
 			{
 				for (int x = 0; x < GridSize.x; ++x)
 				{
+					if (!InGrid(new Int2(x, z), bd.tileSize))
+					{
+						continue;
+					}
+
 					bool vacant = false;
 
 					// Despite its name, the vacant flag is set when a cell is occupied. It marks
@@ -227,8 +232,8 @@ namespace TalvoVia
 					{
 						for (int tx = 0; tx < bd.tileSize.x; ++tx)
 						{
-							// Footprint cells past the grid edge are skipped, not rejected. The
-							// tile is later clamped to the buildable border by Move.
+							// Footprint cells past the grid edge are skipped, not rejected.
+							// Candidates outside the buildable border are rejected above.
 							if (x + tx >= GridSize.x)
 							{
 								continue;
@@ -469,30 +474,12 @@ namespace TalvoVia
 
 							if (goAreaRes == null)
 							{
-								// The prefab loads asynchronously, so this callback runs after the
-								// scan has moved on. It increments objIdx late, and the loop below
-								// that hides leftover objects does not count it.
-								BuildingLoader.Instance.Load("Base", zoneName, false, eRaceType.None, p =>
-								{
-									goAreaRes = p;
-									go = Instantiate(goAreaRes);
-									go.transform.SetParent(goProtectedArea.transform);
-									goProtectedTileObjs.Add(go);
+								// The prefab loads asynchronously, so the scan has moved on when it is
+								// there: the area is built again then, each quad at its own tile,
+								// counted and combined.
+								BuildingLoader.Instance.Load("Base", zoneName, false, eRaceType.None, p => SetProtectedArea());
 
-									Int2 tempGoSize = new Int2(1 + delta_x, 1 + delta_y);
-									go.SetActive(true);
-									go.transform.localScale = new Vector3(tempGoSize.x, 1, tempGoSize.y);
-									// With borderSize 0 the position is clamped only to the grid
-									// edge, so a rectangle lying on the border is not pushed
-									// inward.
-									var pos = TilePosToWorldPos(new Int2(x, z), tempGoSize, borderSize: 0);
-									Vector3 worldPos = new Vector3(pos.x, 0, pos.z);
-									go.transform.localPosition = worldPos;
-
-									objIdx++;
-								});
-
-								continue;
+								return;
 							}
 							else
 							{
