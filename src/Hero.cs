@@ -1030,7 +1030,7 @@ namespace TalvoVia
                     {
                         var defHeroCnt = CharacterManager.Instance.heroes.Count(h => h.dataId != "Dummy" && h.side == eBattleSide.Defense && h.isSpawned && !h.isDead);
                         var atkHeroCnt = CharacterManager.Instance.heroes.Count(h => h.dataId != "Dummy" && h.side == eBattleSide.Offense && h.isSpawned && !h.isDead);
-                        var diff = Battle.mode == eBattleMode.Defence ? defHeroCnt - atkHeroCnt : atkHeroCnt - defHeroCnt;
+                        var diff = side == eBattleSide.Defense ? defHeroCnt - atkHeroCnt : atkHeroCnt - defHeroCnt;
                         // Each extra hero on this hero's side adds value to the multiplier: diff 2
                         // with value 0.1 gives 1.2; no bonus when the sides are even or behind.
                         attackPowerHeroCountDiffMultiplier = diff > 0 ? 1.0f + (diff * value) : 1.0f;
