@@ -247,6 +247,8 @@ namespace TalvoVia
             if (leaveButton)
             {
                 HeroFormationUI menu = TopFrameUI.current.GetCurrentMenu<HeroFormationUI>();
+                if (menu == null)
+                    menu = TopFrameUI.current.GetMenu<HeroFormationUI>();
                 if (menu)
                 {
                     bool isActiveLeaveButton = Avatar.Instance.IsFormationMember(HeroFormationUI.currentGroup, mHeroId);
@@ -504,6 +506,7 @@ namespace TalvoVia
             }
 
             mHeroCache = hero;
+            mHeroId = hero.uid;
             mHeroData = DataManager.GetHeroData(mHeroCache.dataId);
 
             // Picking a hero closes the list if it is open.
