@@ -327,7 +327,7 @@ namespace TalvoVia
 					break;
 				// Stops as soon as the accumulated exp reaches the level cap, so no extra heroes
 				// are spent.
-				if (levelMax == GetHeroLevel(materialExp))
+				if (levelMax <= GetHeroLevel(materialExp))
 					break;
 			}
 
