@@ -284,7 +284,8 @@ namespace TalvoVia
 					int magicIndex = DataManager.GetMagicIndex(mMagicSlot.mMagic.id);
 					// IsEnoughResource is called with true, which likely reports the shortage
 					// itself, so no message is shown here.
-					if(magicIndex >= 0 && Avatar.Instance.IsEnoughResource(TalvoVia.eResourceType.Relic, data.magicDefs[magicIndex].equipPrice, true))
+					int equipLevel = Mathf.Min(mMagicSlot.mMagic.level, data.magicDefs.Length) - 1;
+					if(magicIndex >= 0 && Avatar.Instance.IsEnoughResource(TalvoVia.eResourceType.Relic, data.magicDefs[equipLevel].equipPrice, true))
 					{
 						PlayerMagicEquipRequest(magicIndex);
 					}
