@@ -147,7 +147,8 @@ namespace TalvoVia
 					}
 				}
 
-				SetMailList();
+				if (mCurrentCategory == eMailCategory.Mail)
+					SetMailList();
 
 				int mailNum = 0;
 				if (Inventory.mailCaches != null)
@@ -215,18 +216,20 @@ namespace TalvoVia
 
 			// Pages add up: page 2 shows mails 0 to 59, not 30 to 59.
 			int displayCount = Mathf.Min(30 * mPageNum, Inventory.mailCaches.Count);
+			int childIndex = 0;
 			for (int i = 0; i < displayCount; i++)
 			{
 				GameObject obj;
 
-				if (i >= cachedList.Count - 1)
+				if (childIndex >= cachedList.Count - 1)
 				{
 					obj = NGUITools.AddChild(mailGrid.gameObject, mailObj);
 				}
 				else
 				{
-					obj = cachedList[i].gameObject;
+					obj = cachedList[childIndex].gameObject;
 				}
+				childIndex++;
 
 				UIMailSlot slot = obj.GetComponent<UIMailSlot>();
 				slot.Init(Inventory.mailCaches[i], 0);
@@ -238,14 +241,19 @@ namespace TalvoVia
 					int lastIndex = (Inventory.mailCaches[i].items.Length - 1) / 5;
 					for (int j = 0; j < lastIndex; j++)
 					{
-						GameObject objSlot = NGUITools.AddChild(mailGrid.gameObject, mailObj);
+						GameObject objSlot;
+						if (childIndex >= cachedList.Count - 1)
+							objSlot = NGUITools.AddChild(mailGrid.gameObject, mailObj);
+						else
+							objSlot = cachedList[childIndex].gameObject;
+						childIndex++;
 						UIMailSlot slotItems = objSlot.GetComponent<UIMailSlot>();
 						slotItems.Init(Inventory.mailCaches[i], j + 1);
 					}
 				}
 			}
 
-			for (int i = displayCount; i < cachedList.Count; i++)
+			for (int i = childIndex; i < cachedList.Count; i++)
 			{
 				cachedList[i].gameObject.SetActive(false);
 			}
@@ -271,6 +279,7 @@ namespace TalvoVia
 				}
 				else if (string.IsNullOrEmpty(cache.lastKey))
 				{
+					SetRaidReportList(category);
 					return;
 				}
 			}
@@ -283,16 +292,21 @@ namespace TalvoVia
 
 			Singleton<Network>.Instance.SendPacketAsync<RaidReportListRequest, RaidReportListResponse>(requestPacket, (RaidReportListRequest request, RaidReportListResponse response) =>
 			{
-				if (cache == null)
+				if (cache == null && !mRaidReports.TryGetValue(category, out cache))
 				{
 					cache = new RaidReportCache();
 					mRaidReports.Add(category, cache);
 				}
 
-				cache.items.AddRange(response.reports);
-				cache.lastKey = response.lastKey;
+				// A second answer for the same cursor would repeat the page.
+				if (cache.lastKey == requestPacket.lastKey)
+				{
+					cache.items.AddRange(response.reports);
+					cache.lastKey = response.lastKey;
+				}
 
-				SetRaidReportList(category);
+				if (mCurrentCategory == category)
+					SetRaidReportList(category);
 
 			}, PacketSendType.Default);
 		}
