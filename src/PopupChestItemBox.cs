@@ -184,16 +184,18 @@ namespace TalvoVia
 					}
 				}
 
-				// Items and heroes are added even for failed results, and the loop reads chest
-				// without a null check.
-				foreach(var item in chest.items)
+				// Items and heroes are added even for failed results; null entries add nothing.
+				if(chest != null)
 				{
-					Inventory.AddItem(item, true);
-				}
-				
-				foreach(var hero in chest.heroes)
-				{
-					Inventory.AddHero(HeroCache.FromPacket(hero));
+					foreach(var item in chest.items)
+					{
+						Inventory.AddItem(item, true);
+					}
+					
+					foreach(var hero in chest.heroes)
+					{
+						Inventory.AddHero(HeroCache.FromPacket(hero));
+					}
 				}
 			}
 
@@ -215,6 +217,7 @@ namespace TalvoVia
 
 		public void OnClick_ShowReward()
 		{			
+			this.shoRewardButton.isEnabled = false;
 			StartCoroutine(ShowRewards());
 		}
 	}
