@@ -204,9 +204,9 @@ namespace TalvoVia
 
         public void OnClick_Leave()
         {
-            // Index 0 is the main hero of this slot; in support mode a null id is still passed on
-            // to Leave.
-            string heroUid = Avatar.Instance.GetFormationHeroId(mFormationGroup, mMainPos, 0);
+            // Index 0 is the main hero of this slot and the aid position picks the support hero;
+            // in support mode a null id is still passed on to Leave.
+            string heroUid = Avatar.Instance.GetFormationHeroId(mFormationGroup, mMainPos, mTeamPart == eTeamPart.Main ? 0 : mAidPos);
             if (mTeamPart == eTeamPart.Main && heroUid == null)
             {
                 SystemMessageUI.Show("설정된 영웅이 없습니다.");
