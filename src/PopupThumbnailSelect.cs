@@ -38,6 +38,7 @@ namespace TalvoVia
             var heroesFilter = Inventory.GetHeroes(true);                   // 썸네일 리스트에 필요한 파라미터만 데이터에서 얻기
 
 			var heroId = new System.Collections.Generic.List<string>();
+            foreach (var listed in thumbnailHeroes) heroId.Add(listed.dataId);
             foreach(var hero in heroesFilter)
             {
                 foreach(var heroData in DataManager.heroData)           // 받아온 캐릭터의 코드와 필터에 있는 캐릭터의 코드를 헤더부터 비교하여 하나씩만 리스트에 추가(썸네일 이미지가 없어 가장 높은 레벨만 리스트에 추가)
