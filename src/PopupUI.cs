@@ -107,9 +107,9 @@ namespace TalvoVia
             if (playShowTween)
             {
                 transform.localScale = new Vector3(0.001f, 0.001f, 0.001f);
-                // OnOpened is also hooked to kill, so it still runs when the scale tween is
-                // killed, and on a normal finish it may run twice.
-                transform.DOScale(1, 0.2f).OnComplete(OnOpened).OnKill(OnOpened);
+                // OnOpened is hooked to kill, so it runs once whether the scale tween finishes
+                // or is killed.
+                transform.DOScale(1, 0.2f).OnKill(OnOpened);
             }
             else
             {
@@ -196,8 +196,8 @@ namespace TalvoVia
 
                     sNextBackpanelDepth = backpanel.depth;
 
-                    var panels = GetComponentsInChildren<UIPanel>(true);
-                    // The closing popup's own panels set the next depth, so the last panel's depth
+                    var panels = current.GetComponentsInChildren<UIPanel>(true);
+                    // The topmost remaining popup's panels set the next depth, so the last panel's depth
                     // plus one wins.
                     for (int i = 0; i < panels.Length; ++i)
                     {
@@ -219,9 +219,10 @@ namespace TalvoVia
             {
                 // A killed close tween destroys the popup without running OnClosed, so onClosed
                 // does not fire in that case.
+                bool closed = false;
                 transform.DOScale(0.001f, 0.2f)
-                    .OnComplete(() => OnClosed(destroy))
-                    .OnKill(() => Singleton<UIManager>.Instance.Destroy(this));
+                    .OnComplete(() => { closed = true; OnClosed(destroy); })
+                    .OnKill(() => { if (!closed) Singleton<UIManager>.Instance.Destroy(this); });
             }
             else
             {
