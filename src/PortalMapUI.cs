@@ -26,12 +26,12 @@ namespace TalvoVia
 
         private void OnEnable()
         {
-            // The null check covers only the subscription; the next line still reads
-            // Avatar.Instance and throws if it is null.
+            // The null check covers both the subscription and the gem label binding.
             if (Avatar.Instance != null)
+            {
                 Avatar.Instance.onSetLevel += SetLevel;
-
-            Avatar.Instance.gem.uiLabel = gemLabel;
+                Avatar.Instance.gem.uiLabel = gemLabel;
+            }
         }
 
         private void OnDisable()
