@@ -30,7 +30,7 @@ namespace TalvoVia
             this.invalidKey = invalidKey;
 
             // The kind of key decides the naming: value-type keys reuse keyName as the value name.
-            if (invalidKey.GetType().IsClass == false)
+            if (invalidKey != null && invalidKey.GetType().IsClass == false)
             {
                 this.valueName = keyName;
             }
