@@ -49,6 +49,7 @@ namespace TalvoVia
             }
 
             StopAllCoroutines();
+            mCurrentIndex = -1;
         }
 
         public void SetRate(float rate)
