@@ -171,28 +171,30 @@ namespace TalvoVia
 
             scrollView.gameObject.SetActive(true);
             mailGrid.gameObject.SetActive(true);
-            // Reused slots are reactivated first, but slots beyond the new count are not hidden
-            // again.
+            // Reused slots are reactivated first, and slots beyond the new count are hidden again
+            // after filling.
             for (int i = 0; i < mailGrid.transform.childCount; i++)
             {
                 mailGrid.transform.GetChild(i).gameObject.SetActive(true);
             }
 
             List<Transform> slotLis = mailGrid.GetChildList();
+            int slotIdx = 0;
 
             // Each page shows up to 30 quests, e.g. page 1 with 45 quests fills 30 slots.
             for (int i = 0, len = Mathf.Min(30 * mPageNum, m_QuestLis.Count); i < len; i++)
             {
                 GameObject go;
 
-                if (i > slotLis.Count - 1)
+                if (slotIdx > slotLis.Count - 1)
                 {
                     go = NGUITools.AddChild(mailGrid.gameObject, mailObj);
                 }
                 else
                 {
-                    go = slotLis[i].gameObject;
+                    go = slotLis[slotIdx].gameObject;
                 }
+                slotIdx++;
 
                 UIQuestSlot uiQ = go.GetComponent<UIQuestSlot>();
                 uiQ.Init(m_QuestLis[i], 0);
@@ -200,20 +202,26 @@ namespace TalvoVia
                 if (m_QuestLis[i].kQuestArr[0].kRewardArr != null)
                 {
                     // Each slot holds 5 rewards. Extra slots are added for the overflow: 6 to 10
-                    // rewards add 1 slot and 11 rewards add 2 (as (11-1)/5 = 2). These slots are
-                    // always newly added, not reused.
+                    // rewards add 1 slot and 11 rewards add 2 (as (11-1)/5 = 2). Existing slots
+                    // are reused before new ones are added.
                     if (m_QuestLis[i].kQuestArr[0].kRewardArr.Length > 5)
                     {
                         int nffg = (m_QuestLis[i].kQuestArr[0].kRewardArr.Length - 1) / 5;
                         for (int m = 0; m < nffg; m++)
                         {
-                            GameObject go2 = NGUITools.AddChild(mailGrid.gameObject, mailObj);
+                            GameObject go2 = slotIdx < slotLis.Count ? slotLis[slotIdx].gameObject : NGUITools.AddChild(mailGrid.gameObject, mailObj);
+                            slotIdx++;
 
                             UIQuestSlot uiQ2 = go2.GetComponent<UIQuestSlot>();
                             uiQ2.Init(m_QuestLis[i], m + 1);
                         }
                     }
                 }
+            }
+
+            for (int k = slotIdx; k < slotLis.Count; k++)
+            {
+                slotLis[k].gameObject.SetActive(false);
             }
 
             mailGrid.Reposition();
