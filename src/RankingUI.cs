@@ -155,8 +155,8 @@ public class RankingUI : UI
 	{
 		SelectToggle(categoryGrid, (int)category);
 
-		// mCategory is read again inside the async callback, so a fast category switch before the
-		// reply arrives stores the response under the newer category.
+		// The async callback caches the reply under the category it was requested for, and only
+		// shows it if that category is still selected.
 		this.mCategory = category;
 
 		if (category == eRankingCategory.RaidPlayer ||
@@ -188,8 +188,9 @@ public class RankingUI : UI
 				req, 
 				delegate (C2S.RankingListRequest request, C2S.RankingListResponse response)
 				{
+					var previousItems = mRankingItems;
 					mRankingItems = response.players;
-					mRankingItemDic[mCategory] = response;
+					mRankingItemDic[request.category] = response;
 
 					// Dense ranking from zero with ties: players with equal scores share a rank,
 					// and the next distinct score skips past the tied ones. Scores 90,90,80 give
@@ -217,6 +218,12 @@ public class RankingUI : UI
 						}
 
 						mRankingItems[i].rank = rank;
+					}
+
+					if (request.category != mCategory)
+					{
+						mRankingItems = previousItems;
+						return;
 					}
 
 					this.SetInfo(response);
@@ -279,8 +286,9 @@ public class RankingUI : UI
 		scrollView.DisableSpring();
 		
 		// The wrap content counts down from 0, so minIndex is negative; realIndex 0..-(n-1) maps
-		// to list index 0..n-1 in OnInitializeItem.
-		wrapContent.minIndex = -response.players.Count;
+		// to list index 0..n-1 in OnInitializeItem. A minIndex equal to maxIndex means no limit,
+		// so a one-row list keeps -1.
+		wrapContent.minIndex = response.players.Count > 1 ? -(response.players.Count - 1) : -1;
 		wrapContent.WrapContent(true);
 		wrapContent.SortBasedOnScrollMovement();
 	}
