@@ -352,7 +352,7 @@ namespace TalvoVia
                             // The list is cached after filtering and sorting, so the camp filter
                             // does not run again when more camps are built; a refresh uses the
                             // cached list.
-                            mShopItemDic[latestCategory] = categoryItems;
+                            mShopItemDic[req.category] = categoryItems;
 
                             if( freePurchaseTimes == null )
                             {
@@ -372,6 +372,10 @@ namespace TalvoVia
                 {
                     yield return Const.WAIT_FOR_END_OF_FRAME;
                 }
+
+                // A reply for a category left meanwhile is cached above, not shown.
+                if (req.category != latestCategory)
+                    yield break;
             }
 
             bool isEmpty = true;
