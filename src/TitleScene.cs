@@ -319,7 +319,7 @@ namespace TalvoVia
 		IEnumerator RetryGoogleLogin ()
 		{
 			yield return new WaitForSeconds (2.0f);
-			IdentityProviderLogin (eIdentityProvider.Google);
+			ProviderLoginRequest (eIdentityProvider.Google);
 			googleErrorCount++;
 		}
 
@@ -528,7 +528,7 @@ namespace TalvoVia
 					Debug.Log ("PATCH DOWNLOAD : " + pair.Key);
 
 					int retryCount = 0;
-					while (!download.isDone)
+					while (!download.isDone || download.error != null)
 					{  
 						ui.patchProgressBar.value = Mathf.Max (0.01f, (patchIndex - 1 + download.progress) / mPatchFileNum);
 						ui.SetStatusLabel (string.Format (patchText, patchIndex, mPatchFileNum));
