@@ -497,7 +497,7 @@ namespace TalvoVia
 
 		public void OnClick_Enter()
 		{
-			if(mTombRaid.heroIds == null || mTombRaid.heroIds.Length <= 0)
+			if(mTombRaid.heroIds == null || mTombRaid.heroIds.All(id => string.IsNullOrEmpty(id)))
 			{
 				SystemMessageUI.Show(Localization.GetText("UI_TOMB_TEAM_SETTING"));
 				return;
