@@ -102,6 +102,7 @@ public class TopFrameUI : UI
 
 		if (prevMenu is T) {
 			prevMenu.gameObject.SetActive (true);
+			mParamsDic[prevMenu] = parms;
 			prevMenu.Init (parms);
 			SetMenu (prevMenu);
 			prevMenu = null;
