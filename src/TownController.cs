@@ -75,13 +75,20 @@ namespace TalvoVia
         public IEnumerator LoadPreset(string assetBundleName, string assetName)
         {
             TextAsset textAsset = null;
-            // The callback may not assign before the inner coroutine ends, so the loop below
-            // waits. If the asset never loads, this loop never exits.
-            yield return StartCoroutine(AssetBundleManager.GetAssetAsync<TextAsset>(assetBundleName, assetName, asset => textAsset = asset));
+            bool assetReceived = false;
+            // The callback may not run before the inner coroutine ends, so the loop below
+            // waits for it. A missing asset fails like a broken preset.
+            yield return StartCoroutine(AssetBundleManager.GetAssetAsync<TextAsset>(assetBundleName, assetName, asset => { textAsset = asset; assetReceived = true; }));
 
-            while (textAsset == null)
+            while (assetReceived == false)
             {
                 yield return null;
+            }
+
+            if (textAsset == null)
+            {
+                Singleton<GameMain>.Instance.Reset("마을 진입 중 에러가 발생했습니다.\n시스템이 제대로 동작하지 않을 수 있습니다. 초기화 하시겠습니까?");
+                yield break;
             }
 
             yield return StartCoroutine(LoadPreset(textAsset));
