@@ -59,6 +59,7 @@ namespace TalvoVia
         /// </summary>
         public void Init(int point, bool win = false)
         {
+            currentPoint = 0.0f;
             arenaPoint = win ? point : 0;
             int tmpPoint = win ? Avatar.Instance.arenaPoint : point;
             arenaTier = DataManager.GetArenaTier(tmpPoint);
