@@ -64,6 +64,10 @@ namespace TalvoVia
 			}
 			if (this.mEntity != entity)
 			{
+				if (this.mEntity && this.mEntity.buffGrids != null)
+				{
+					this.mEntity.buffGrids.Remove(this.buffGrid);
+				}
 				base.Init(followTarget, parms);
 				this.mEntity = entity;
 				this.SetFollowPosY(this.mEntity);
