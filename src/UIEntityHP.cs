@@ -62,8 +62,8 @@ namespace TalvoVia
         public void OnHPChanged(int current, int max)
         {
             progressBar.foregroundWidget = hpSprite;
-            // A max of 1 or less gives an empty bar, so a max of 1 shows 0 even at full HP.
-            float value = max > 1 ? (float)current / (float)max : 0f;
+            // A max of 0 or less gives an empty bar.
+            float value = max > 0 ? (float)current / (float)max : 0f;
             progressBar.value = value;
             if (heroHpLabel)
             {
@@ -103,7 +103,7 @@ namespace TalvoVia
 
             if (heroDeadObj)
             {
-                // This also triggers when max is 1 or less, since value is then 0.
+                // This also triggers when max is 0 or less, since value is then 0.
                 heroDeadObj.SetActive(value == 0f);
             }
         }
@@ -111,7 +111,7 @@ namespace TalvoVia
         public void OnAPChanged(int current, int max)
         {
             progressBar.foregroundWidget = apSprite;
-            // Same ratio rule as HP: a max of 1 or less shows empty.
+            // A max of 1 or less shows empty.
             float value = max > 1 ? (float)current / (float)max : 0f;
             progressBar.value = value;
         }
