@@ -77,6 +77,8 @@ namespace TalvoVia
 				// below.
 				mMedalIconList[i].Init();
 			}
+			for (int i = DataManager.GetHeroMedalCount(mHeroData.grade); i < mMedalIconList.Count; ++i)
+				mMedalIconList[i].gameObject.SetActive(false);
 			medalGrid.Reposition();
 
 			// The list bound guards against a medal count larger than the number of slots for this
