@@ -32,6 +32,8 @@ namespace TalvoVia
                         // Hero items show a texture thumbnail in place of the sprite. The sprite
                         // is cleared first so no leftover icon shows under it.
                         iconSprite.spriteName = string.Empty;
+                        if (goldSprite)
+                            goldSprite.gameObject.SetActive(false);
 
                         HeroData heroData = DataManager.GetHeroData(itemData.stringValue);
                         if (heroData != null)
@@ -50,7 +52,7 @@ namespace TalvoVia
                     else
                     {
 						// Gold switches to a separate gold sprite when one is assigned. That path
-						// hides iconSprite, and nothing in this method turns it back on.
+						// hides iconSprite; other items show iconSprite again and hide the gold sprite.
 						if (itemData.stringValue == "Gold") 
 						{
 							if (goldSprite) 
@@ -66,6 +68,9 @@ namespace TalvoVia
 						} 
 						else 
 						{
+							iconSprite.gameObject.SetActive (true);
+							if (goldSprite)
+								goldSprite.gameObject.SetActive (false);
 							iconSprite.spriteName = itemData.iconSpriteName;
 							iconSprite.MakePixelPerfect ();
 						}
