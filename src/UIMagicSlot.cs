@@ -33,6 +33,7 @@ namespace TalvoVia
 
         public Action<UIMagicSlot> onClickSlot;
         public PM_Magic mMagic;
+        private Coroutine castingRoutine;
 
         private void Awake()
         {
@@ -55,11 +56,16 @@ namespace TalvoVia
         }
 
         /// <summary>
-        /// Casting-state setup. When unlocked with a magic, it starts a new Casting coroutine on
-        /// every call, so repeated Init calls run countdowns side by side.
+        /// Casting-state setup. Each call stops any running Casting coroutine, and when unlocked
+        /// with a magic it starts a new one, so only one countdown runs at a time.
         /// </summary>
         public void Init(PM_Magic magic, bool isLock)
         {
+            if (castingRoutine != null)
+            {
+                StopCoroutine(castingRoutine);
+                castingRoutine = null;
+            }
             mMagic = magic;
             if (!isLock && mMagic != null)
             {
@@ -103,7 +109,7 @@ namespace TalvoVia
                 {
                     remainTimeLabel.text = string.Empty;
                 }
-                StartCoroutine(Casting());
+                castingRoutine = StartCoroutine(Casting());
             }
             else
             {
