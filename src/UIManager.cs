@@ -329,6 +329,7 @@ namespace TalvoVia
 						}
 
 						if(callback != null) callback();
+						else uiTexture.DOFade(1f, 0.2f);
 					}));
 				}
 				else
@@ -336,6 +337,7 @@ namespace TalvoVia
 					uiTexture.mainTexture = tex;
 
 					if(callback != null) callback();
+					else uiTexture.DOFade(1f, 0.2f);
 				}
 			}
         }
