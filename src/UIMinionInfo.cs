@@ -48,6 +48,7 @@ namespace TalvoVia
         {
             if (mMinionCountChanged)
             {
+                mMinionCountChanged = false;
                 Hero hero = CharacterManager.Instance.GetHero(mHeroCache.uid);
                 if (hero != null)
                 {
@@ -283,7 +284,7 @@ namespace TalvoVia
             // only after this check.
             if (mMinionLevel != mHeroCache.minion.level)
             {
-                mMinionCountChanged = DataManager.GetMinionCount(mHeroData.minionCountId, mMinionLevel) != DataManager.GetMinionCount(mHeroData.minionCountId, mHeroCache.minion.level);
+                mMinionCountChanged |= DataManager.GetMinionCount(mHeroData.minionCountId, mMinionLevel) != DataManager.GetMinionCount(mHeroData.minionCountId, mHeroCache.minion.level);
             }
         }
     }
