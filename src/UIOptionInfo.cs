@@ -61,6 +61,7 @@ namespace TalvoVia
                 else
                 {
                     GameSetting.Instance.autoLogin = false;
+                    GameSetting.Save();
                 }
 
                 Singleton<GameMain>.Instance.LoadTitleScene();
