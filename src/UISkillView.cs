@@ -35,7 +35,7 @@ namespace TalvoVia {
 			}
 
 			// 툴팁 바인딩.
-			BoxCollider2D collider2D = thumbnailTexture.GetComponent<BoxCollider2D>();
+			BoxCollider2D collider2D = thumbnailTexture ? thumbnailTexture.GetComponent<BoxCollider2D>() : null;
 			if (collider2D) {
 				UIEventTrigger trigger = NGUITools.AddMissingComponent<UIEventTrigger>(thumbnailTexture.gameObject);
 				// Set replaces earlier handlers, so calling Init again does not stack tooltips.
@@ -67,7 +67,7 @@ namespace TalvoVia {
 			}
 
 			// 툴팁 바인딩.
-			BoxCollider2D collider2D = thumbnailTexture.GetComponent<BoxCollider2D>();
+			BoxCollider2D collider2D = thumbnailTexture ? thumbnailTexture.GetComponent<BoxCollider2D>() : null;
 			if (collider2D) {
 				UIEventTrigger trigger = NGUITools.AddMissingComponent<UIEventTrigger>(thumbnailTexture.gameObject);
 				EventDelegate.Set(trigger.onPress, delegate {
