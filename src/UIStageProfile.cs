@@ -31,6 +31,7 @@ namespace TalvoVia {
 				}
 			}
 			if (starTable) {
+				starTable.gameObject.SetActive(true);
 				var childList = starTable.GetChildList();
 				int i = 0;
 				// The first star entries are turned on and the rest off; star must not exceed the
