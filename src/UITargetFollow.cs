@@ -56,7 +56,7 @@ namespace TalvoVia
         public static T Get<T>(Transform followTarget) where T : UITargetFollow
         {
             UITargetFollow temp = list.Find(
-            (UITargetFollow l) => { return (l is UIBattleHeroHUD) && l.mFollowTarget == followTarget; });
+            (UITargetFollow l) => { return (l is T) && l.mFollowTarget == followTarget; });
             if (temp != null) return temp as T;
             return null;
         }
