@@ -115,11 +115,10 @@ namespace TalvoVia
 	            aidHpLabel.text = string.Empty;
 	            aidAttackLabel.text = string.Empty;
 
-				// With no heroes this pass gives aide positions 0 and 1, while the other paths
-				// give 1 and 2.
+				// With no heroes this pass gives aide positions 1 and 2, like the other paths.
 				for(int i = 0; i < aidHeroInfos.Count ; i++)
 				{
-					aidHeroInfos[i].GetComponent<UIAidHeroInfo>().Init(mGroup,null,mPos,i,bLock);
+					aidHeroInfos[i].GetComponent<UIAidHeroInfo>().Init(mGroup,null,mPos,i+1,bLock);
 				}
 			}
 			
