@@ -275,9 +275,9 @@ namespace TalvoVia
                     retainTimeLabel.text = Localization.GetTextFormat( string.Format("{0} {1}", minute, retaining) );
                 }
                 
-                int index = 0;
+                int index = data.throneDefs.Length - 1;
                 // Picks the last tier whose retainTime is not above the current hold time. If none
-                // is above it, index stays 0, not the last tier.
+                // is above it, the last tier is used.
                 for (int i = 0; i < data.throneDefs.Length; ++i)
                 {
                     if (retainTime < data.throneDefs[i].retainTime)
