@@ -865,7 +865,7 @@ namespace TalvoVia
 			case eSkillFunction.Charm:
 				// The original side is saved so that unapplying Charm can restore it. A unit with
 				// side None is not charmed.
-				if(side != eBattleSide.None)
+				if(side != eBattleSide.None && mBackupSide == eBattleSide.None)
 				{
 					mBackupSide = side;
 					side = enemySide;
