@@ -282,7 +282,7 @@ namespace TalvoVia
                     }
                 }
 
-                var aoc = (animator.runtimeAnimatorController as AnimatorOverrideController);
+                var aoc = animator != null ? (animator.runtimeAnimatorController as AnimatorOverrideController) : null;
                 var now = GameTime.fixedTime;
                 // Despite its name this is the seconds between attacks, e.g. an attack speed of 2
                 // gives 0.5.
