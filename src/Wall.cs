@@ -556,7 +556,7 @@ namespace TalvoVia
                 goOriginal.layer = (TownMain.BuildingSelected == this || (TownMain.BuildingSelected is Wall && (TownMain.BuildingSelected as Wall).HasSelection(this))) ? (int)eLayer.Build : (int)eLayer.Building;
 
                 Vector3 rot = goOriginal.transform.localRotation.eulerAngles;
-                goOriginal.transform.localRotation = Quaternion.Euler(new Vector3(rot.x, goZInc != null ? 90 : 0, rot.z));
+                goOriginal.transform.localRotation = Quaternion.Euler(new Vector3(rot.x, (goZInc != null && goZInc.activeSelf) ? 90 : 0, rot.z));
                 CachingComoponets(true);
                 if (goPick != null)
                     goPick.transform.SetParent(goOriginal.transform, false);
