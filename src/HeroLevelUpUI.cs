@@ -103,6 +103,8 @@ namespace TalvoVia
 				}
 				icon.Init();
 			}
+			for (int i = medalCount; i < mMedalIconList.Count; i++)
+				mMedalIconList[i].gameObject.SetActive(false);
 			medalGrid.Reposition();
 
 			SetHeroList();
