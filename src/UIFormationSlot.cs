@@ -67,14 +67,14 @@ namespace TalvoVia
                     heroView.Init(null);
 
                     for (int a = 0; a < aidHeroViews.Length; ++a)
-                        aidHeroViews[a].Init(group, null, 0, a);
+                        aidHeroViews[a].Init(group, null, pos, a + 1);
                 }
             }
             else
             {
                 heroView.Init(null);
                 for (int a = 0; a < aidHeroViews.Length; ++a)
-                    aidHeroViews[a].Init(group, null, 0, a);
+                    aidHeroViews[a].Init(group, null, pos, a + 1);
             }
         }
 
