@@ -30,7 +30,7 @@ namespace TalvoVia
                 {
                     // Past the last tier there is nothing to step into, so the gauge jumps to the
                     // final value.
-                    if (DataManager.arenaTierData.Length <= arenaTier)
+                    if (arenaTier >= DataManager.arenaTierData.Length - 1)
                     {
                         currentPoint = arenaPoint;
                         SetData(arenaPoint);
