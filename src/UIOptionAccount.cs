@@ -342,7 +342,7 @@ namespace TalvoVia
         private IEnumerator RetryGoogleLogin()
         {
             yield return new WaitForSeconds(2f);
-            OnClickProvider(google);
+            OnIdentityProviderLogin(google, true, true, providerLoginRequest.logins[Util.GetAuthProviderName(eIdentityProvider.Google)]);
             googleErrorCount++;
         }
 
