@@ -62,9 +62,12 @@ namespace Game.Tests
 			{
 				Me ().arena.day = DateTime.UtcNow.Date;
 				Me ().arena.challenges = 0;
+				Me ().arenaPoint = 1200;
 			}
 			GameFixture.Do ("click ArenaButton");
 			GameFixture.RunUntilShown ("ArenaUI(Clone)/remainChallengeCountLabel: \"0/5\"");
+			// Points past the last tier's threshold are in the last tier.
+			Assert.Contains ("tierLabel: \"Diamond\"", GameFixture.Screen ());
 			GameFixture.Do ("click listGrid/listSlot/challengeButton");
 			GameFixture.RunUntilShown ("PopupArenaOpponentDetail(Clone)");
 			GameFixture.Do ("click featureButton");
@@ -134,6 +137,10 @@ namespace Game.Tests
 			NewPlayerWith ("Ruins");
 			GameFixture.Do ("click TownUI(Clone)/TombRaid");
 			GameFixture.RunUntilShown ("TombRaidUI(Clone)/myHeroesTable/myHeroObj/Slot");
+			// With no hero picked the team is asked for, not sent.
+			string screen = GameFixture.Do ("click TombRaidUI(Clone)/Enter");
+			Assert.Contains ("SystemMessageUI(Clone)/textLabel: \"Tomb raid team\"", screen);
+			Assert.DoesNotContain ("PopupMessageBox(Clone)", screen);
 			GameFixture.Do ("click myHeroesTable/myHeroObj/Slot");
 			GameFixture.Do ("click TombRaidUI(Clone)/Enter");
 			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
@@ -150,7 +157,7 @@ namespace Game.Tests
 			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			StartAndTakeTheEnemyHall ();
 
-			string screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/rewardRelicLabel: \"+5\"");
+			screen = GameFixture.RunUntilShown ("ArenaBattleResultUI(Clone)/rewardRelicLabel: \"+5\"");
 			Assert.Contains ("resultLabel: \"Victory\"", screen);
 			Assert.Equal (1, Me ().tombRaid.clearStep);
 			Assert.Equal (5, Me ().avatar.relic);

@@ -167,6 +167,21 @@ namespace Game.Tests
 			GameFixture.RunUntilShown ("HeroFormationUI(Clone)/locationGrid/locationObj(Clone)");
 			GameFixture.Do ("click locationGrid/locationObj(Clone)");
 			GameFixture.RunUntilShown ("goFormationSlot(Clone)/aidHeroViews0/heroVIew/nameLabel: \"'Warrior' Brann\"");
+
+			// A support hero of the empty second slot needs that slot's main hero, not the first slot's.
+			Assert.Contains ("\"Choose a main hero first.\"", GameFixture.Do ("click goFormationSlot(Clone)#2/aidHeroViews0/HeroSlot"));
+			// Leaving takes the support hero out and keeps the main hero.
+			GameFixture.Do ("click goFormationSlot(Clone)/aidHeroViews0/HeroSlot");
+			GameFixture.RunUntilShown ("PopupHeroInventory(Clone)/titleLabel: \"Choose a support hero.\"");
+			GameFixture.Do ("click PopupHeroInventory(Clone)/Leave");
+			Assert.Equal (new[] { gunner, null }, Avatar.Instance.GetFormationHeroIds (eFormationGroup.CampaignAndPlayerBattle, 0));
+			// The hero info opened from the team acts on the hero picked in its list.
+			GameFixture.Do ("click goFormationSlot(Clone)/heroView/Slot");
+			GameFixture.Do ("click HeroInfoUI(Clone)/showButton");
+			screen = GameFixture.Do ("click " + Cell (GameFixture.Screen (), "HeroInfoUI(Clone)/uiHeroList/", "'Warrior' Brann"));
+			Assert.DoesNotContain ("HeroInfoUI(Clone)/leaveButton", screen);
+			GameFixture.Do ("click HeroInfoUI(Clone)/TeamOut");
+			Assert.Equal (gunner, Avatar.Instance.GetFormationHeroId (eFormationGroup.CampaignAndPlayerBattle, 0));
 		}
 
 		[Fact]

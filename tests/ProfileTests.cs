@@ -69,6 +69,10 @@ namespace Game.Tests
 			GameFixture.Do ("click PopupOption(Clone)/tabs2_contents/LogoutButton");
 			GameFixture.RunUntilShown ("TitleUI(Clone)/gameStartObj/GameStartButton");
 			Assert.False (GameSetting.Instance.autoLogin);
+			// The logout holds over a restart: the title waits for the start button again.
+			GameFixture.Restart ();
+			GameFixture.RunUntilShown ("TitleUI(Clone)/gameStartObj/GameStartButton");
+			Assert.False (GameSetting.Instance.autoLogin);
 		}
 
 		[Fact]

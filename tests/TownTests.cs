@@ -165,6 +165,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnUpgradesExperienceRaisesThePlayerToTheTopLevel ()
+		{
+			Town (a => { SetLevel (a, "MainHall", 2); a.avatar.level = 9; a.avatar.expNextLevel = 4045; });
+
+			Tap (OnGround ("MakeGold"));
+			GameFixture.Do ("click Upgrade/button");
+			GameFixture.Do ("click PopupBuildingManagement(Clone)/priceButton");
+			GameFixture.RunUntilShown ("Finish now/priceLabel: \"Free\"");
+			GameFixture.Do ("click Finish now/button");
+			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
+			GameFixture.RunUntilShown ("TownUI(Clone)/playerProfile/levelLabel: \"Lv.10\"");
+			Assert.Equal (10, Avatar.Instance.level);
+		}
+
+		[Fact]
 		public void ACancelledUpgradeGivesHalfItsPriceBack ()
 		{
 			Town (a => SetLevel (a, "MainHall", 2));
