@@ -122,11 +122,11 @@ namespace TalvoVia
             // A null entry marks the uid as loading, so repeat calls do not start a second load.
             mDictionary.Add(uid, null);
             mLoadingCount++;
-            int _Generation = mGeneration;
+            int generation = mGeneration;
 
             Singleton<AssetBundleManager>.Instance.StartCoroutine(AssetBundleManager.GetAssetAsync<GameObject>(assetBundleName, assetName, delegate (GameObject prefab)
             {
-                if (_Generation != mGeneration)
+                if (generation != mGeneration)
                 {
                     return;
                 }
