@@ -290,7 +290,7 @@ namespace TalvoVia
                 rtsCamera.LookAtHeightOffset = 1.0f;
                 rtsCameraInput.ZoomTiltOffset = 10.0f;
                 rtsCameraInput.ZoomTiltBase = 55.0f;
-                // Note: issue #155300, #155595 ResetCamera시 Tilt값이 ZoomTilt인 상태라면 치명적 A-B 문제 야기. 모두 Tilt Base로.
+                // Note: ResetCamera시 Tilt값이 ZoomTilt인 상태라면 치명적 A-B 문제 야기. 모두 Tilt Base로.
                 rtsCamera.Tilt = rtsCameraInput.ZoomTiltBase;
 
                 if (Battle.mode == eBattleMode.Arena || Battle.mode == eBattleMode.TombRaid)
