@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary> The town's building jobs (J10-J18), played with the console's taps and clicks. </summary>
+	/// <summary> The town's building jobs, played with the console's taps and clicks. </summary>
 	public class TownTests
 	{
 		static Account Account { get { return GameFixture.Server.State.accounts.Single (); } }
