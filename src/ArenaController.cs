@@ -59,7 +59,8 @@ namespace TalvoVia
 
             yield return StartCoroutine(LoadBackground("map/arena"));
 
-            // BattleUI may still be coming from CreateAsync; both mode branches below dereference it.
+            // BattleUI may still be coming from CreateAsync; both mode branches below, Prepare and
+            // the status handlers dereference it.
             while (mBattleUI == null)
                 yield return Const.WAIT_FOR_END_OF_FRAME;
 
@@ -278,11 +279,6 @@ namespace TalvoVia
             // Zone 0 is restored as active so the player's edits during Ready apply to their own
             // zone.
             Ground.Instance.activeZoneIndex = 0;
-
-            // BattleUI must exist before this point; Prepare and the status handlers
-            // dereference it.
-            while (mBattleUI == null)
-                yield return Const.WAIT_FOR_END_OF_FRAME;
 
             Battle.Instance.Prepare();
 
