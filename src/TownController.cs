@@ -13,6 +13,8 @@ namespace TalvoVia
     /// </summary>
     public class TownController : MonoBehaviour
     {
+        const string LoadErrorMessage = "마을 진입 중 에러가 발생했습니다.\n시스템이 제대로 동작하지 않을 수 있습니다. 초기화 하시겠습니까?";
+
         /// <summary>
         /// 로딩이 완료되었는지 여부
         /// </summary>
@@ -87,7 +89,7 @@ namespace TalvoVia
 
             if (textAsset == null)
             {
-                Singleton<GameMain>.Instance.Reset("마을 진입 중 에러가 발생했습니다.\n시스템이 제대로 동작하지 않을 수 있습니다. 초기화 하시겠습니까?");
+                Singleton<GameMain>.Instance.Reset(LoadErrorMessage);
                 yield break;
             }
 
@@ -178,7 +180,7 @@ namespace TalvoVia
             {
                 if (loadSucceed == false)
                 {
-                    Singleton<GameMain>.Instance.Reset("마을 진입 중 에러가 발생했습니다.\n시스템이 제대로 동작하지 않을 수 있습니다. 초기화 하시겠습니까?");
+                    Singleton<GameMain>.Instance.Reset(LoadErrorMessage);
                 }
             }
         }
