@@ -232,18 +232,8 @@ namespace TalvoVia
 					{
 						for (int tx = 0; tx < bd.tileSize.x; ++tx)
 						{
-							// Footprint cells past the grid edge are skipped, not rejected.
-							// Candidates outside the buildable border are rejected above.
-							if (x + tx >= GridSize.x)
-							{
-								continue;
-							}
-
-							if (z + ty >= GridSize.y)
-							{
-								continue;
-							}
-
+							// Candidates outside the buildable border are rejected above, so
+							// every footprint cell lies inside the grid.
 							if (activeCells[x + tx, z + ty].building != null)
 							{
 								vacant = true;
