@@ -115,10 +115,9 @@ namespace TalvoVia
 
 				if ( challengeButton && cantChallengeObj )
 				{
-                    // 도전 가능조건을 클리어 하지 않았어도 가능하게 테스트 
-                    bool canChallenge = (mStageIndex > mClearStageIndex && mStageStar < 3 ) == false;
+                    // Only the stage after the last cleared one opens; stages past it stay locked.
+                    bool canChallenge = (mStageIndex > mClearStageIndex + 1 && mStageStar < 3 ) == false;
                     
-                    canChallenge = true;
                     challengeButton.gameObject.SetActive( canChallenge );
                     cantChallengeObj.SetActive( !canChallenge );
 				}

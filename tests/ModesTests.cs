@@ -12,7 +12,9 @@ namespace Game.Tests
 		{
 			GameFixture.EnterTownAsNewPlayer ("Union");
 			GameFixture.Do ("click TownUI(Clone)/Defence");
-			GameFixture.RunUntilShown ("stageObj(Clone)/challengeButton");
+			string stages = GameFixture.RunUntilShown ("stageObj(Clone)/challengeButton");
+			// The second stage stays locked until the first has a star.
+			Assert.DoesNotContain ("stageObj(Clone)#2/challengeButton", stages);
 			GameFixture.Do ("click stageObj(Clone)/challengeButton");
 			GameFixture.Do ("click PopupMessageBox(Clone)/okButton");
 			Assert.True (GameFixture.RunUntil (() => Battle.Instance != null && Battle.Instance.status == eBattleStatus.Ready), GameFixture.Screen ());
