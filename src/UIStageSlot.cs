@@ -115,7 +115,7 @@ namespace TalvoVia
 
 				if ( challengeButton && cantChallengeObj )
 				{
-                    // Only the stage after the last cleared one opens; stages past it stay locked.
+                    // Cleared stages and the one after them open; a later stage stays locked unless it has 3 stars.
                     bool canChallenge = (mStageIndex > mClearStageIndex + 1 && mStageStar < 3 ) == false;
                     
                     challengeButton.gameObject.SetActive( canChallenge );
